@@ -1,0 +1,37 @@
+using System.ComponentModel;
+using Kingdee.BOS.Core.DynamicForm.PlugIn;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
+using Kingdee.BOS.JSON;
+using Kingdee.BOS.Util;
+
+namespace Kingdee.BOS.Lang.PlugIn
+{
+	[Description("翻译工具搜索-构建插件")]
+	public class LangSearchBuilderPlugIn : AbstractDynamicWebFormBuilderPlugIn
+	{
+		/// <summary>
+		/// Only the FSearchList grid gets the filter row and a group summary on FDestValue; all
+		/// other controls are left as the base builder makes them.
+		/// </summary>
+		public override void CreateControl(CreateControlEventArgs e)
+		{
+			bool flag = e.ControlAppearance.Key.EqualsIgnoreCase("FSearchList");
+			if (flag)
+			{
+				e.Control["showFilterRow"] = true;
+                var item = new JSONArray();
+				item.Add(new JSONObject{ {"fieldKey","FDestValue"},
+				{"sumType",2} 
+				});
+				var FunctionList = new JSONArray();
+				FunctionList.Add(new JSONObject {
+					{ "groupSumColums",item }
+				});
+				// The group settings are a list holding one object whose groupSumColums list names
+				// each summed field.
+				e.Control["groupColumnsInfo"] = FunctionList;
+			}
+			base.CreateControl(e);
+		}
+	}
+}
