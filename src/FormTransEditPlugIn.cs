@@ -15,7 +15,7 @@ namespace Kingdee.BOS.Lang.PlugIn
             TranTable = DbConst.ResMetadataWordsTran;
         }
 
-        public override void AfterDoOperation(Core.DynamicForm.PlugIn.Args.AfterDoOperationEventArgs e)
+        public override void AfterDoOperation(BOS.Core.DynamicForm.PlugIn.Args.AfterDoOperationEventArgs e)
         {
             base.AfterDoOperation(e);
 
@@ -26,9 +26,9 @@ namespace Kingdee.BOS.Lang.PlugIn
                 case "SAVE":
                     // The parent is told only after a successful save and only when it can take
                     // custom events.
-                    if (e.ExecuteResult && View.ParentFormView != null && View.ParentFormView is Core.DynamicForm.IDynamicFormViewService)
+                    if (e.ExecuteResult && View.ParentFormView != null && View.ParentFormView is BOS.Core.DynamicForm.IDynamicFormViewService)
                     {
-                        (View.ParentFormView  as Core.DynamicForm.IDynamicFormViewService).CustomEvents(View.PageId, "EditSave", null);
+                        (View.ParentFormView  as BOS.Core.DynamicForm.IDynamicFormViewService).CustomEvents(View.PageId, "EditSave", null);
                         // Pushes the queued action to the parent view so it reacts to the save
                         // event.
                         View.SendDynamicFormAction(View.ParentFormView);

@@ -26,7 +26,7 @@ using Kingdee.BOS.Resource;
 using Kingdee.BOS.KDThread;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
-using Kingdee.BOS.Core.Enums.BOSEnums;
+using static Kingdee.BOS.Core.Enums.BOSEnums;
 using static Kingdee.BOS.Lang.Util.Constants;
 using Kingdee.BOS.Core;
 using Kingdee.BOS.Core.DynamicForm;

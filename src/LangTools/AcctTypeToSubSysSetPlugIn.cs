@@ -84,7 +84,7 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
             base.OnInitialize(e);
             // Runs when the view is created and again whenever FDataCenter changes, rebuilding the
             // subsystem tree for the chosen data center.
-            View.RuleContainer.AddPluginRule("FBillHead", Core.DependencyRules.RaiseEventType.ViewCreate, (DynamicObject obj, object dym)=> {
+            View.RuleContainer.AddPluginRule("FBillHead", BOS.Core.DependencyRules.RaiseEventType.ViewCreate, (DynamicObject obj, object dym)=> {
                 if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(obj[FDataCenterKey])) 
                 {
                     // If the id matches no data center, the account type is left unchanged and no
@@ -168,13 +168,13 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
         }
         private void BindDataCenter()
         {
-            var lstEnm = new List<Core.Metadata.EnumItem>();
+            var lstEnm = new List<BOS.Core.Metadata.EnumItem>();
             if (!ListUtils.IsEmpty(this.AllDataCenters))
             {
                 int iSeq = 1;
                 // EnumId is read after iSeq has been incremented, so it is one higher than Seq,
                 // e.g. the first item gets Seq 1 and EnumId "2".
-                lstEnm.AddRange(this.AllDataCenters.Select(s => new Core.Metadata.EnumItem
+                lstEnm.AddRange(this.AllDataCenters.Select(s => new BOS.Core.Metadata.EnumItem
                 {
                     Seq = iSeq++,
                     Value = s.Id,

@@ -118,7 +118,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                 // progress comes from polling by Pkgid.
                 Build.Core.Helper.ProcessPackageServiceHelper.JustBuildResourceSubmitAnsyc(mlCtx, dbCtx, Pkgid, false, "FNUMBER");
             });
-            this.View.UpdateView(this.FProgressBarKey);
+            this.View.UpdateView(FProgressBarKey);
         }
         #endregion
 

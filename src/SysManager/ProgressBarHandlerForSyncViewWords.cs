@@ -84,7 +84,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
 
             // DoCancel runs after normal completion as well, to reset the shared progress state.
             this.DoCancel();
-            this.View.UpdateView(this.FProgressBarKey);
+            this.View.UpdateView(FProgressBarKey);
         }
 
         protected override bool MatchPreCondition()

@@ -124,7 +124,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
             });
 
             this.DoCancel();
-            this.View.UpdateView(this.FProgressBarKey);
+            this.View.UpdateView(FProgressBarKey);
         }
     }
 }

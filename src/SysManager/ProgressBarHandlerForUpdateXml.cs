@@ -85,7 +85,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
 
             // Runs after every item has been visited, then the progress bar field is refreshed.
             DoCancel();
-            View.UpdateView(this.FProgressBarKey);
+            View.UpdateView(FProgressBarKey);
         }
     }
 }

@@ -189,7 +189,7 @@ namespace Kingdee.BOS.Lang.BasePlugIn
                 if (words.Count > 0)
                 {
 
-                    Core.DynamicForm.OperateResultCollection results = new Core.DynamicForm.OperateResultCollection();
+                    BOS.Core.DynamicForm.OperateResultCollection results = new BOS.Core.DynamicForm.OperateResultCollection();
                     bool isSuccess = false;
                     // Entries are committed one at a time so each gets its own success or failure
                     // result instead of one outcome for the batch.
@@ -225,19 +225,19 @@ namespace Kingdee.BOS.Lang.BasePlugIn
                         {
                             
                             msg = ResManager.LoadKDString("提交失败,已经存在相同词条!", "002439030013924", SubSystemType.LANG);
-                            View.ShowMessage(msg, Core.DynamicForm.MessageBoxType.Notice);
+                            View.ShowMessage(msg, BOS.Core.DynamicForm.MessageBoxType.Notice);
                         }
                         else
                         {
                             msg = ResManager.LoadKDString("提交成功!", "002439030013927", SubSystemType.LANG);
-                            View.ShowMessage(msg, Core.DynamicForm.MessageBoxType.Notice);
+                            View.ShowMessage(msg, BOS.Core.DynamicForm.MessageBoxType.Notice);
                         }
                     }
                 }
                 else
                 {
                     // An empty list only prompts the user to select entries.
-                    View.ShowMessage(ResManager.LoadKDString("请选择要提交的词条", "002439030013930", SubSystemType.LANG), Core.DynamicForm.MessageBoxType.Notice);
+                    View.ShowMessage(ResManager.LoadKDString("请选择要提交的词条", "002439030013930", SubSystemType.LANG), BOS.Core.DynamicForm.MessageBoxType.Notice);
                 }
             }
             catch (Exception ex)
@@ -248,12 +248,12 @@ namespace Kingdee.BOS.Lang.BasePlugIn
             }
         }
 
-        private Core.DynamicForm.OperateResult GetSuccessCommit2BankResutl(DynamicObject o)
+        private BOS.Core.DynamicForm.OperateResult GetSuccessCommit2BankResutl(DynamicObject o)
         {
             return InteractionHelper.GetNormalResult(o["SourceValue"].ToString(), ResManager.LoadKDString("词条:", "002439030013936", SubSystemType.LANG) + o["SourceValue"].ToString(), ResManager.LoadKDString("提交成功!", "002439030013927", SubSystemType.LANG));
         }
 
-        private Core.DynamicForm.OperateResult GetFailCommit2BankResutl(DynamicObject o)
+        private BOS.Core.DynamicForm.OperateResult GetFailCommit2BankResutl(DynamicObject o)
         {
             return InteractionHelper.GetFatalErrorResult(o["SourceValue"].ToString(), ResManager.LoadKDString("词条:", "002439030013936", SubSystemType.LANG) + o["SourceValue"].ToString(), ResManager.LoadKDString("提交失败,可能词库已经存在相同词条!", "002439030013939", SubSystemType.LANG));
         }

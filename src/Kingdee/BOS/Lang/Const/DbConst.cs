@@ -1,0 +1,38 @@
+using System.Collections.Generic;
+
+namespace Kingdee.BOS.Lang.Const
+{
+    /// <summary>
+    /// Tables of the translation store and fixed maps over them.
+    /// </summary>
+    public static class DbConst
+    {
+        public const string ResCommonWordsTable = "t_bas_rescommonwords";
+        public const string ResDomainWordsTable = "t_bas_resdomainwords";
+        public const string ResTextTranTable = "t_bas_restexttran";
+        public const string ResInitDataItemTran = "t_bas_resinitdataitemtran";
+        public const string ResMetadataWordsTran = "t_bas_resmetadatawordstran";
+
+        /// <summary>
+        /// Longest translated form name that the name column takes.
+        /// </summary>
+        public const int MetadataNameMaxLang = 80;
+
+        /// <summary>
+        /// Code-string subsystem id to the top class its words are filed under in the domain word
+        /// bank; subsystems without an entry use "OTHER".
+        /// </summary>
+        public static readonly Dictionary<string, string> TopClassID = new Dictionary<string, string>
+        {
+            { "OTHER", "OTHER" }
+        };
+
+        /// <summary>
+        /// Bar item key to the id of the permission item that allows it.
+        /// </summary>
+        public static readonly Dictionary<string, string> BarItemKeyPerItemMap = new Dictionary<string, string>
+        {
+            { BarItemKey.TBSAVE, "LangTranSave" }
+        };
+    }
+}

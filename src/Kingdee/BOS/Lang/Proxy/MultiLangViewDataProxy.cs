@@ -1,0 +1,18 @@
+using Kingdee.BOS.Lang.LangEntity;
+
+namespace Kingdee.BOS.Lang.Proxy
+{
+    /// <summary>
+    /// Metadata proxy for a view of a form; the view depends on the form given by its id.
+    /// </summary>
+    public class MultiLangViewDataProxy : MultiLangMetaDataProxy
+    {
+        protected string _dependencyObjectId;
+
+        public MultiLangViewDataProxy(Context ctx, LangToolContext langContext, Context metaContext, string dependencyObjectId)
+            : base(ctx, langContext, metaContext)
+        {
+            this._dependencyObjectId = dependencyObjectId;
+        }
+    }
+}

@@ -1,0 +1,220 @@
+// Stand-in for the host platform's SDK: one login's session; opens forms and replays a user's actions on them.
+using System;
+using System.Collections.Generic;
+using System.Globalization;
+using System.Linq;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.DynamicForm.PlugIn;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.EntityElement;
+using Kingdee.BOS.Core.Permission;
+using Kingdee.BOS.ServiceHelper;
+
+namespace Kingdee.BOS.Host
+{
+    public class HostMessage
+    {
+        public string PageId { get; set; }
+        public string Kind { get; set; }
+        public string Text { get; set; }
+        public string Title { get; set; }
+        public MessageBoxOptions Options { get; set; }
+        public MessageBoxType Type { get; set; }
+        public Action<MessageBoxResult> Callback { get; set; }
+        public bool IsQuestion { get { return Callback != null; } }
+        public bool Answered { get; set; }
+        public override string ToString() { return Kind + ": " + (string.IsNullOrEmpty(Title) ? "" : Title + " - ") + Text; }
+    }
+
+    public class HostAction
+    {
+        public string PageId { get; set; }
+        public string Name { get; set; }
+        public object Param { get; set; }
+    }
+
+    public class HostSession
+    {
+        readonly List<HostView> views = new List<HostView>();
+
+        public HostSession(Context context, IEnumerable<UserType> userTypes)
+        {
+            Context = context;
+            UserTypes = userTypes.ToList();
+        }
+
+        public Context Context { get; private set; }
+        public List<UserType> UserTypes { get; private set; }
+        public Dictionary<string, object> Session { get; } = new Dictionary<string, object>();
+        public List<HostMessage> Messages { get; } = new List<HostMessage>();
+        public List<HostAction> Actions { get; } = new List<HostAction>();
+        public List<HostView> Opened { get; } = new List<HostView>();
+        public List<Exception> Errors { get; } = new List<Exception>();
+        public IEnumerable<HostView> Views { get { return views; } }
+        public HostView Current { get; set; }
+
+        public static HostSession Login(string dataFolder, string userName, string dataCenterId = null, int lcid = 2052)
+        {
+            if (!string.IsNullOrEmpty(dataFolder)) Environment.SetEnvironmentVariable(DBUtils.DataDirVariable, dataFolder);
+            var mc = new Context { DBId = DBUtils.ManagementCenterId };
+            dataCenterId = dataCenterId ?? Convert.ToString(DBUtils.ExecuteScalar(mc, "select FID from T_MC_DATACENTER order by FNUMBER limit 1"));
+            Context ctx = string.IsNullOrEmpty(dataCenterId) ? null : DataCenterService.GetDataCenterContextByID(dataCenterId);
+            if (ctx == null) throw new KDException("LOGIN", "No data centre found: " + dataCenterId);
+            var user = DBUtils.ExecuteDynamicObject(ctx, "select * from T_SEC_USER where FNAME = @N", null,
+                new[] { new SqlParam("@N", KDDbType.String, userName) }).FirstOrDefault();
+            if (user == null) throw new KDException("LOGIN", "Unknown user: " + userName);
+            ctx.UserId = Convert.ToInt64(user["FUSERID"]);
+            ctx.UserName = Convert.ToString(user["FNAME"]);
+            ctx.SessionId = Guid.NewGuid().ToString("N");
+            ctx.UserToken = Guid.NewGuid().ToString("N");
+            ctx.UserLocale = ctx.LogLocale = CultureInfo.GetCultureInfo(lcid);
+            ctx.UseLanguageIds.Add(lcid);
+            ctx.UseLanguages.Add(new LanguageInfo { LocaleId = lcid, LocaleName = ctx.UserLocale.NativeName });
+            ctx.SysLanguageIds.Add(lcid);
+            ctx.SysLanguages.Add(new LanguageInfo { LocaleId = lcid, LocaleName = ctx.UserLocale.NativeName });
+            if (user["FORGID"] != null) ctx.CurrentOrganizationInfo.ID = Convert.ToInt64(user["FORGID"]);
+            UserType type;
+            if (!Enum.TryParse(Convert.ToString(user["FUSERTYPE"]), true, out type)) type = UserType.Org;
+            return new HostSession(ctx, new[] { type });
+        }
+
+        public HostView GetView(string pageId)
+        {
+            return views.LastOrDefault(v => string.Equals(v.PageId, pageId, StringComparison.OrdinalIgnoreCase));
+        }
+
+        public HostView Activate(string pageOrFormId)
+        {
+            return Current = GetView(pageOrFormId) ?? views.LastOrDefault(v => string.Equals(v.Metadata.Id, pageOrFormId, StringComparison.OrdinalIgnoreCase)) ?? Current;
+        }
+
+        public QueryProgressValueEventArgs QueryProgress(string progressBarKey)
+        {
+            var e = new QueryProgressValueEventArgs { Key = progressBarKey };
+            Act(() => Current.Fire(p => p.OnQueryProgressValue(e)));
+            return e;
+        }
+
+        public IEnumerable<HostMessage> PendingQuestions { get { return Messages.Where(m => m.IsQuestion && !m.Answered); } }
+
+        public HostView OpenForm(string formId, string pageId = null)
+        {
+            var p = new DynamicFormShowParameter { FormId = formId, PageId = pageId ?? (Current == null ? Kingdee.BOS.Util.FormConst.MainPageId : null) };
+            return Act(() => Current == null ? Show(p, null, null) : Current.ShowFormView(p, null));
+        }
+
+        public HostView Show(DynamicFormShowParameter param, HostView parent, Action<FormResult> callback)
+        {
+            HostView old = param.PageId == null ? null : GetView(param.PageId);
+            if (old != null) return Current = old;
+            Context ctx = param.Context ?? (parent != null ? parent.Context : Context);
+            FormMetadata meta = FormMetaDataCache.GetCachedFormMetaData(ctx, param.FormId);
+            if (param.CustomUIMetaData != null)
+            {
+                var e = new CustomUIMetaDataArgs { LCId = ctx.UserLocale.LCID, FormMetadata = meta };
+                param.CustomUIMetaData(e);
+                meta = e.FormMetadata;
+                if (e.LCId != 0 && e.LCId != ctx.UserLocale.LCID)
+                {
+                    ctx = ctx.Clone();
+                    ctx.UserLocale = CultureInfo.GetCultureInfo(e.LCId);
+                }
+            }
+            var view = new HostView(this, ctx, meta, param, parent, callback);
+            views.Add(view);
+            Opened.Add(view);
+            HostView previous = Current;
+            Current = view;
+            bool opened = false;
+            try
+            {
+                opened = view.Open();
+            }
+            finally
+            {
+                if (!opened)
+                {
+                    views.Remove(view);
+                    Current = previous;
+                }
+            }
+            return opened ? view : null;
+        }
+
+        internal void Closed(HostView view)
+        {
+            views.Remove(view);
+            if (Current == view) Current = view.Parent != null && views.Contains(view.Parent) ? view.Parent : views.LastOrDefault();
+        }
+
+        internal void Add(HostMessage message) { Messages.Add(message); }
+
+        public HostMessage Answer(MessageBoxResult result)
+        {
+            HostMessage q = PendingQuestions.FirstOrDefault();
+            if (q == null) return null;
+            q.Answered = true;
+            Act(() => { q.Callback(result); return Current; });
+            return q;
+        }
+
+        public HostView SetValue(string key, object value, int row = -1) { return Act(() => Current.UserSetValue(key, value, row)); }
+
+        public HostView ClickButton(string key, string menuKey = null)
+        {
+            return Act(() => Current.Fire(p => p.ButtonClick(new ButtonClickEventArgs { Key = key, MenuKey = menuKey })));
+        }
+
+        public HostView ClickBarItem(string key, string parentKey = null) { return Act(() => Current.ClickBarItem(key, parentKey)); }
+
+        public HostView ClickTreeNode(string treeKey, string nodeId)
+        {
+            return Act(() =>
+            {
+                TreeView tree = Current.GetControl<TreeView>(treeKey);
+                if (tree != null) tree.Select(nodeId);
+                return Current.Fire(p => p.TreeNodeClick(new TreeNodeArgs { Key = treeKey, NodeId = nodeId }));
+            });
+        }
+
+        public HostView ClickListItem(string listKey, string itemId)
+        {
+            return Act(() => Current.Fire(p => p.ListViewClick(new ListViewClickArgs { Key = listKey, SelectItemId = itemId })));
+        }
+
+        public HostView ClickRow(string entityKey, int row, bool doubleClick = false)
+        {
+            return Act(() =>
+            {
+                Current.SetEntityFocusRow(entityKey, row);
+                var e = new EntityRowClickEventArgs { Key = entityKey, Row = row };
+                return Current.Fire(p => { if (doubleClick) p.EntityRowDoubleClick(e); else p.EntityRowClick(e); });
+            });
+        }
+
+        public HostView CustomEvent(string key, string eventName, string args = null)
+        {
+            return Act(() => { HostView v = Current; v.CustomEvents(key, eventName, args); return v; });
+        }
+
+        public HostView Close() { return Act(() => { Current.UserClose(); return Current; }); }
+
+        HostView Act(Func<HostView> action)
+        {
+            try
+            {
+                return action();
+            }
+            catch (Exception ex)
+            {
+                Exception inner = ex is System.Reflection.TargetInvocationException && ex.InnerException != null ? ex.InnerException : ex;
+                Errors.Add(inner);
+                Add(new HostMessage { PageId = Current == null ? null : Current.PageId, Kind = "Exception", Text = inner.GetType().Name + ": " + inner.Message, Type = MessageBoxType.Error });
+                return Current;
+            }
+        }
+    }
+}

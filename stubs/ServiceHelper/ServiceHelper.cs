@@ -1,0 +1,211 @@
+// Stand-in for the host platform's SDK: service helpers over the SQLite data layer (queries, data centres, permissions, metadata, log) and the login proxy.
+using System;
+using System.Collections.Generic;
+using System.Data;
+using System.Linq;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.Authentication;
+using Kingdee.BOS.Core.Log;
+using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.SystemElement;
+using Kingdee.BOS.Core.Permission;
+using Kingdee.BOS.DataCenterInfo;
+using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
+using Kingdee.BOS.Util;
+
+namespace Kingdee.BOS.ServiceHelper
+{
+    public static class DBServiceHelper
+    {
+        public static DataSet ExecuteDataSet(Context ctx, string sql, params SqlParam[] ps)
+        {
+            return DBUtils.ExecuteDataSet(ctx, sql, ps);
+        }
+
+        public static DynamicObjectCollection ExecuteDynamicObject(Context ctx, string sql, DynamicObjectType type = null, object options = null, CommandType commandType = CommandType.Text, params SqlParam[] ps)
+        {
+            return DBUtils.ExecuteDynamicObject(ctx, sql, type, ps);
+        }
+
+        public static int Execute(Context ctx, string sql)
+        {
+            return DBUtils.Execute(ctx, sql);
+        }
+
+        public static int Execute(Context ctx, string sql, List<SqlParam> ps)
+        {
+            return DBUtils.Execute(ctx, sql, ps);
+        }
+
+        public static bool IsExistTable(Context ctx, string table)
+        {
+            return DBUtils.IsExistTable(ctx, table);
+        }
+
+        public static bool IsExistTableField(Context ctx, string table, string field)
+        {
+            return DBUtils.IsExistTableField(ctx, table, field);
+        }
+
+        public static void LoadReferenceObject(Context ctx, DynamicObject[] objs, DynamicObjectType type, bool onlyDbProperty)
+        {
+            OrmStore.LoadReferences(ctx, objs);
+        }
+    }
+
+    public static class DataCenterService
+    {
+        private static Context Mc
+        {
+            get { return new Context { DBId = DBUtils.ManagementCenterId }; }
+        }
+
+        public static List<DataCenter> GetDataCentersFromMC(string serverUrl, Context.DataBaseCategory category, object option)
+        {
+            return DBUtils.ExecuteDynamicObject(Mc, "select FID, FNUMBER, FNAME, FCATEGORY, FACCTTYPE from T_MC_DATACENTER where FCATEGORY = @C collate nocase order by FNUMBER",
+                null, new[] { new SqlParam("@C", KDDbType.String, category.ToString()) })
+                .Select(r => new DataCenter
+                {
+                    Id = Convert.ToString(r["FID"]),
+                    Number = Convert.ToString(r["FNUMBER"]),
+                    Name = Convert.ToString(r["FNAME"]),
+                    AcctType = Convert.ToString(r["FACCTTYPE"]),
+                    Category = category
+                }).ToList();
+        }
+
+        public static Context GetDataCenterContextByID(string id)
+        {
+            var row = DBUtils.ExecuteDynamicObject(Mc, "select FID, FNUMBER, FNAME from T_MC_DATACENTER where FID = @ID",
+                null, new[] { new SqlParam("@ID", KDDbType.String, id) }).FirstOrDefault();
+            if (row == null)
+            {
+                return null;
+            }
+            return new Context { DBId = Convert.ToString(row["FID"]), DataCenterNumber = Convert.ToString(row["FNUMBER"]), DataCenterName = Convert.ToString(row["FNAME"]) };
+        }
+    }
+
+    public class UserRole
+    {
+        public long Id { get; set; }
+    }
+
+    public static class PermissionServiceHelper
+    {
+        public static List<UserRole> GetUserRole(Context ctx, bool includeDisabled)
+        {
+            return DBUtils.ExecuteDynamicObject(ctx, "select distinct FROLEID from T_SEC_USERROLE where FUSERID = @U", null,
+                new[] { new SqlParam("@U", KDDbType.Int64, ctx.UserId) }).Select(r => new UserRole { Id = Convert.ToInt64(r["FROLEID"]) }).ToList();
+        }
+
+        public static List<ObjectPermissionAction> GetAllowFuncList(Context ctx, List<ObjectPermissionAction> actions, int option)
+        {
+            if (Convert.ToString(DBUtils.ExecuteScalar(ctx, "select FUSERTYPE from T_SEC_USER where FUSERID = @U", new[] { new SqlParam("@U", KDDbType.Int64, ctx.UserId) })) == "Admin")
+            {
+                return actions;
+            }
+            var granted = new HashSet<string>(DBUtils.ExecuteDynamicObject(ctx, @"select distinct t2.FSUBSYSTEMID from T_SEC_SYSPERMISSIONINFO t1
+inner join t_SEC_SysPermissionInfoEntry t2 on t1.FID = t2.FID and t2.FPERMISSIONSTATUS = '0'
+inner join T_SEC_USERROLE r on r.FROLEID = t1.FROLEID where r.FUSERID = @U", null,
+                new[] { new SqlParam("@U", KDDbType.Int64, ctx.UserId) }).Select(r => Convert.ToString(r["FSUBSYSTEMID"])), StringComparer.OrdinalIgnoreCase);
+            return actions.Where(a => a.SubSystemId != null && granted.Contains(a.SubSystemId)).ToList();
+        }
+    }
+
+    public static class MetaDataServiceHelper
+    {
+        public static FormMetadata Load(Context ctx, string id, bool loadReference = true)
+        {
+            return (FormMetadata)ObjectUtils.CreateCopy(FormMetaDataCache.GetCachedFormMetaData(ctx, id));
+        }
+
+        public static void Save(Context ctx, FormMetadata metadata)
+        {
+            throw new NotImplementedException();
+        }
+
+        public static List<TopClass> GetTopClasses(Context ctx)
+        {
+            return new SystemTreeData().GetTopClasses(ctx);
+        }
+
+        public static List<SubSystem> GetSubSystems(Context ctx)
+        {
+            return new SystemTreeData().GetSubSystems(ctx);
+        }
+
+        public static SubSystem GetSubSystemByID(Context ctx, string id)
+        {
+            return GetSubSystems(ctx).FirstOrDefault(s => StringUtils.EqualsIgnoreCase(s.Id, id));
+        }
+    }
+
+    public static class MainConsoleServerHelper
+    {
+        public static Kingdee.BOS.JSON.JSONArray GetMenuArray(Context ctx, string subSystemId, string siteId)
+        {
+            return Kingdee.BOS.Business.PlugIn.MainConsoleHelper.GetMenuArray(ctx, subSystemId, actions => PermissionServiceHelper.GetAllowFuncList(ctx, actions, -99));
+        }
+    }
+
+    public static class QueryServiceHelper
+    {
+        public static DynamicObjectCollection GetDynamicObjectCollection(Context ctx, Kingdee.BOS.Core.SqlBuilder.QueryBuilderParemeter para, List<SqlParam> ps = null)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public static class CommonFilterServiceHelper
+    {
+        public static object GetFilterMetaData(Context ctx, string id)
+        {
+            throw new NotImplementedException();
+        }
+    }
+
+    public static class LogServiceHelper
+    {
+        public static readonly List<LogObject> Logs = new List<LogObject>();
+
+        public static void WriteLog(Context ctx, LogObject log)
+        {
+            lock (Logs)
+            {
+                Logs.Add(log);
+            }
+        }
+    }
+}
+
+namespace Kingdee.BOS.ServiceFacade.KDServiceClient.User
+{
+    using Kingdee.BOS.ServiceHelper;
+
+    public class UserServiceProxy
+    {
+        public LoginResult ValidateUser(string serverUrl, LoginInfo info)
+        {
+            Context ctx = DataCenterService.GetDataCenterContextByID(info.AcctID);
+            if (ctx == null)
+            {
+                return new LoginResult { LoginResultType = LoginResultType.Failure, Message = "Unknown data centre: " + info.AcctID };
+            }
+            var user = DBUtils.ExecuteDynamicObject(ctx, "select FUSERID, FNAME, FPASSWORD from T_SEC_USER where FNAME = @N and ifnull(FFORBIDSTATUS, 'A') <> 'B'", null,
+                new[] { new SqlParam("@N", KDDbType.String, info.Username) }).FirstOrDefault();
+            if (user == null || (Convert.ToString(user["FPASSWORD"]) ?? "") != (info.Password ?? ""))
+            {
+                return new LoginResult { LoginResultType = LoginResultType.Failure, Message = "Wrong user name or password." };
+            }
+            ctx.UserId = Convert.ToInt64(user["FUSERID"]);
+            ctx.UserName = Convert.ToString(user["FNAME"]);
+            if (info.Lcid != 0)
+            {
+                ctx.UserLocale = System.Globalization.CultureInfo.GetCultureInfo(info.Lcid);
+            }
+            return new LoginResult { Context = ctx, LoginResultType = LoginResultType.Success };
+        }
+    }
+}
