@@ -174,8 +174,8 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole
             if (e.EventName == "TreeViewDataSourceChanged" && e.Key.ToUpper() == "FSYSTEMTREEVIEW")
             {
                 // An admin only has the translation-centre top class, so the list is reset to the
-                // multilingual centre. Everyone else is pointed at the UI metadata node, whose id
-                // is prefixed with "Top".
+                // multilingual centre. Everyone else is pointed at the UI metadata node of the
+                // first data centre.
                 if (lstUserType[0] == UserType.Admin)
                 {
                     this.currentSubSystemID = FormConst.MC_MultilanguageCenter;
@@ -194,7 +194,7 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole
                     treeControl.SetAutoScroll(true);
                     treeControl.SetMenuRootVisible(true);
                     // 回到元数据UI节点
-                    treeControl.Select("Top" + TOPSYSTEM_UINODEID);
+                    treeControl.Select(CurrentDataCenters.Select(d => d.Id).FirstOrDefault() + "_" + TOPSYSTEM_UINODEID);
                 }
             }
             else if (e.EventName == "ChangeCurrentSolution")
@@ -209,7 +209,7 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole
                 CurrentDataCenters = null;
                 // The tree is rebuilt under a synthetic root with id "0", the parentid that
                 // top-level nodes use.
-                allDCRootNode.children = ConstructTreeView();
+                allDCRootNode.children = this.treeNodes = ConstructTreeView();
                 var treeControl = this.View.GetControl<TreeView>("FSYSTEMTREEVIEW");
                 treeControl.SetRootNode(allDCRootNode);
             }
@@ -852,7 +852,7 @@ order by tml.FID, tvl.FNAME",
                     LstFID.Add(dr["FID"].ToString());
                 }
                 // Progress here is read from the XML index for the model type, without filtering
-                // by user.
+                // by user; an object with no index row counts as new.
                 string strSql = string.Format(@"select t1.fobjectid, isnull(t1.fstatus, 0) fstatus
 from --T_LANG_FUNCPERMISSION t0 left join 
 t_bas_resxmldataindex t1 
@@ -876,12 +876,9 @@ where t1.FMODELTYPEID = {0}
                     item.Put("icon", "ListItem.png");
 
                     DynamicObject t = dbModfics.FirstOrDefault(f => Convert.ToString(f["fobjectid"]) == dr["fid"].ToString());
-                    if (t != null)
+                    if (t == null || !Convert.ToString(t["fstatus"]).EqualsIgnoreCase("2"))
                     {
-                        if (!Convert.ToString(t["fstatus"]).EqualsIgnoreCase("2"))
-                        {
-                            item.Put("tipicon", "new.png");
-                        }
+                        item.Put("tipicon", "new.png");
                     }
                     if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(dr["FName"]))
                     {

@@ -145,7 +145,15 @@ namespace Kingdee.BOS.Business.PlugIn.MainConsole
 
         protected virtual void BuildInfoPanel(JSONObject skin) { BuildInfoPanel("ConsoleLayoutDefault", "Default"); }
 
-        protected void BuildInfoPanel(string layout, string key) { InfoPanelLayout = layout + "." + key; }
+        protected void BuildInfoPanel(string layout, string key)
+        {
+            InfoPanelLayout = layout + "." + key;
+            var param = new DynamicFormShowParameter { FormId = FormConst.INFOPANEL_ID, PageId = FormConst.INFOPANEL_ID, ParentPageId = View.PageId };
+            param.OpenStyle.ShowType = ShowType.InContainer;
+            param.OpenStyle.TagetKey = "FInfoPanelContainer";
+            param.CustomParams["Layout"] = InfoPanelLayout;
+            View.ShowForm(param);
+        }
 
         protected virtual void CallFunction(FormResult result) { }
 
@@ -166,13 +174,11 @@ namespace Kingdee.BOS.Business.PlugIn.InfoComponent
 {
     public class InfoPanelContainerPlugIn : AbstractDynamicFormPlugIn
     {
-        public string InfoPanelLayout { get; private set; }
-
         public override void AfterBindData(EventArgs e) { BuildInfoPanel((JSONObject)null); }
 
         protected virtual void BuildInfoPanel(JSONObject skin) { BuildInfoPanel("ConsoleLayoutDefault", "Default"); }
 
-        protected void BuildInfoPanel(string layout, string key) { InfoPanelLayout = layout + "." + key; }
+        protected void BuildInfoPanel(string layout, string key) { View.GetControl("FInfoPanelContainer").SetCustomPropertyValue("layout", layout + "." + key); }
 
         public override void CustomEvents(CustomEventsArgs e)
         {

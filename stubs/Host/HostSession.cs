@@ -55,6 +55,8 @@ namespace Kingdee.BOS.Host
         public List<Exception> Errors { get; } = new List<Exception>();
         public IEnumerable<HostView> Views { get { return views; } }
         public HostView Current { get; set; }
+        /// <summary>Form id to the plug-in class that replaces the form definition's plug-ins (the start picks the console variant this way).</summary>
+        public Dictionary<string, string> FormPlugIns { get; } = new Dictionary<string, string>(StringComparer.OrdinalIgnoreCase);
 
         public static HostSession Login(string dataFolder, string userName, string dataCenterId = null, int lcid = 2052)
         {
@@ -103,7 +105,7 @@ namespace Kingdee.BOS.Host
         public HostView OpenForm(string formId, string pageId = null)
         {
             var p = new DynamicFormShowParameter { FormId = formId, PageId = pageId ?? (Current == null ? Kingdee.BOS.Util.FormConst.MainPageId : null) };
-            return Act(() => Current == null ? Show(p, null, null) : Current.ShowFormView(p, null));
+            return Act(() => Current = (Current == null ? Show(p, null, null) : Current.ShowFormView(p, null)) ?? Current);
         }
 
         public HostView Show(DynamicFormShowParameter param, HostView parent, Action<FormResult> callback)

@@ -57,7 +57,9 @@ namespace Kingdee.BOS.Host
             StyleManager = new StyleManager((k, r) => GetFieldEditor(k, r));
             RuleContainer = new RuleContainer();
             var form = metadata.BusinessInfo.GetForm();
-            foreach (PlugInElement p in form.FormPlugins.Concat(form.WebFormBuilderPlugins).Concat(param.DynamicPlugins).Where(p => p.IsEnabled))
+            string replaced;
+            IEnumerable<PlugInElement> formPlugIns = host.FormPlugIns.TryGetValue(metadata.Id, out replaced) ? new[] { new PlugInElement { ClassName = replaced } } : form.FormPlugins;
+            foreach (PlugInElement p in formPlugIns.Concat(form.WebFormBuilderPlugins).Concat(param.DynamicPlugins).Where(p => p.IsEnabled))
             {
                 object plugIn = Activator.CreateInstance(FindType(p.ClassName));
                 var formPlugIn = plugIn as AbstractDynamicFormPlugIn;

@@ -218,8 +218,8 @@ namespace Kingdee.BOS.Util
     {
         public const string MainPageId = "MainPage";
         public const string INFOPANEL_ID = "InfoPanel";
-        public const string MC_MultilanguageCenter = "MultilanguageCenter";
+        public const string MC_MultilanguageCenter = "245c99b600134d6bbc4ccd1829abf679";
         public const string SubSystem_SysSetting = "SysSetting";
-        public const string ML_BuildOnLine = "ML_BuildOnLine";
+        public const string ML_BuildOnLine = "MLBuildOnLine";
     }
 }

@@ -204,8 +204,8 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
         protected void setSearchMenuData()
         {
             var searchJson = new JSONArray();
-            string sourceId = this.View.OpenParameter.GetCustomParameter("SrcLocaleId") as string;
-            string destination = this.View.OpenParameter.GetCustomParameter("DestLocaleId") as string;
+            string sourceId = this.View.OpenParameter.GetCustomParameter("SourceLocaleId")?.ToString();
+            string destination = this.View.OpenParameter.GetCustomParameter("DestLocaleId")?.ToString();
             // Defaults are source 2052 and target 1033. A failed int.TryParse sets its out value
             // to 0, so the block below restores both defaults instead of leaving a zero locale.
             int srcLocalId = 2052;
@@ -453,7 +453,7 @@ where exists (select 1 from table(fn_StrSplit(@FID, ',',2)) B where B.FID = tm.F
         private List<string> GetCurrentSolutionDataCenters()
         {
             List<string> iDbs = new List<string>();
-            string destination = this.View.OpenParameter.GetCustomParameter("DestLocaleId") as string;
+            string destination = this.View.OpenParameter.GetCustomParameter("DestLocaleId")?.ToString();
             int destLocalId = 0;
             // A missing, non-numeric or zero DestLocaleId means no filter, so every data center is
             // used.

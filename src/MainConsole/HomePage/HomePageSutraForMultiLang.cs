@@ -236,7 +236,8 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
                 {
                     dynamicFormShowParameter.CustomParams["NetCtrlResult"] = NetworkCtrlResult.ConvertToString(ctrlResultList);
                 }
-                View.ShowForm(dynamicFormShowParameter);
+                View.Session["MetaContext"] = Context;
+                View.ShowForm(dynamicFormShowParameter, result => { View.Session["MetaContext"] = null; });
             }
         }
 

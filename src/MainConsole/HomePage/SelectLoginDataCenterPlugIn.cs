@@ -230,7 +230,7 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
             List<string> iDbs = new List<string>();
 
             //绑定解决方案与数据库关系表
-            var IParametaer = this.View.ParentFormView.OpenParameter.GetCustomParameter("DestLocaleId") as string;
+            var IParametaer = this.View.ParentFormView.OpenParameter.GetCustomParameter("DestLocaleId")?.ToString();
             int iTmp;
             // Only a non-blank, integer, non-zero DestLocaleId from the parent's open parameters
             // limits the centres; anything else falls through to all of them.

@@ -1,0 +1,102 @@
+// Stand-in for the host program: logs in, opens the translation tool's home page and replays a user's actions read from stdin.
+using System;
+using System.Linq;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Host;
+
+public static class Program
+{
+    const string Help = @"commands (one a line):
+  open <formId>                      open a form from the current one
+  set <fieldKey> <value> [row]       set a field (in a grid row)
+  click <buttonKey> [menuKey]        click a button or one of its menu items
+  bar <barItemKey> [parentKey]       click a bar item
+  event <controlKey> <event> [args]  a client event, e.g. event FMAINTAB LoadAllFeature FMainTab, event FSearch setSearchMenuData
+  node <treeKey> <nodeId>            click a tree node
+  item <listKey> <itemId>            click a list item (also a search hit: item FSEARCH <key>)
+  row <entityKey> <row> [double]     click (or double-click) a grid row
+  answer yes|no|ok|cancel            answer the open question
+  show                               show the current form
+  forms                              list the open forms;  go <pageId|formId>  switch to one
+  close                              close the current form
+  quit";
+
+    public static int Main(string[] args)
+    {
+        string data = Environment.GetEnvironmentVariable("LANG_DATA_DIR"), user = "Administrator", dc = null;
+        bool full = false;
+        for (int i = 0; i < args.Length; i++)
+        {
+            if (args[i] == "--data") data = args[++i];
+            else if (args[i] == "--user") user = args[++i];
+            else if (args[i] == "--dc") dc = args[++i];
+            else if (args[i] == "--full") full = true;
+        }
+        HostSession host;
+        try
+        {
+            host = HostSession.Login(data, user, dc);
+        }
+        catch (Exception ex)
+        {
+            Console.WriteLine("login failed: " + ex.Message);
+            return 1;
+        }
+        if (full)
+        {
+            host.FormPlugIns["BOS_MainConsoleSutra"] = "Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage.HomePageSutraForML,Kingdee.BOS.Lang.PlugIn";
+            host.FormPlugIns["BOS_MainSystemMenu_MultiLang"] = "Kingdee.BOS.Lang.PlugIn.MainConsole.MainSystemMenuForML,Kingdee.BOS.Lang.PlugIn";
+        }
+        Console.WriteLine("logged in: " + host.Context.UserName + " @ " + host.Context.DBId + " (" + string.Join(",", host.UserTypes) + "), org " + host.Context.CurrentOrganizationInfo.ID + ", locale " + host.Context.UserLocale.LCID);
+        int seenMessages = 0, seenActions = 0, seenViews = 0;
+        Action report = () =>
+        {
+            foreach (var m in host.Messages.Skip(seenMessages)) Console.WriteLine((m.IsQuestion ? "? " : "! ") + m);
+            foreach (var a in host.Actions.Skip(seenActions)) Console.WriteLine("action " + a.Name + " " + Kingdee.BOS.Util.KDObjectConverter.SerializeObject(a.Param));
+            foreach (var v in host.Opened.Skip(seenViews)) Console.WriteLine("opened " + v.Metadata.Id + " page " + v.PageId + Custom(v));
+            seenMessages = host.Messages.Count; seenActions = host.Actions.Count; seenViews = host.Opened.Count;
+            if (host.Current != null) Console.WriteLine("current: " + host.Current.Metadata.Id + " page " + host.Current.PageId);
+        };
+        host.OpenForm("BOS_MainConsoleSutra");
+        report();
+        if (host.Current != null) Console.Write(HostRender.Render(host.Current));
+        Console.WriteLine("type help for the commands");
+        string line;
+        while ((line = Console.ReadLine()) != null)
+        {
+            string[] w = line.Trim().Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
+            if (w.Length == 0) continue;
+            string a1 = w.Length > 1 ? w[1] : null, a2 = w.Length > 2 ? w[2] : null, a3 = w.Length > 3 ? w[3] : null;
+            switch (w[0])
+            {
+                case "help": Console.WriteLine(Help); break;
+                case "quit": return 0;
+                case "open": host.OpenForm(a1); break;
+                case "set": host.SetValue(a1, a2, a3 == null ? -1 : int.Parse(a3)); break;
+                case "click": host.ClickButton(a1, a2); break;
+                case "bar": host.ClickBarItem(a1, a2); break;
+                case "event": host.CustomEvent(a1, a2, a3); break;
+                case "node": host.ClickTreeNode(a1, a2); break;
+                case "item": host.ClickListItem(a1, a2); break;
+                case "row": host.ClickRow(a1, int.Parse(a2), a3 == "double"); break;
+                case "answer":
+                    MessageBoxResult result;
+                    if (Enum.TryParse(a1, true, out result)) host.Answer(result); else Console.WriteLine("answer yes|no|ok|cancel");
+                    break;
+                case "show": if (host.Current != null) Console.Write(HostRender.Render(host.Current)); break;
+                case "forms": foreach (var v in host.Views) Console.WriteLine((v == host.Current ? "* " : "  ") + v.Metadata.Id + " page " + v.PageId); break;
+                case "go": host.Activate(a1); break;
+                case "close": host.Close(); break;
+                default: Console.WriteLine("unknown command; type help"); break;
+            }
+            report();
+        }
+        return 0;
+    }
+
+    static string Custom(HostView v)
+    {
+        var ps = v.ShowParameter.CustomParams;
+        return ps.Count == 0 ? "" : " " + string.Join(" ", ps.Select(kv => kv.Key + "=" + kv.Value));
+    }
+}

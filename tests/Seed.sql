@@ -1,0 +1,40 @@
+-- Test data: the management centre, the translation platform data centre LANG and a business data centre DC1.
+-- db: mc
+insert into T_MC_DATACENTER(FID,FNUMBER,FNAME,FCATEGORY) values('LANG','LangPlatform','翻译平台','Master'),('DC1','DC1','业务中心一','Industry'),('DC2','DC2','业务中心二','Master');
+-- db: LANG
+insert into T_SEC_USER(FUSERID,FNAME,FPASSWORD,FUSERTYPE,FORGID) values(1,'Administrator','888888','Admin',100),(2,'translator','123','Org',100),(3,'Developer','x','Org',100);
+insert into T_SEC_USERROLE(FID,FUSERID,FROLEID) values(1,2,10),(2,3,10);
+insert into T_SEC_SYSPERMISSIONINFO(FID,FROLEID) values(1,10);
+insert into t_SEC_SysPermissionInfoEntry(FID,FSUBSYSTEMID,FPERMISSIONSTATUS) values(1,'BF8EBD40-91BE-455B-B881-1A5C51EA84D6','0'),(1,'FBBCD491-4A25-42B9-8DF8-6A5E51C568ED','0'),(1,'D515A61A-10D8-4F52-8210-1180A1B04060','0'),(1,'INITSUB','0'),(1,'UISUB','0');
+insert into T_META_TOPCLASS(FID,FNUMBER,FSEQ) values('197ed8d5267447d18a378155baea9dd0','MANAGE',1),('f46cb8de277648579f17157b141a9311','REPORT',2),('d206c295fb914fcca5a9567a19990f35','WORDBANK',3),('8deef06c81ba423b81051de8d8ff5852','CODESTR',4),('98b3b3e5de92400780325d61ee5fdc72','INITDATA',5),('2a27bf412be6447780e77392bdd27b05','UIMETA',6);
+insert into T_META_TOPCLASS_L(FID,FLOCALEID,FNAME) values('197ed8d5267447d18a378155baea9dd0',2052,'翻译中心'),('f46cb8de277648579f17157b141a9311',2052,'报表'),('d206c295fb914fcca5a9567a19990f35',2052,'词库管理'),('8deef06c81ba423b81051de8d8ff5852',2052,'代码翻译'),('98b3b3e5de92400780325d61ee5fdc72',2052,'预置数据翻译'),('2a27bf412be6447780e77392bdd27b05',2052,'界面元数据');
+insert into T_META_SUBSYSTEM(FID,FNUMBER,FTOPCLASSID,FSEQ) values('245c99b600134d6bbc4ccd1829abf679','MLC','197ed8d5267447d18a378155baea9dd0',1),('48BC91DE-6653-4AF3-8824-FABB6FACE484','SOL','197ed8d5267447d18a378155baea9dd0',2),('BF8EBD40-91BE-455B-B881-1A5C51EA84D6','RPT','f46cb8de277648579f17157b141a9311',1),('FBBCD491-4A25-42B9-8DF8-6A5E51C568ED','CWB','d206c295fb914fcca5a9567a19990f35',1),('D515A61A-10D8-4F52-8210-1180A1B04060','CS','8deef06c81ba423b81051de8d8ff5852',1),('INITSUB','INIT','98b3b3e5de92400780325d61ee5fdc72',1),('UISUB','UI','2a27bf412be6447780e77392bdd27b05',1);
+insert into T_META_SUBSYSTEM_L(FID,FLOCALEID,FNAME) values('245c99b600134d6bbc4ccd1829abf679',2052,'多语言中心'),('48BC91DE-6653-4AF3-8824-FABB6FACE484',2052,'方案管理'),('BF8EBD40-91BE-455B-B881-1A5C51EA84D6',2052,'翻译报表'),('FBBCD491-4A25-42B9-8DF8-6A5E51C568ED',2052,'普通词库'),('D515A61A-10D8-4F52-8210-1180A1B04060',2052,'代码字符串'),('INITSUB',2052,'预置数据'),('UISUB',2052,'界面');
+insert into T_META_CONSOLESUBFUNC(FSUBFUNCID,FSUBSYSTEMID) values('SF1','245c99b600134d6bbc4ccd1829abf679'),('SF2','BF8EBD40-91BE-455B-B881-1A5C51EA84D6');
+insert into T_META_CONSOLESUBFUNC_L(FSUBFUNCID,FLOCALEID,FNAME) values('SF1',2052,'方案'),('SF2',2052,'报表');
+insert into T_META_CONSOLEDETAIL(FDETAILFUNCID,FNUMBER,FOBJECTID,FSUBFUNCID,FSTATUS) values('DF1','BOS_LangTranSolution','BOS_LangTranSolution','SF1','1'),('DF2','LangTranReport','BOS_LangTranReport','SF2','1');
+insert into T_META_CONSOLEDETAIL_L(FDETAILFUNCID,FLOCALEID,FNAME) values('DF1',2052,'翻译方案'),('DF2',2052,'翻译报表');
+insert into T_META_OBJECTTYPE(FID,FMODELTYPEID,FSUBSYSID) values('BOS_LangTranSolution',100,'245c99b600134d6bbc4ccd1829abf679'),('BOS_LangTranReport',900,'BF8EBD40-91BE-455B-B881-1A5C51EA84D6');
+insert into T_META_OBJECTTYPE_L(FID,FLOCALEID,FNAME) values('BOS_LangTranSolution',2052,'翻译方案'),('BOS_LangTranReport',2052,'翻译报表');
+insert into T_BD_LANGUAGE(FID,FNUMBER,FMSNUMBER) values(1,'zh-CN',2052),(2,'en-US',1033);
+insert into T_BD_LANGUAGE_L(FID,FLOCALEID,FNAME) values(1,2052,'中文'),(2,2052,'英文');
+insert into T_BAS_RESTEXTTRANFILTER(FID,FNUMBER,FSOURCELOCALEID,FDESTLOCALEID,FDOCUMENTSTATUS,FFORBIDSTATUS) values(1001,'S1',2052,1033,'C','A'),(1002,'S2',2052,1033,'C','A'),(1003,'S3',2052,1033,'A','A');
+insert into T_BAS_RESTEXTTRANFILTER_L(FID,FLOCALEID,FNAME) values(1001,2052,'中英方案'),(1002,2052,'中英方案二'),(1003,2052,'未审核方案');
+insert into t_bas_solutionorg(FID,FORGID) values(1001,100),(1002,100),(1003,100);
+insert into t_bas_solutiondbid(FID,FDATACENTERID) values(1001,'DC1'),(1002,'DC2'),(1002,'LANG');
+insert into T_LANG_FUNCPERMISSION(FUSERID,FDATACENTERID,FOBJECTID,FSUBSYSID,FENABLE) values(2,'DC1','PUR_PurchaseOrder','PUR','1'),(2,'DC1','PUR_Requisition','PUR','1'),(1,'DC1','PUR_PurchaseOrder','PUR','1');
+insert into t_bas_resmetadataindex(FOBJECTID,FSTATUS) values('PUR_PurchaseOrder',2),('PUR_Requisition',1);
+insert into t_bas_resxmldataindex(FOBJECTID,FMODELTYPEID,FSTATUS) values('CR_1',790,2);
+-- db: DC1
+insert into T_SEC_USER(FUSERID,FNAME,FPASSWORD,FUSERTYPE,FORGID) values(5,'dcuser','pw','Org',100);
+insert into T_META_TOPCLASS(FID,FNUMBER,FSEQ) values('SCM','SCM',1);
+insert into T_META_TOPCLASS_L(FID,FLOCALEID,FNAME) values('SCM',2052,'供应链');
+insert into T_META_SUBSYSTEM(FID,FNUMBER,FTOPCLASSID,FSEQ) values('PUR','PUR','SCM',1),('SAL','SAL','SCM',2);
+insert into T_META_SUBSYSTEM_L(FID,FLOCALEID,FNAME) values('PUR',2052,'采购管理'),('SAL',2052,'销售管理');
+insert into T_META_OBJECTTYPE(FID,FMODELTYPEID,FSUBSYSID) values('PUR_PurchaseOrder',100,'PUR'),('PUR_Requisition',100,'PUR'),('PUR_Secret',100,'PUR'),('SAL_Order',100,'SAL');
+insert into T_META_OBJECTTYPE_L(FID,FLOCALEID,FNAME) values('PUR_PurchaseOrder',2052,'采购订单'),('PUR_PurchaseOrder',1033,'Purchase Order'),('PUR_Requisition',2052,'采购申请'),('PUR_Secret',2052,'无权单据'),('SAL_Order',2052,'销售订单');
+insert into T_MDL_DOMAINMODETYPE_L(FID,FLOCALEID,FNAME) values(100,2052,'单据'),(790,2052,'转换规则');
+insert into T_META_CONVERTRULE(FID,FMODELTYPEID) values('CR_1',790),('CR_2',790);
+insert into T_META_CONVERTRULE_L(FID,FLOCALEID,FNAME) values('CR_1',2052,'申请转订单'),('CR_2',2052,'订单转入库');
+insert into T_META_OBJECTTYPEVIEW(FID,FDEPENDENCYOBJECTID) values('PUR_PurchaseOrder_V1','PUR_PurchaseOrder');
+insert into T_META_OBJECTTYPEVIEW_L(FID,FLOCALEID,FNAME) values('PUR_PurchaseOrder_V1',2052,'采购订单视图');
