@@ -57,6 +57,9 @@ public class MainConsoleTests : ConsoleTest
         List<string> ids = NodeIds(menu.GetControl<TreeView>(Tree).RootNode);
         Assert.Contains("DC2_790", ids);
         Assert.DoesNotContain("DC1", ids);
+        HostView panelMenu = host.GetView("InfoPanel_INFOITEM1");
+        Assert.Equal("InfoPanel", panelMenu.Parent.PageId);
+        Assert.Contains("DC2_790", NodeIds(panelMenu.GetControl<TreeView>(Tree).RootNode));
         host.Activate(menu.PageId);
         host.ClickTreeNode(Tree, "DC2_790");
         Assert.Contains("CR_9", List(menu));

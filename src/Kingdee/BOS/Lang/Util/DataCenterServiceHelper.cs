@@ -1,7 +1,6 @@
 using Kingdee.BOS.DataCenterInfo;
-using Kingdee.BOS.ServiceHelper;
+using Kingdee.BOS.Lang.PlugIn.MainConsole;
 using System.Collections.Generic;
-using System.Linq;
 
 namespace Kingdee.BOS.Lang.Util
 {
@@ -11,27 +10,11 @@ namespace Kingdee.BOS.Lang.Util
     public static class DataCenterServiceHelper
     {
         /// <summary>
-        /// All accessible data centres of the partner, industry and master categories, one per id.
+        /// All accessible data centres, one per id; the menu page holds the lookup.
         /// </summary>
         public static List<DataCenter> GetAllDataCenterList(string serverUrl = "")
         {
-            Dictionary<string, DataCenter> dataCenters = new Dictionary<string, DataCenter>();
-            Context.DataBaseCategory[] categories = new Context.DataBaseCategory[]
-            {
-                Context.DataBaseCategory.PartnerFramework, Context.DataBaseCategory.Industry, Context.DataBaseCategory.Master
-            };
-            foreach (Context.DataBaseCategory category in categories)
-            {
-                var list = DataCenterService.GetDataCentersFromMC(serverUrl, category, null);
-                if (list != null)
-                {
-                    foreach (DataCenter dataCenter in list)
-                    {
-                        dataCenters[dataCenter.Id] = dataCenter;
-                    }
-                }
-            }
-            return dataCenters.Values.ToList();
+            return MainSystemMenuForMultiLang.GetAllDataCenterList(serverUrl);
         }
     }
 }
