@@ -139,7 +139,6 @@ namespace Kingdee.BOS.Business.PlugIn.MainConsole
     public class HomePageSutra : AbstractDynamicFormPlugIn
     {
         protected bool SearchMenuDataLoaded { get; set; }
-        public string InfoPanelLayout { get; private set; }
 
         public override void AfterBindData(EventArgs e) { BuildInfoPanel((JSONObject)null); }
 
@@ -147,11 +146,10 @@ namespace Kingdee.BOS.Business.PlugIn.MainConsole
 
         protected void BuildInfoPanel(string layout, string key)
         {
-            InfoPanelLayout = layout + "." + key;
             var param = new DynamicFormShowParameter { FormId = FormConst.INFOPANEL_ID, PageId = FormConst.INFOPANEL_ID, ParentPageId = View.PageId };
             param.OpenStyle.ShowType = ShowType.InContainer;
             param.OpenStyle.TagetKey = "FInfoPanelContainer";
-            param.CustomParams["Layout"] = InfoPanelLayout;
+            param.CustomParams["Layout"] = layout + "." + key;
             View.ShowForm(param);
         }
 
