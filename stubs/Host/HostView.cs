@@ -212,7 +212,14 @@ namespace Kingdee.BOS.Host
                 else p.BarItemClick(e);
             });
             if (e.Cancel) return this;
-            string op = key.ToUpperInvariant() == "TBSAVE" ? FormOperation.Operation_Save : key.ToUpperInvariant() == "TBREFRESH" ? FormOperation.Operation_Refresh
+            Dictionary<string, object> status;
+            if (IsBill && BusinessInfo.GetForm().BarOperations.TryGetValue(key, out status))
+            {
+                foreach (var kv in status) Model.DataObject[BusinessInfo.GetField(kv.Key).PropertyName + (BusinessInfo.GetField(kv.Key) is BaseDataField ? "_Id" : "")]
+                    = "@User".Equals(kv.Value) ? Context.UserId : "@Now".Equals(kv.Value) ? (object)DateTime.Now : kv.Value;
+                DoOperation(FormOperation.Operation_Save);
+            }
+            string op = key.ToUpperInvariant() == "TBSAVE" && IsBill ? FormOperation.Operation_Save : key.ToUpperInvariant() == "TBREFRESH" ? FormOperation.Operation_Refresh
                 : key.ToUpperInvariant() == "TBCLOSE" ? FormOperation.Operation_Close : null;
             if (op != null) DoOperation(op);
             if (!IsClosed) Fire(p => p.AfterBarItemClick(new AfterBarItemClickEventArgs { BarItemKey = key, ParentKey = parentKey }));
@@ -399,6 +406,12 @@ namespace Kingdee.BOS.Host
         public void AddAction(string action, object param) { Host.Actions.Add(new HostAction { PageId = PageId, Name = action, Param = param }); }
 
         public void DownloadDotNet4(string title, string urlTitle) { AddAction("DownloadDotNet4", title); }
+
+        public void EntityRowClick(EntityRowClickEventArgs e)
+        {
+            SetEntityFocusRow(e.Key, e.Row);
+            Fire(p => p.EntityRowClick(e));
+        }
 
         public void CustomEvents(string key, string eventName, string eventArgs)
         {

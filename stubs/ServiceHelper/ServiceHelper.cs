@@ -87,6 +87,16 @@ namespace Kingdee.BOS.ServiceHelper
         }
     }
 
+    public class BusinessObject
+    {
+        public string Id { get; set; }
+    }
+
+    public class PermissionAuthResult
+    {
+        public bool Passed { get; set; }
+    }
+
     public class UserRole
     {
         public long Id { get; set; }
@@ -98,6 +108,16 @@ namespace Kingdee.BOS.ServiceHelper
         {
             return DBUtils.ExecuteDynamicObject(ctx, "select distinct FROLEID from T_SEC_USERROLE where FUSERID = @U", null,
                 new[] { new SqlParam("@U", KDDbType.Int64, ctx.UserId) }).Select(r => new UserRole { Id = Convert.ToInt64(r["FROLEID"]) }).ToList();
+        }
+
+        /// <summary>Whether the user's roles hold the permission item on the form (T_SEC_FUNCPERMISSION); an administrator holds all.</summary>
+        public static PermissionAuthResult FuncPermissionAuth(Context ctx, BusinessObject businessObject, string permissionItemId)
+        {
+            var ps = new[] { new SqlParam("@U", KDDbType.Int64, ctx.UserId), new SqlParam("@O", KDDbType.String, businessObject.Id), new SqlParam("@P", KDDbType.String, permissionItemId) };
+            bool passed = Convert.ToString(DBUtils.ExecuteScalar(ctx, "select FUSERTYPE from T_SEC_USER where FUSERID = @U", ps)) == "Admin"
+                || Convert.ToInt64(DBUtils.ExecuteScalar(ctx, @"select count(*) from T_SEC_FUNCPERMISSION f inner join T_SEC_USERROLE r on r.FROLEID = f.FROLEID
+where r.FUSERID = @U and f.FOBJECTTYPEID = @O and f.FPERMISSIONITEMID = @P", ps)) > 0;
+            return new PermissionAuthResult { Passed = passed };
         }
 
         public static List<ObjectPermissionAction> GetAllowFuncList(Context ctx, List<ObjectPermissionAction> actions, int option)

@@ -187,7 +187,7 @@ namespace Kingdee.BOS.Util
     {
         public static string GetPhysicalPath(string folder)
         {
-            return Path.Combine(AppDomain.CurrentDomain.BaseDirectory, folder);
+            return Path.Combine(Kingdee.BOS.App.Data.DBUtils.DataFolder, folder);
         }
 
         public static string GetPhysicalPath(string folder, string file)

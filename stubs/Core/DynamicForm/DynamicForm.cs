@@ -74,6 +74,7 @@ namespace Kingdee.BOS.Core.DynamicForm
             return key != null && custom.TryGetValue(key, out v) ? v : null;
         }
         public void SetCustomParameter(string key, object value) { custom[key] = value; }
+        public Dictionary<string, object> GetCustomParameters() { return custom; }
     }
 
     public interface IDynamicFormState
@@ -86,6 +87,7 @@ namespace Kingdee.BOS.Core.DynamicForm
     public interface IDynamicFormViewService
     {
         void CustomEvents(string key, string eventName, string eventArgs);
+        void EntityRowClick(Kingdee.BOS.Core.DynamicForm.PlugIn.Args.EntityRowClickEventArgs e);
     }
 
     public interface IDynamicFormModel
@@ -185,11 +187,13 @@ namespace Kingdee.BOS.Core.DynamicForm
     public interface IOperationResult
     {
         bool IsSuccess { get; set; }
+        OperateResultCollection OperateResult { get; }
     }
 
     public class OperationResult : IOperationResult
     {
         public bool IsSuccess { get; set; }
+        public OperateResultCollection OperateResult { get; } = new OperateResultCollection();
     }
 
     public enum MessageType { Normal, Warning, Fail, FatalError }

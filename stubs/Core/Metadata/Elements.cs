@@ -17,6 +17,8 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
         public List<PlugIn> FormPlugins { get; } = new List<PlugIn>();
         public List<PlugIn> WebFormBuilderPlugins { get; } = new List<PlugIn>();
         public List<FormatCondition> ListFormatConditions { get; } = new List<FormatCondition>();
+        /// <summary>Stand-in: bar item key to the field values its bound status operation sets before the save ("@User", "@Now").</summary>
+        public Dictionary<string, Dictionary<string, object>> BarOperations { get; } = new Dictionary<string, Dictionary<string, object>>(StringComparer.OrdinalIgnoreCase);
     }
 
     public class PlugIn

@@ -44,6 +44,11 @@ namespace Kingdee.BOS.Core.Metadata
             string id = S(d, "Id");
             var form = new Form { Id = id, Key = id, Name = new LocaleValue(S(d, "Name") ?? id), SubsysId = S(d, "SubSystemId") };
             form.FormPlugins.AddRange(L(d, "PlugIns").Select(p => new FormElement.PlugIn { ClassName = (string)p }));
+            object ops;
+            if (d.TryGetValue("Operations", out ops) && ops is Dictionary<string, object>)
+            {
+                foreach (var op in (Dictionary<string, object>)ops) form.BarOperations[op.Key] = (Dictionary<string, object>)op.Value;
+            }
             var info = new BusinessInfo { Form = form };
             var layout = new LayoutInfo();
             var formAppearance = new FormAppearance { Key = id, Kind = "Form" };

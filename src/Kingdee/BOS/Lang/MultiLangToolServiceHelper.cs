@@ -1,4 +1,6 @@
+using Kingdee.BOS.Lang.Const;
 using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.ServiceHelper;
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -10,14 +12,29 @@ namespace Kingdee.BOS.Lang
     /// </summary>
     public static class MultiLangToolServiceHelper
     {
+        /// <summary>
+        /// Deletes the stored entries and their history; false when none of them was stored.
+        /// </summary>
         public static bool DeleteCommonWords(Context ctx, List<DynamicObject> words)
         {
-            throw new NotImplementedException();
+            return DeleteWords(ctx, DbConst.ResCommonWordsTable, words);
         }
 
         public static bool DeleteDomainWords(Context ctx, List<DynamicObject> words)
         {
-            throw new NotImplementedException();
+            return DeleteWords(ctx, DbConst.ResDomainWordsTable, words);
+        }
+
+        private static bool DeleteWords(Context ctx, string table, List<DynamicObject> words)
+        {
+            int count = 0;
+            foreach (DynamicObject word in words)
+            {
+                List<SqlParam> ps = new List<SqlParam> { new SqlParam("@ID", KDDbType.Int64, Convert.ToInt64(word["Id"] ?? 0)) };
+                DBServiceHelper.Execute(ctx, "delete from " + table + "_his where FID = @ID", ps);
+                count += DBServiceHelper.Execute(ctx, "delete from " + table + " where FID = @ID", ps);
+            }
+            return count > 0;
         }
 
         public static int TranCodeStringFromCommonWordBank(Context ctx, string sourceLocaleId, string destLocaleId, string subSystemId)
@@ -50,14 +67,28 @@ namespace Kingdee.BOS.Lang
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Approved, valid words of the common bank for the locale pair (FSOURCEVALUE, FDESTVALUE).
+        /// </summary>
         public static DataTable GetCommonBankWord(Context ctx, string sourceLocaleId, string destLocaleId)
         {
-            throw new NotImplementedException();
+            return GetBankWords(ctx, DbConst.ResCommonWordsTable, sourceLocaleId, destLocaleId, "", null);
         }
 
+        /// <summary>
+        /// The same from the domain bank, for one top class.
+        /// </summary>
         public static DataTable GetDomainBankWord(Context ctx, string sourceLocaleId, string destLocaleId, string topClassId)
         {
-            throw new NotImplementedException();
+            return GetBankWords(ctx, DbConst.ResDomainWordsTable, sourceLocaleId, destLocaleId, " and FTOPCLASSID = @T", topClassId);
+        }
+
+        private static DataTable GetBankWords(Context ctx, string table, string sourceLocaleId, string destLocaleId, string condition, string topClassId)
+        {
+            string sql = string.Format(@"select FSOURCEVALUE, FDESTVALUE from {0} where FSOURCELOCALEID = @SRC and FDESTLOCALEID = @DEST
+and FDOCUMENTSTATUS = 'C' and FINVALIDESTATUS = 'A'{1} order by FID", table, condition);
+            return DBServiceHelper.ExecuteDataSet(ctx, sql, new SqlParam("@SRC", KDDbType.Int32, int.Parse(sourceLocaleId)),
+                new SqlParam("@DEST", KDDbType.Int32, int.Parse(destLocaleId)), new SqlParam("@T", KDDbType.String, topClassId ?? "")).Tables[0];
         }
 
         public static DataTable GetObject(Context metaCtx, string objectId)

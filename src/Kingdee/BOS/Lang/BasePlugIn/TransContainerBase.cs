@@ -108,6 +108,7 @@ namespace Kingdee.BOS.Lang.BasePlugIn
 
             // The hook for derived classes runs even when no plan was found, so an override must
             // not assume the locale ids are set.
+            CustomParameters = View.OpenParameter.GetCustomParameters();
             OnInitialize();
         }
 
@@ -241,6 +242,8 @@ namespace Kingdee.BOS.Lang.BasePlugIn
             // Permission items are loaded once here. They are later looked up by id to get the
             // name shown in the missing-save-permission warning.
             perItems = BusinessDataServiceHelper.Load(Context, FormIdConst.SEC_PermissionItem, null);
+            // Without a plan there is no locale pair to load; the warning closes the form.
+            if (LangContext.DestLocaleID == null) return;
             OnPrepareData();
             OnBindDataToGrid();
         }
@@ -1103,8 +1106,8 @@ namespace Kingdee.BOS.Lang.BasePlugIn
             form.FormId = LangContext.FormID;
             form.OpenStyle.TagetKey = "FPanelTranForm";
             form.OpenStyle.ShowType = showType;
-            // A page id is created only on first open, so later row clicks go to the same embedded
-            // form.
+            // A page id is created when the form opens, so later row clicks go to the same embedded
+            // form until it closes.
             if (string.IsNullOrEmpty(TranFormPageId))
             {
                 TranFormPageId = Guid.NewGuid().ToString();
@@ -1133,6 +1136,7 @@ namespace Kingdee.BOS.Lang.BasePlugIn
 
             View.ShowForm(form, w =>
             {
+                TranFormPageId = null;
                 if (!ListUtils.IsEmpty(formParam))
                 {
                     foreach (var para in formParam)

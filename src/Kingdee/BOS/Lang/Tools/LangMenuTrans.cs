@@ -70,7 +70,7 @@ namespace Kingdee.BOS.Lang.Tools
                     // Focus moves to the last matching row, and the action is pushed to the parent
                     // so that client shows the changes.
                     int lastRow = entryObjs.IndexOf(entryObj[entryObj.Count - 1]);
-                    GridHelper.GotoRow(grid, lastRow, View.ParentFormView, entryKey);
+                    GridHelper.GotoRow(grid, lastRow, parentView, entryKey);
                     View.SendDynamicFormAction(parentView);
                 }
             }

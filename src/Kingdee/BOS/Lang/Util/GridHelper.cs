@@ -1,4 +1,5 @@
 using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
 
 namespace Kingdee.BOS.Lang.Util
@@ -9,8 +10,9 @@ namespace Kingdee.BOS.Lang.Util
     public static class GridHelper
     {
         /// <summary>
-        /// Focuses and selects the row and makes it the entity's current row. A row outside the
-        /// grid (an empty grid, or a step past either end) leaves everything as it is.
+        /// Focuses and selects the row, as a user's click on it does, so the owning view's plug-ins
+        /// see the row click. A row outside the grid (an empty grid, or a step past either end)
+        /// leaves everything as it is.
         /// </summary>
         public static void GotoRow(EntryGrid grid, int row, IDynamicFormView view, string entityKey)
         {
@@ -21,6 +23,7 @@ namespace Kingdee.BOS.Lang.Util
             grid.FocusRow = row;
             grid.SelectedRows = new int[] { row };
             view.Model.SetEntryCurrentRowIndex(entityKey, row);
+            ((IDynamicFormViewService)view).EntityRowClick(new EntityRowClickEventArgs { Key = entityKey, Row = row });
         }
     }
 }

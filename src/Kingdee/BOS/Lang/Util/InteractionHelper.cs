@@ -1,5 +1,4 @@
 using Kingdee.BOS.Core.DynamicForm;
-using System;
 
 namespace Kingdee.BOS.Lang.Util
 {
@@ -10,17 +9,20 @@ namespace Kingdee.BOS.Lang.Util
     {
         public static OperateResult GetNormalResult(string pkValue, string name, string message)
         {
-            throw new NotImplementedException();
+            return new OperateResult { PKValue = pkValue, Name = name, Message = message, SuccessStatus = true, MessageType = MessageType.Normal };
         }
 
         public static OperateResult GetFatalErrorResult(string pkValue, string name, string message)
         {
-            throw new NotImplementedException();
+            return new OperateResult { PKValue = pkValue, Name = name, Message = message, SuccessStatus = false, MessageType = MessageType.FatalError };
         }
 
+        /// <summary>
+        /// Lists the result of each entry.
+        /// </summary>
         public static void ShowOperationResult(IDynamicFormView view, IOperationResult result)
         {
-            throw new NotImplementedException();
+            view.ShowOperateResult(result.OperateResult, "BOS_ListBatchTips");
         }
     }
 }

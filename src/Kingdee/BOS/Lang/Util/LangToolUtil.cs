@@ -1,14 +1,20 @@
+using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.Enums;
 using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.ControlElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Lang.Command.StateConvertCommand;
+using Kingdee.BOS.Lang.Const;
 using Kingdee.BOS.Lang.Core;
 using Kingdee.BOS.Lang.Enum;
 using Kingdee.BOS.Lang.LangEntity;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.ServiceHelper;
+using Kingdee.BOS.Util;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Kingdee.BOS.Lang.Util
 {
@@ -39,19 +45,48 @@ namespace Kingdee.BOS.Lang.Util
             action();
         }
 
+        /// <summary>
+        /// Whether the user holds the permission item that the bar item needs on the form; a bar
+        /// item without one is always allowed.
+        /// </summary>
         public static bool IsAuthorizePermission(Context ctx, string formId, string barItemKey)
         {
-            throw new NotImplementedException();
+            string itemId;
+            return !DbConst.BarItemKeyPerItemMap.TryGetValue(barItemKey.ToUpperInvariant(), out itemId)
+                || PermissionServiceHelper.FuncPermissionAuth(ctx, new BusinessObject { Id = formId }, itemId).Passed;
         }
 
+        /// <summary>
+        /// Gives each saved translation to the grid's other rows with the same source text that are
+        /// neither approved nor forbidden, saves them as translated and returns their grid indexes.
+        /// </summary>
         public static List<int> BatchTran(Context ctx, BusinessInfo businessInfo, List<DynamicObject> savedRows, DynamicObjectCollection gridRows, string historyEntityKey)
         {
-            throw new NotImplementedException();
+            List<int> indexes = new List<int>();
+            foreach (DynamicObject saved in savedRows.Where(s => !ObjectUtils.IsNullOrEmptyOrWhiteSpace(s["DestValue"])))
+            {
+                string dest = saved["DestValue"].ToString();
+                List<DynamicObject> same = SameSourceRows(saved, gridRows, "A", "B").Where(r => Convert.ToString(r["DestValue"]) != dest).ToList();
+                same.ForEach(r => r["DestValue"] = dest);
+                new TranslateCommand(true, historyEntityKey).Execute(ctx, same, null);
+                indexes.AddRange(same.Select(r => gridRows.IndexOf(r)));
+            }
+            return indexes;
         }
 
+        /// <summary>
+        /// Cancels the translation of the grid's other translated rows with the current row's
+        /// source text.
+        /// </summary>
         public static void BatchCancelTran(Context ctx, BusinessInfo businessInfo, DynamicObject current, DynamicObjectCollection gridRows, string historyEntityKey)
         {
-            throw new NotImplementedException();
+            new CancelTranslateCommand(true, historyEntityKey).Execute(ctx, SameSourceRows(current, gridRows, "B").ToList(), null);
+        }
+
+        private static IEnumerable<DynamicObject> SameSourceRows(DynamicObject row, DynamicObjectCollection gridRows, params string[] documentStatus)
+        {
+            return gridRows.Where(r => r != row && Convert.ToString(r["SourceValue"]) == Convert.ToString(row["SourceValue"])
+                && documentStatus.Contains(Convert.ToString(r["DocumentStatus"])) && Convert.ToString(r["InvalideStatus"]) != BillStatus.Forbid);
         }
 
         /// <summary>
@@ -83,9 +118,19 @@ namespace Kingdee.BOS.Lang.Util
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Offers the filter dialog the parent's stored fields that its layout shows.
+        /// </summary>
         public static void InitFilterFieldList(IDynamicFormView filterView, LayoutInfo parentLayout, IEnumerable<Field> parentFields)
         {
-            throw new NotImplementedException();
+            List<FilterField> fields = ((ICommonFilterModelService)filterView.Model).FilterObject.AllFilterFieldList;
+            fields.Clear();
+            foreach (Field field in parentFields.Where(f => !string.IsNullOrEmpty(f.FieldName)))
+            {
+                ControlAppearance appearance = parentLayout.GetAppearance(field.Key);
+                if (appearance != null && appearance.Visible != 0)
+                    fields.Add(new FilterField { Key = field.Key, Caption = field.Name, FieldName = field.FieldName });
+            }
         }
 
         public static Dictionary<LangEnums.ResSourceType, string> GetResSourceTypeFormIdDictionary()
