@@ -15,6 +15,7 @@ public static class Program
   node <treeKey> <nodeId>            click a tree node
   item <listKey> <itemId>            click a list item (also a search hit: item FSEARCH <key>)
   row <entityKey> <row> [double]     click (or double-click) a grid row
+  select <entityKey> <row,row,...>   tick grid rows
   answer yes|no|ok|cancel            answer the open question
   show                               show the current form
   forms                              list the open forms;  go <pageId|formId>  switch to one
@@ -78,6 +79,7 @@ public static class Program
                 case "event": host.CustomEvent(a1, a2, a3); break;
                 case "node": host.ClickTreeNode(a1, a2); break;
                 case "item": host.ClickListItem(a1, a2); break;
+                case "select": host.SelectRows(a1, a2.Split(',').Select(int.Parse).ToArray()); break;
                 case "row": host.ClickRow(a1, int.Parse(a2), a3 == "double"); break;
                 case "answer":
                     MessageBoxResult result;

@@ -27,6 +27,9 @@ namespace Kingdee.BOS.Host
                     foreach (Field f in fields) sb.AppendLine("  " + f.Key + " = " + Text(view.Model.GetValue(f.Key)));
                     continue;
                 }
+                // A grid built from a layout shows the columns whose visibility flags hold the list bit (1).
+                var grid = view.Controls.OfType<EntryGrid>().FirstOrDefault(g => g.Key == entity.Key && g.DynamicList != null);
+                if (grid != null) fields = fields.Where(f => ((grid.DynamicList.Layoutinfo.GetControlAppearance(f.Key)?.Visible ?? -1) & 1) != 0).ToList();
                 var rows = view.Model.GetEntityDataObject(entity);
                 sb.AppendLine("  [" + entity.Key + "] " + (rows == null ? 0 : rows.Count) + " rows");
                 for (int i = 0; rows != null && i < rows.Count; i++)
@@ -36,7 +39,7 @@ namespace Kingdee.BOS.Host
             }
             foreach (Control c in view.Controls.Where(c => !(c is EntryGrid) || c.CustomProperties.Count > 0))
             {
-                string state = (c.Enabled ? "" : " disabled") + (c.Visible ? "" : " hidden") + (c.Text == null || c.Text == c.Key ? "" : " text=" + c.Text)
+                string state = (c.Enabled ? "" : " disabled") + (c.Visible ? "" : " hidden") + (c.Text == null || c.Text == c.Key || c.ControlAppearance != null && Convert.ToString(c.ControlAppearance.Caption) == c.Text ? "" : " text=" + c.Text)
                     + (c.Value == null ? "" : " value=" + Text(c.Value)) + string.Concat(c.CustomProperties.Select(kv => " " + kv.Key + "=" + Text(kv.Value)));
                 if (c is ComboFieldEditor) state += " items=" + string.Join(",", ((ComboFieldEditor)c).ComboItems.Select(i => i.Value + ":" + i.Caption));
                 var tree = c as TreeView;

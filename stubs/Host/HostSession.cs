@@ -197,6 +197,11 @@ namespace Kingdee.BOS.Host
             });
         }
 
+        public HostView SelectRows(string entityKey, params int[] rows)
+        {
+            return Act(() => { Current.GetControl<EntryGrid>(entityKey).SelectedRows = rows; return Current; });
+        }
+
         public HostView CustomEvent(string key, string eventName, string args = null)
         {
             return Act(() => { HostView v = Current; v.CustomEvents(key, eventName, args); return v; });

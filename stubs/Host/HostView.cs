@@ -195,6 +195,11 @@ namespace Kingdee.BOS.Host
 
         internal HostView UserSetValue(string key, object value, int row)
         {
+            if (BusinessInfo.GetField(key) != null && !GetFieldEditor(key, row).Enabled)
+            {
+                Host.Add(new HostMessage { PageId = PageId, Kind = "Locked", Text = key + " can't be edited" });
+                return this;
+            }
             var e = new BeforeUpdateValueEventArgs { Key = key, Row = row, Value = value };
             Fire(p => p.BeforeUpdateValue(e));
             if (!e.Cancel) Model.SetValue(key, ((HostModel)Model).Convert(key, e.Value), row);
@@ -212,14 +217,8 @@ namespace Kingdee.BOS.Host
                 else p.BarItemClick(e);
             });
             if (e.Cancel) return this;
-            Dictionary<string, object> status;
-            if (IsBill && BusinessInfo.GetForm().BarOperations.TryGetValue(key, out status))
-            {
-                foreach (var kv in status) Model.DataObject[BusinessInfo.GetField(kv.Key).PropertyName + (BusinessInfo.GetField(kv.Key) is BaseDataField ? "_Id" : "")]
-                    = "@User".Equals(kv.Value) ? Context.UserId : "@Now".Equals(kv.Value) ? (object)DateTime.Now : kv.Value;
-                DoOperation(FormOperation.Operation_Save);
-            }
-            string op = key.ToUpperInvariant() == "TBSAVE" && IsBill ? FormOperation.Operation_Save : key.ToUpperInvariant() == "TBREFRESH" ? FormOperation.Operation_Refresh
+            string op = key.ToUpperInvariant() == "TBSAVE" && IsBill ? FormOperation.Operation_Save
+                : IsBill && BusinessInfo.GetForm().BarOperations.ContainsKey(key) ? key.ToUpperInvariant() : key.ToUpperInvariant() == "TBREFRESH" ? FormOperation.Operation_Refresh
                 : key.ToUpperInvariant() == "TBCLOSE" ? FormOperation.Operation_Close : null;
             if (op != null) DoOperation(op);
             if (!IsClosed) Fire(p => p.AfterBarItemClick(new AfterBarItemClickEventArgs { BarItemKey = key, ParentKey = parentKey }));
@@ -238,6 +237,13 @@ namespace Kingdee.BOS.Host
                 return true;
             }
             if (operation == FormOperation.Operation_Refresh) Refresh();
+            Dictionary<string, object> status;
+            if (BusinessInfo.GetForm().BarOperations.TryGetValue(operation, out status))
+            {
+                foreach (var kv in status) Model.DataObject[BusinessInfo.GetField(kv.Key).PropertyName + (BusinessInfo.GetField(kv.Key) is BaseDataField ? "_Id" : "")]
+                    = "@User".Equals(kv.Value) ? Context.UserId : "@Now".Equals(kv.Value) ? (object)DateTime.Now : kv.Value;
+                r = BusinessDataServiceHelper.Save(Context, BusinessInfo, Model.DataObject);
+            }
             if (operation == FormOperation.Operation_Save)
             {
                 var save = new BeforeSaveEventArgs { DynamicObjects = new[] { Model.DataObject } };

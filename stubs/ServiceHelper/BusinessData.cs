@@ -168,7 +168,7 @@ namespace Kingdee.BOS.ServiceHelper
                 }
                 else
                 {
-                    object v = f is BaseDataField ? obj[f.PropertyName + "_Id"] : obj[f.PropertyName];
+                    object v = f is BaseDataField ? obj[f.PropertyName + "_Id"] ?? 0 : obj[f.PropertyName];
                     columns[f.FieldName] = v is DynamicObject ? ((DynamicObject)v)["Id"] : v is bool ? ((bool)v ? "1" : "0") : v;
                 }
             }

@@ -180,9 +180,10 @@ inner join T_SEC_USERROLE r on r.FROLEID = t1.FROLEID where r.FUSERID = @U", nul
 
     public static class CommonFilterServiceHelper
     {
+        /// <summary>The filter scheme metadata of a form; the common filter's own (an empty id) has no definition of its own here.</summary>
         public static object GetFilterMetaData(Context ctx, string id)
         {
-            throw new NotImplementedException();
+            return string.IsNullOrEmpty(id) ? null : FormMetaDataCache.GetCachedFormMetaData(ctx, id);
         }
     }
 

@@ -65,12 +65,15 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
         internal LayoutInfo Owner { get; set; }
         public Entity Entity { get; set; }
 
+        LayoutInfo layoutinfo;
+
+        /// <summary>The entity's own appearances, taken once from its form's layout (they stay its own when code moves them elsewhere).</summary>
         public LayoutInfo Layoutinfo
         {
             get
             {
-                return new LayoutInfo(Owner == null ? Enumerable.Empty<Appearance>() : Owner.Appearances.OfType<ControlAppearance>()
-                    .Where(a => a != this && BusinessInfo.Same(a.EntityKey, Key)));
+                return layoutinfo ?? (layoutinfo = new LayoutInfo(Owner == null ? Enumerable.Empty<Appearance>() : Owner.Appearances.OfType<ControlAppearance>()
+                    .Where(a => a != this && BusinessInfo.Same(a.EntityKey, Key)).ToList()));
             }
         }
     }
