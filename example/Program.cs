@@ -17,6 +17,7 @@ public static class Program
   row <entityKey> <row> [double]     click (or double-click) a grid row
   select <entityKey> <row,row,...>   tick grid rows
   answer yes|no|ok|cancel            answer the open question
+  progress <barKey>                  poll a progress bar;  wait  wait for the background work to end
   show                               show the current form
   forms                              list the open forms;  go <pageId|formId>  switch to one
   close                              close the current form
@@ -52,10 +53,11 @@ public static class Program
         int seenMessages = 0, seenActions = 0, seenViews = 0;
         Action report = () =>
         {
-            foreach (var m in host.Messages.Skip(seenMessages)) Console.WriteLine((m.IsQuestion ? "? " : "! ") + m);
+            var ms = host.Messages.ToList();
+            foreach (var m in ms.Skip(seenMessages)) Console.WriteLine((m.IsQuestion ? "? " : "! ") + m);
             foreach (var a in host.Actions.Skip(seenActions)) Console.WriteLine("action " + a.Name + " " + Kingdee.BOS.Util.KDObjectConverter.SerializeObject(a.Param));
             foreach (var v in host.Opened.Skip(seenViews)) Console.WriteLine("opened " + v.Metadata.Id + " page " + v.PageId + Custom(v));
-            seenMessages = host.Messages.Count; seenActions = host.Actions.Count; seenViews = host.Opened.Count;
+            seenMessages = ms.Count; seenActions = host.Actions.Count; seenViews = host.Opened.Count;
             if (host.Current != null) Console.WriteLine("current: " + host.Current.Metadata.Id + " page " + host.Current.PageId);
         };
         host.OpenForm("BOS_MainConsoleSutra");
@@ -85,6 +87,8 @@ public static class Program
                     MessageBoxResult result;
                     if (Enum.TryParse(a1, true, out result)) host.Answer(result); else Console.WriteLine("answer yes|no|ok|cancel");
                     break;
+                case "progress": var e = host.QueryProgress(a1); Console.WriteLine("progress " + a1 + " " + e.Value + "% " + e.Caption); break;
+                case "wait": host.Wait(); break;
                 case "show": if (host.Current != null) Console.Write(HostRender.Render(host.Current)); break;
                 case "forms": foreach (var v in host.Views) Console.WriteLine((v == host.Current ? "* " : "  ") + v.Metadata.Id + " page " + v.PageId); break;
                 case "go": host.Activate(a1); break;

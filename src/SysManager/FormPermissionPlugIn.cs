@@ -324,7 +324,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                 case "FBTNUPDATETRANVIEW":
                     this.ShowBatchProcessingForm("更新翻译方案目标View", "ProgressBarHandlerForUpdateView");
                     break;
-                case "FBTNUPDATEVIEWINDEXSTATUS":
+                case "FBTNCREATELANGPKG":
                     //语言包处理
                     this.ShowBatchProcessingForm("构建语言包", "ProgressBarHandlerForCreateLangPkg");
                     break;
@@ -431,6 +431,8 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
 
             //选中的权限对象树型列表
             List<DynamicObject> targetTree = new List<DynamicObject>();
+            // Rows of the chosen data centres share ids, so parent and child are joined within one data centre.
+            Func<DynamicObject, string, string> k = (row, prop) => row["fdatacenterid"] + "/" + row[prop];
             //根据选择授权的类型来处理已经选中的权限对象列表
             switch ((LangEnums.ResExpandToType)curtype)
             {
@@ -438,21 +440,21 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                     // The joins walk up the parent chain: item to data entity, to subsystem
                     // domain, to selected top class. Only leaf item rows under a selected top
                     // class remain. A row whose parent is missing at any level is dropped.
-                    targetTree = items.Join(dataEntites, meta => meta["fparentid"], mdl => mdl["fkeyid"], (meta, mdl) => new { meta, mdl })
-                                      .Join(subDomains, c => c.mdl["fparentid"], sub => sub["fkeyid"], (c, sub) => new { c, sub })
-                                      .Join(selList, c => c.sub["fparentid"], top => top["fkeyid"], (c, top) => c.c.meta)
+                    targetTree = items.Join(dataEntites, meta => k(meta, "fparentid"), mdl => k(mdl, "fkeyid"), (meta, mdl) => new { meta, mdl })
+                                      .Join(subDomains, c => k(c.mdl, "fparentid"), sub => k(sub, "fkeyid"), (c, sub) => new { c, sub })
+                                      .Join(selList, c => k(c.sub, "fparentid"), top => k(top, "fkeyid"), (c, top) => c.c.meta)
                                       .ToList();
                     break;
                 case LangEnums.ResExpandToType.SubSysDomain:
                     // This is the same walk, stopping at the selected subsystem domain, so the
                     // grant list always holds leaf item rows.
-                    targetTree = items.Join(dataEntites, meta => meta["fparentid"], mdl => mdl["fkeyid"], (meta, mdl) => new { meta, mdl })
-                                      .Join(selList, c => c.mdl["fparentid"], sub => sub["fkeyid"], (c, sub) => c.meta)
+                    targetTree = items.Join(dataEntites, meta => k(meta, "fparentid"), mdl => k(mdl, "fkeyid"), (meta, mdl) => new { meta, mdl })
+                                      .Join(selList, c => k(c.mdl, "fparentid"), sub => k(sub, "fkeyid"), (c, sub) => c.meta)
                                       .ToList();
                     break;
                 case LangEnums.ResExpandToType.DataEntity:
                     // Items whose direct parent data entity is selected.
-                    targetTree = items.Join(selList, meta => meta["fparentid"], mdl => mdl["fkeyid"], (meta, mdl) => meta)
+                    targetTree = items.Join(selList, meta => k(meta, "fparentid"), mdl => k(mdl, "fkeyid"), (meta, mdl) => meta)
                                       .ToList();
                     break;
                 case LangEnums.ResExpandToType.Items:

@@ -15,6 +15,7 @@ using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Util;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Kingdee.BOS.Lang.PlugIn.SysManager
 {   
@@ -37,10 +38,9 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
             }
         }
         /// <summary>
-        /// DbContext holds the last data center visited; progress queries and cancel act only on
-        /// that one.
+        /// The data centers submitted; progress queries and cancel act on all of them.
         /// </summary>
-        Context DbContext = null;
+        readonly List<Context> DbContexts = new List<Context>();
         string Pkgid = "5a583b84-a957-4e68-a8a7-59c348199705";
         public override void ButtonClick(ButtonClickEventArgs e)
         {
@@ -90,20 +90,21 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
         {
             // Until the worker has reached a data center there is no build to query, and the bar
             // keeps its value.
-            if (DbContext == null) return;
+            List<SimpleComputeTask> tasks = DbContexts.ToList().Select(c => Build.Core.Helper.ProcessPackageServiceHelper.BuildQuery(c, Pkgid)).ToList();
+            if (tasks.Count == 0) return;
 
-            SimpleComputeTask task = Build.Core.Helper.ProcessPackageServiceHelper.BuildQuery(DbContext, Pkgid);
+            e.Value = (int)tasks.Average(t => t.Progress);
+            e.Caption = string.Join("; ", tasks.Select(t => t.Title));
 
-            e.Value = task.Progress;
-            e.Caption = task.Title;
-            
         }
 
         public override void DoCancel()
         {
             base.DoCancel();
-            if (DbContext == null) return;
-            PackageProxy.BuildCancel(DbContext, Pkgid);
+            foreach (Context dbContext in DbContexts.ToList())
+            {
+                PackageProxy.BuildCancel(dbContext, Pkgid);
+            }
         }
 
         public void CreateLangPkg()
@@ -111,13 +112,21 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
             processingTask = new BatchProcessingTask();
             logWriter = LogWriter.NewInstance(this.GetType().ToString());
 
+            DbContexts.Clear();
             TraverseDbItems((mlCtx, dbCtx, lcid) =>
             {
-                DbContext = dbCtx;
-                // The submit is asynchronous, so this loop moves on before the build finishes;
-                // progress comes from polling by Pkgid.
+                if (dbCtx == null) return;
+                DbContexts.Add(dbCtx);
+                // The submit is asynchronous; progress comes from polling by Pkgid.
                 Build.Core.Helper.ProcessPackageServiceHelper.JustBuildResourceSubmitAnsyc(mlCtx, dbCtx, Pkgid, false, "FNUMBER");
             });
+            // The run lasts until every build has ended or the user cancels, so Cancel reaches the builds.
+            while (!CancelTask && DbContexts.Any(c => Build.Core.Helper.ProcessPackageServiceHelper.BuildQuery(c, Pkgid).Progress < 100))
+            {
+                System.Threading.Thread.Sleep(100);
+            }
+            DoCancel();
+            SetProgressBarVisable(false);
             this.View.UpdateView(FProgressBarKey);
         }
         #endregion

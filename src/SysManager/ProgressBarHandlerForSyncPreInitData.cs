@@ -62,6 +62,9 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
             {
                 LangPreInitDataServiceHelper.InsertInitWordItems(mlctx, dbctx, tbcol);
             });
+            SetProgressBarVisable(false);
+            DoCancel();
+            View.UpdateView(FProgressBarKey);
         }
 
         protected void TraverseDbItems(Action<Context, Context, DynamicObject> exetueProxyFunc)
@@ -79,6 +82,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
             {
                 foreach (var dbid in lstDataCenterId)
                 {
+                    if (CancelTask) return;
                     //循环向每个建立的数据库中插入
                     Context otherCtx = DataCenterService.GetDataCenterContextByID(dbid);
                     exetueProxyFunc?.Invoke(this.Context, otherCtx, tbColumn);

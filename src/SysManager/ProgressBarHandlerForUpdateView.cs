@@ -105,8 +105,8 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                 }
 
                 // Cut to DbConst.MetadataNameMaxLang characters to fit the column, so a name of
-                // 120 characters with a limit of 80 keeps its first 80. A null name throws here.
-                if (int.TryParse(langToolCtx.DestLocaleID, out destLocaleId) && toTranslateMetaData.Name[destLocaleId].Length > DbConst.MetadataNameMaxLang)
+                // 120 characters with a limit of 80 keeps its first 80. A name still empty is left as is.
+                if (int.TryParse(langToolCtx.DestLocaleID, out destLocaleId) && toTranslateMetaData.Name[destLocaleId] != null && toTranslateMetaData.Name[destLocaleId].Length > DbConst.MetadataNameMaxLang)
                 {
                     toTranslateMetaData.Name[destLocaleId] = toTranslateMetaData.Name[destLocaleId].Substring(0, DbConst.MetadataNameMaxLang);
                 }

@@ -86,25 +86,82 @@ namespace Kingdee.BOS.KDThread
         public Exception Exception { get; set; }
     }
 
+    /// <summary>
+    /// Runs queued tasks on worker threads. A task queued while the host handles a user's request
+    /// starts when that request has returned (BeginRequest/EndRequest).
+    /// </summary>
     public static class MainWorker
     {
+        private static readonly object Sync = new object();
+        private static int requests, pending;
+
         public static AsynResult QuequeTask(Context ctx, Action action, Action<AsynResult> callback)
         {
-            var result = new AsynResult { Success = true };
-            try
+            lock (Sync)
             {
-                action();
+                pending++;
             }
-            catch (Exception ex)
+            var thread = new System.Threading.Thread(() =>
             {
-                result.Success = false;
-                result.Exception = ex;
-            }
-            if (callback != null)
+                lock (Sync)
+                {
+                    while (requests > 0) System.Threading.Monitor.Wait(Sync);
+                }
+                try
+                {
+                    var result = new AsynResult { Success = true };
+                    try
+                    {
+                        action();
+                    }
+                    catch (Exception ex)
+                    {
+                        result.Success = false;
+                        result.Exception = ex;
+                    }
+                    if (callback != null)
+                    {
+                        callback(result);
+                    }
+                }
+                catch (Exception ex)
+                {
+                    Log.Logger.Error("MainWorker", "callback", ex);
+                }
+                finally
+                {
+                    lock (Sync)
+                    {
+                        pending--;
+                        System.Threading.Monitor.PulseAll(Sync);
+                    }
+                }
+            }) { IsBackground = true };
+            thread.Start();
+            return new AsynResult { Success = true };
+        }
+
+        public static void BeginRequest()
+        {
+            lock (Sync) requests++;
+        }
+
+        public static void EndRequest()
+        {
+            lock (Sync)
             {
-                callback(result);
+                requests--;
+                System.Threading.Monitor.PulseAll(Sync);
             }
-            return result;
+        }
+
+        /// <summary>Waits until every queued task has ended.</summary>
+        public static void WaitAll()
+        {
+            lock (Sync)
+            {
+                while (pending > 0) System.Threading.Monitor.Wait(Sync);
+            }
         }
     }
 }

@@ -152,7 +152,7 @@ namespace Kingdee.BOS.Host
             if (Current == view) Current = view.Parent != null && views.Contains(view.Parent) ? view.Parent : views.LastOrDefault();
         }
 
-        internal void Add(HostMessage message) { Messages.Add(message); }
+        internal void Add(HostMessage message) { lock (Messages) Messages.Add(message); }
 
         public HostMessage Answer(MessageBoxResult result)
         {
@@ -209,8 +209,21 @@ namespace Kingdee.BOS.Host
 
         public HostView Close() { return Act(() => { Current.UserClose(); return Current; }); }
 
+        /// <summary>True while a form shows a started progress bar, which the client polls.</summary>
+        public bool Polling
+        {
+            get { return views.ToList().Any(v => v.Controls.OfType<ProgressBar>().Any(b => b.Started && b.Visible)); }
+        }
+
+        /// <summary>Waits for the background tasks to end (the client would keep polling meanwhile).</summary>
+        public void Wait()
+        {
+            Kingdee.BOS.KDThread.MainWorker.WaitAll();
+        }
+
         HostView Act(Func<HostView> action)
         {
+            Kingdee.BOS.KDThread.MainWorker.BeginRequest();
             try
             {
                 return action();
@@ -221,6 +234,13 @@ namespace Kingdee.BOS.Host
                 Errors.Add(inner);
                 Add(new HostMessage { PageId = Current == null ? null : Current.PageId, Kind = "Exception", Text = inner.GetType().Name + ": " + inner.Message, Type = MessageBoxType.Error });
                 return Current;
+            }
+            finally
+            {
+                // Background tasks start once the request has returned; unless a progress bar is
+                // being polled, the user's next action comes after they have ended.
+                Kingdee.BOS.KDThread.MainWorker.EndRequest();
+                if (!Polling) Wait();
             }
         }
     }

@@ -54,7 +54,7 @@ namespace Kingdee.BOS.Host
             };
             foreach (var kv in param.CustomParams) OpenParameter.SetCustomParameter(kv.Key, kv.Value);
             Model = new HostModel(this);
-            StyleManager = new StyleManager((k, r) => GetFieldEditor(k, r));
+            StyleManager = new StyleManager((k, r) => GetFieldEditor(k, r), RowOf);
             RuleContainer = new RuleContainer();
             var form = metadata.BusinessInfo.GetForm();
             string replaced;
@@ -77,7 +77,7 @@ namespace Kingdee.BOS.Host
         public List<AbstractDynamicWebFormBuilderPlugIn> BuilderPlugIns { get; } = new List<AbstractDynamicWebFormBuilderPlugIn>();
         public bool IsClosed { get; private set; }
         public bool IsBill { get { return ShowParameter is BillShowParameter || PlugIns.Any(p => p is AbstractBillPlugIn); } }
-        public IEnumerable<Control> Controls { get { return controls.Values; } }
+        public IEnumerable<Control> Controls { get { lock (controls) return controls.Values.ToList(); } }
         public IEnumerable<BarItemControl> BarItems { get { return barItems.Values; } }
 
         public Context Context { get; private set; }
@@ -262,7 +262,7 @@ namespace Kingdee.BOS.Host
         {
             if (key == null) return null;
             Control c;
-            if (controls.TryGetValue(key, out c)) return c;
+            lock (controls) if (controls.TryGetValue(key, out c)) return c;
             ControlAppearance a = LayoutInfo.GetControlAppearance(key);
             string kind = a != null ? a.Kind : BusinessInfo.GetEntity(key) != null ? "EntryGrid" : BusinessInfo.GetField(key) != null ? BusinessInfo.GetField(key).Kind : null;
             if (kind == null) return null;
@@ -277,7 +277,7 @@ namespace Kingdee.BOS.Host
             c.Key = key;
             c.ControlAppearance = a;
             if (c.Text == null && a != null && a.Caption != null) c.Text = a.Caption.ToString();
-            controls[key] = c;
+            lock (controls) controls[key] = c;
             return c;
         }
 
@@ -300,7 +300,7 @@ namespace Kingdee.BOS.Host
         {
             string k = row < 0 ? key : key + "#" + row;
             Control c;
-            if (controls.TryGetValue(k, out c) && c is T) return (T)c;
+            lock (controls) if (controls.TryGetValue(k, out c) && c is T) return (T)c;
             T t = Activator.CreateInstance<T>();
             if (c != null) { t.Enabled = c.Enabled; t.Visible = c.Visible; t.Text = c.Text; }
             return (T)Keep(k, LayoutInfo.GetControlAppearance(key), t);
@@ -335,7 +335,24 @@ namespace Kingdee.BOS.Host
             c.CustomProperties[property ?? ""] = value;
         }
 
-        public void UpdateView(string key) { }
+        /// <summary>Redrawing an entry grid resets its row styles, then runs the entity's AfterRefreshEntry rules on each row.</summary>
+        public void UpdateView(string key)
+        {
+            Entity entity = key == null ? null : BusinessInfo.GetEntity(key);
+            if (entity == null || entity is HeadEntity || !RuleContainer.Rules.Any(r => (r.EventType & RaiseEventType.AfterRefreshEntry) != 0 && BusinessInfo.Same(r.EntityKey, key))) return;
+            lock (controls)
+            {
+                foreach (string k in controls.Keys.Where(k => k.Contains("#") && entity.Fields.Any(f => k.StartsWith(f.Key + "#", StringComparison.OrdinalIgnoreCase))).ToList()) controls.Remove(k);
+            }
+            ((HostModel)Model).RunRules(RaiseEventType.AfterRefreshEntry, null, Model.DataObject);
+        }
+
+        int RowOf(string fieldKey, object row)
+        {
+            Field field = BusinessInfo.GetField(fieldKey);
+            DynamicObjectCollection rows = field == null ? null : Model.GetEntityDataObject(BusinessInfo.GetEntity(field.EntityKey));
+            return rows == null ? -1 : rows.IndexOf(row as DynamicObject);
+        }
 
         public void UpdateView(string key, int row) { }
 

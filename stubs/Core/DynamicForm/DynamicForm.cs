@@ -159,9 +159,11 @@ namespace Kingdee.BOS.Core.DynamicForm
     public class StyleManager
     {
         readonly Func<string, int, FieldEditor> editor;
-        public StyleManager(Func<string, int, FieldEditor> editor) { this.editor = editor; }
+        readonly Func<string, object, int> rowOf;
+        /// <param name="rowOf">The index of a row object in the entity of a field (-1: none), for row styles.</param>
+        public StyleManager(Func<string, int, FieldEditor> editor, Func<string, object, int> rowOf = null) { this.editor = editor; this.rowOf = rowOf; }
         public void SetEnabled(string key, string service, bool enabled) { editor(key, -1).Enabled = enabled; }
-        public void SetEnabled(object field, object row, string service, bool enabled) { editor(KeyOf(field), -1).Enabled = enabled; }
+        public void SetEnabled(object field, object row, string service, bool enabled) { editor(KeyOf(field), row == null || rowOf == null ? -1 : rowOf(KeyOf(field), row)).Enabled = enabled; }
         public bool GetEnabled(Field field, DynamicObject row) { return field == null || editor(field.Key, -1).Enabled; }
         public void SetVisible(object appearance, object row, bool visible) { editor(KeyOf(appearance), -1).Visible = visible; }
         static string KeyOf(object o) { return o is string ? (string)o : o is Field ? ((Field)o).Key : ((Appearance)o).Key; }

@@ -1,4 +1,4 @@
-using System;
+using Kingdee.BOS.Lang.Build.Core.Helper;
 
 namespace Kingdee.BOS.Lang.ServiceFacade.KDServiceClient
 {
@@ -7,9 +7,10 @@ namespace Kingdee.BOS.Lang.ServiceFacade.KDServiceClient
     /// </summary>
     public class ProcessLangPackageServiceProxy
     {
+        /// <summary>Cancels the running build of the data centre's package.</summary>
         public void BuildCancel(Context ctx, string packageId)
         {
-            throw new NotImplementedException();
+            ProcessPackageServiceHelper.Cancel(ctx, packageId);
         }
     }
 }
