@@ -12,7 +12,7 @@ namespace Kingdee.BOS.Lang.Proxy.CreateLangPkg
     /// <summary>
     /// Builds one part of a language package for a data centre and locale pair, with progress: one
     /// file a group of words (lines "key TAB source TAB translation") under
-    /// LangPackage/&lt;target locale&gt;/&lt;part folder&gt; in the data folder.
+    /// LangPackage/&lt;data centre&gt;/&lt;target locale&gt;/&lt;part folder&gt; in the data folder.
     /// </summary>
     public abstract class CreateLangPkgBaseProxy
     {
@@ -39,9 +39,9 @@ namespace Kingdee.BOS.Lang.Proxy.CreateLangPkg
         /// <summary>The part's words: file, key, source text, translation.</summary>
         protected abstract IEnumerable<string[]> GetItems();
 
-        public static string GetPackagePath(int destLocaleId)
+        public static string GetPackagePath(string dataCenterId, int destLocaleId)
         {
-            return PathUtils.GetPhysicalPath(Path.Combine("LangPackage", destLocaleId.ToString()));
+            return PathUtils.GetPhysicalPath(Path.Combine("LangPackage", dataCenterId, destLocaleId.ToString()));
         }
 
         private List<IGrouping<string, string[]>> Files
@@ -61,7 +61,7 @@ namespace Kingdee.BOS.Lang.Proxy.CreateLangPkg
 
         public virtual void ProcessResourceExecute()
         {
-            string folder = Path.Combine(GetPackagePath(_destLocaleId), PartFolder);
+            string folder = Path.Combine(GetPackagePath(_dataCenterContext.DBId, _destLocaleId), PartFolder);
             Directory.CreateDirectory(folder);
             foreach (var file in Files)
             {

@@ -1,0 +1,174 @@
+using System;
+using System.Data;
+using System.IO;
+using System.Linq;
+using Kingdee.BOS;
+using Kingdee.BOS.App.Data;
+using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
+using Kingdee.BOS.Host;
+using Kingdee.BOS.Orm.DataEntity;
+using Xunit;
+
+/// <summary>System management: translation permissions, the batch jobs on the progress form, the language-package build.</summary>
+public class SysManagerTests : ConsoleTest
+{
+    public SysManagerTests()
+    {
+        Sql("DC2", @"insert into T_META_TOPCLASS(FID,FNUMBER,FSEQ) values('SCM','SCM',1); insert into T_META_TOPCLASS_L(FID,FLOCALEID,FNAME) values('SCM',2052,'供应链');
+insert into T_META_SUBSYSTEM(FID,FNUMBER,FTOPCLASSID,FSEQ) values('PUR','PUR','SCM',1),('STK','STK','SCM',2);
+insert into T_META_SUBSYSTEM_L(FID,FLOCALEID,FNAME) values('PUR',2052,'采购管理'),('STK',2052,'库存管理');
+insert into T_META_OBJECTTYPE(FID,FMODELTYPEID,FSUBSYSID) values('PUR_PurchaseOrder',100,'PUR'),('STK_InStock',100,'STK');");
+    }
+
+    static string Scalar(string db, string sql)
+    {
+        return Convert.ToString(DBUtils.ExecuteScalar(new Context { DBId = db }, sql));
+    }
+
+    static DynamicObjectCollection Rows(HostView view)
+    {
+        return view.Model.GetEntityDataObject(view.BusinessInfo.GetEntity("FEntity"));
+    }
+
+    static int RowOf(HostView view, string dc, string key)
+    {
+        return Rows(view).ToList().FindIndex(r => Equals(r["fdatacenterid"], dc) && Equals(r["fkeyid"], key));
+    }
+
+    static string Last(HostSession host)
+    {
+        return host.Messages.Last().Text;
+    }
+
+    /// <summary>Opens a job's progress form from the permission form's button.</summary>
+    static HostView OpenJob(HostSession host, string button, string scheme, string dataCenters)
+    {
+        host.OpenForm("Lang_FormPermission");
+        host.ClickButton(button);
+        host.SetValue("FSolution", scheme);
+        host.SetValue("FDataCenterIds", dataCenters);
+        return host.Current;
+    }
+
+    /// <summary>Holds an exclusive lock on a data centre's file: its readers wait, as on a busy database.</summary>
+    static IDisposable Lock(string db)
+    {
+        var con = (IDbConnection)typeof(DBUtils).GetMethod("Open", new[] { typeof(string) }).Invoke(null, new object[] { db });
+        IDbCommand cmd = con.CreateCommand();
+        cmd.CommandText = "begin exclusive";
+        cmd.ExecuteNonQuery();
+        return con;
+    }
+
+    [Fact]
+    public void PermissionTreeGrantsTheLeavesOfTheTickedNodesPerDataCentreAndClearsAfterConfirm()
+    {
+        HostSession host = Start("Administrator");
+        HostView form = host.OpenForm("Lang_FormPermission");
+        host.SetValue("FUserId", "2");
+        Assert.Equal(new[] { "DC1", "DC2", "LANG" }, form.GetFieldEditor<ComboFieldEditor>("FDataCenterIds").ComboItems.Select(i => i.Value));
+        host.SetValue("FExpandTo", "1");
+        Assert.Equal("不允许对整个库进行授权!", Last(host));
+        Assert.Null(form.Model.GetValue("FExpandTo"));
+        host.SetValue("FExpandTo", "3");
+        host.SetValue("FDataCenterIds", "DC1,DC2");
+        Assert.Equal(8, Rows(form).Count);
+        host.SetValue("FIsSelect", "true", RowOf(form, "DC1", "SCM"));
+        Assert.Equal("Locked", host.Messages.Last().Kind);
+        host.SetValue("FIsSelect", "true", RowOf(form, "DC1", "PUR"));
+        host.SetValue("FIsSelect", "true", RowOf(form, "DC2", "STK"));
+        host.ClickBarItem("tbAuthorize");
+        Assert.Equal("授权成功!", Last(host));
+        Assert.Equal("DC1 PUR_PurchaseOrder PUR,DC1 PUR_Requisition PUR,DC1 PUR_Secret PUR,DC2 STK_InStock STK",
+            Scalar("LANG", "select group_concat(FDATACENTERID || ' ' || FOBJECTID || ' ' || FSUBSYSID) from (select * from T_LANG_FUNCPERMISSION where FUSERID = 2 order by FDATACENTERID, FOBJECTID)"));
+        Assert.Contains("subsysDC1_PUR", Json(OpenMenu(Start("translator")).GetControl<TreeView>("FSYSTEMTREEVIEW").RootNode));
+
+        host.SetValue("FIsSelect", "false", RowOf(form, "DC1", "PUR"));
+        host.SetValue("FIsSelect", "false", RowOf(form, "DC2", "STK"));
+        host.ClickBarItem("tbAuthorize");
+        Assert.Equal("Warning", host.Messages.Last().Kind);
+        host.Answer(MessageBoxResult.Yes);
+        Assert.Equal("执行成功!", Last(host));
+        Assert.Equal("0", Scalar("LANG", "select count(*) from T_LANG_FUNCPERMISSION where FUSERID = 2"));
+        Assert.Empty(host.Errors);
+    }
+
+    [Fact]
+    public void SyncAddsTheChosenDataCentresMissingTopClassesAndSubsystemsWithTheirCount()
+    {
+        HostSession host = Start("Administrator");
+        host.OpenForm("Lang_FormPermission");
+        host.SetValue("FUserId", "2");
+        host.SetValue("FDataCenterIds", "DC1,DC2");
+        host.ClickButton("FBtnSyncSystem");
+        host.Answer(MessageBoxResult.Yes);
+        Assert.Equal("同步完成, 共追加4条数据!", Last(host));
+        Assert.Equal("库存管理", Scalar("LANG", "select l.FNAME from T_META_SUBSYSTEM s join T_META_SUBSYSTEM_L l on l.FID = s.FID where s.FID = 'STK' and s.FTOPCLASSID = 'SCM'"));
+        host.ClickButton("FBtnSyncSystem");
+        host.Answer(MessageBoxResult.Yes);
+        Assert.Equal("同步完成, 共追加0条数据!", Last(host));
+    }
+
+    [Fact]
+    public void PackageBuildRunsUntilEveryDataCentresBuildEndsAndCancelReachesTheBuilds()
+    {
+        Sql("LANG", @"insert into t_bas_restexttran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEVALUE,FDESTVALUE,FDOCUMENTSTATUS,FSUBSYSID,FRESFILEID) values
+ (2052,1033,'保存成功','Saved','C','BOS','K1'),(2052,1033,'未译','','A','BOS','K2');
+insert into t_bas_resmetadatawordstran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEENTRYID,FSOURCEVALUE,FDESTVALUE,FDOCUMENTSTATUS,FOBJECTID) values (2052,1033,'FDate','日期','Date','B','STK_InStock');");
+        HostSession host = Start("Administrator");
+        HostView job = OpenJob(host, "FBtnCreateLangPkg", "1002", "DC2,LANG");
+        string package = Path.Combine(Folder, "LangPackage");
+        using (Lock("LANG"))
+        {
+            host.ClickButton("FStart");
+            host.Close();
+            Assert.Equal("请等待线程结束!", Last(host));
+            Assert.False(job.IsClosed);
+            host.ClickButton("FCancel");
+            host.Answer(MessageBoxResult.Yes);
+        }
+        host.Wait();
+        Assert.Contains("已取消", host.QueryProgress("FProgressBar").Caption);
+        Assert.False(Directory.Exists(package) && Directory.GetFiles(package, "*.txt", SearchOption.AllDirectories).Any());
+
+        host.ClickButton("FStart");
+        host.Wait();
+        var progress = host.QueryProgress("FProgressBar");
+        Assert.Equal(100, progress.Value);
+        Assert.Equal("业务中心二: 构建完成, 共2个文件; 翻译平台: 构建完成, 共1个文件", progress.Caption);
+        Assert.False(job.GetControl("FProgressBar").Visible);
+        Assert.False(job.GetControl("FCancel").Enabled);
+        Assert.Equal("K1\t保存成功\tSaved", File.ReadAllText(Path.Combine(package, "DC2", "1033", "ResourceFile", "BOS.txt")).Trim());
+        Assert.True(File.Exists(Path.Combine(package, "LANG", "1033", "ResourceFile", "BOS.txt")));
+        Assert.Equal("FDate\t日期\tDate", File.ReadAllText(Path.Combine(package, "DC2", "1033", "MetaData", "STK_InStock.txt")).Trim());
+        host.Close();
+        Assert.True(job.IsClosed);
+        Assert.Empty(host.Errors);
+    }
+
+    [Fact]
+    public void ChineseToEnglishOnlyJobsRefuseOtherSchemesAndEveryJobNeedsASchemeAndDataCentres()
+    {
+        Sql("LANG", @"insert into T_BAS_RESTEXTTRANFILTER(FID,FMASTERID,FNUMBER,FSOURCELOCALEID,FDESTLOCALEID,FDOCUMENTSTATUS) values(1004,1004,'S4',2052,3076,'C');
+insert into t_bas_solutiondbid(FID,FDATACENTERID) values(1004,'DC1');");
+        HostSession host = Start("Administrator");
+        foreach (var job in new[] { new[] { "FBtnSysncWords", "同步新增词条功能仅对中译英方案有效!" }, new[] { "FBtnSysncPreInitDatas", "同步预插数据功能仅对中译英方案有效!" },
+            new[] { "FBtnSysncXmlWords", "同步新增词条功能仅对中译英方案有效!" }, new[] { "FBtnSysncViewWords", "同步新增词条功能仅对中译英方案有效!" } })
+        {
+            HostView view = OpenJob(host, job[0], "1004", "DC1");
+            host.ClickButton("FStart");
+            Assert.Equal(job[1], Last(host));
+            Assert.False(view.GetControl("FProgressBar").Visible);
+            host.Close();
+            Assert.True(view.IsClosed);
+        }
+        HostView update = OpenJob(host, "FBtnUpdateTranMeta", "1004", "");
+        host.ClickButton("FStart");
+        Assert.Equal("请选择数据库列表选项!", Last(host));
+        host.SetValue("FSolution", "0");
+        host.ClickButton("FStart");
+        Assert.Equal("请选择翻译方案选项!", Last(host));
+        Assert.Empty(host.Errors);
+    }
+}
