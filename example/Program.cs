@@ -7,14 +7,15 @@ using Kingdee.BOS.Host;
 public static class Program
 {
     const string Help = @"commands (one a line):
-  open <formId>                      open a form from the current one
+  open <formId> [pk]                 open a form from the current one (with a key: that record's bill)
   set <fieldKey> <value> [row]       set a field (in a grid row)
   click <buttonKey> [menuKey]        click a button or one of its menu items
+  f7 <fieldKey> [row]                the look-up button of a field
   bar <barItemKey> [parentKey]       click a bar item
   event <controlKey> <event> [args]  a client event, e.g. event FMAINTAB LoadAllFeature FMainTab, event FSearch setSearchMenuData
   node <treeKey> <nodeId>            click a tree node
   item <listKey> <itemId>            click a list item (also a search hit: item FSEARCH <key>)
-  row <entityKey> <row> [double]     click (or double-click) a grid row
+  row <entityKey> <row> [double]     click (or double-click) a grid row (a list: FList; bar tbNew adds, a look-up returns with bar tbReturnData)
   answer yes|no|ok|cancel            answer the open question
   show                               show the current form
   forms                              list the open forms;  go <pageId|formId>  switch to one
@@ -71,9 +72,10 @@ public static class Program
             {
                 case "help": Console.WriteLine(Help); break;
                 case "quit": return 0;
-                case "open": host.OpenForm(a1); break;
+                case "open": host.OpenForm(a1, null, a2); break;
                 case "set": host.SetValue(a1, a2, a3 == null ? -1 : int.Parse(a3)); break;
                 case "click": host.ClickButton(a1, a2); break;
+                case "f7": host.F7(a1, a2 == null ? -1 : int.Parse(a2)); break;
                 case "bar": host.ClickBarItem(a1, a2); break;
                 case "event": host.CustomEvent(a1, a2, a3); break;
                 case "node": host.ClickTreeNode(a1, a2); break;

@@ -218,8 +218,8 @@ namespace Kingdee.BOS.Lang.PlugIn
 						if (row.Count > 0)
 						{
 							var entryEntity = View.BusinessInfo.GetEntryEntity(FOrgEntityKey);
-							// Rows are rebuilt inside BeginIniti/EndIniti, and the grid is
-							// refreshed once afterwards.
+							// Rows are rebuilt inside BeginIniti/EndIniti, which fires no rule, so the
+							// FAdmitOrgs text is rebuilt and the grid refreshed once afterwards.
 							this.View.Model.BeginIniti();
 							this.View.Model.DeleteEntryData(entryEntity.Key);
 							foreach (ListSelectedRow data in row)
@@ -230,6 +230,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 								this.View.Model.SetValue(FOrgIdKey, data.PrimaryKeyValue, 0);
 							}
 							this.View.Model.EndIniti();
+							this.ResetFAdmitOrgs(null, null);
 							this.View.UpdateView(entryEntity.Key);
 						}
 					}

@@ -44,7 +44,7 @@ namespace Kingdee.BOS.Lang.PlugIn.Organization
         string[] companyManageFields = new string[] {"FMulSolution","FMulUser"};
         /// <summary>
         /// One cached list of (primary key, name) pairs per entry in companyManageFields, same
-        /// index; filled on load and on F7 selection, trimmed before save.
+        /// index; filled on load and on F7 selection, trimmed before save, written as the org's links after it.
         /// </summary>
         List<KeyValuePair<long, string>>[] companyManage = new List<KeyValuePair<long, string>>[]
         {
@@ -169,6 +169,31 @@ namespace Kingdee.BOS.Lang.PlugIn.Organization
                     }
                 }
             });
+        }
+
+        public override void AfterDoOperation(AfterDoOperationEventArgs e)
+        {
+            base.AfterDoOperation(e);
+            if (e.Operation.Operation != FormOperation.Operation_Save || !e.ExecuteResult) return;
+            // The cached picks that the save kept become the org's schemes (their org rows) and
+            // users (their org), the links SetMulSolutionAndMulUser reads back.
+            object orgId = this.View.Model.GetPKValue();
+            string picks = "select cast(FID as integer) as FID from table(fn_StrSplit(@IDS, ',', 1))";
+            string[] sqls = new string[]
+            {
+                "delete from t_bas_solutionorg where FORGID = @ORGID and FID not in (" + picks + ")",
+                "insert into t_bas_solutionorg (FID, FORGID) select FID, @ORGID from (" + picks + ") p where FID not in (select FID from t_bas_solutionorg where FORGID = @ORGID)",
+                "update T_SEC_USER set FORGID = null where FORGID = @ORGID and FUSERID not in (" + picks + ")",
+                "update T_SEC_USER set FORGID = @ORGID where FUSERID in (" + picks + ")"
+            };
+            for (int i = 0; i < sqls.Length; i++)
+            {
+                DBServiceHelper.Execute(this.Context, sqls[i], new List<SqlParam>
+                {
+                    new SqlParam("@ORGID", DbType.Int64, orgId),
+                    new SqlParam("@IDS", DbType.String, companyManage[i / 2].Select(s => s.Key.ToString()).ToArray())
+                });
+            }
         }
 
         /// <summary>

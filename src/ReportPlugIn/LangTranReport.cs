@@ -117,9 +117,9 @@ namespace Kingdee.BOS.Lang.PlugIn.ReportPlugIn
             int value = 0;
             if (element != null && args.Value != null && int.TryParse(args.Value.ToString(), out value))
             {
-                // "#,#" adds group separators, e.g. 1234567 shows as "1,234,567", but a zero shows
-                // as an empty cell.
-                args.FormateValue = value.ToString("#,#");
+                // "#,0" adds group separators, e.g. 1234567 shows as "1,234,567", and a zero shows
+                // as "0".
+                args.FormateValue = value.ToString("#,0");
             }
         }
         #endregion

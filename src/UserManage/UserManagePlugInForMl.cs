@@ -34,17 +34,16 @@ namespace Kingdee.BOS.Lang.PlugIn.UserManage
             // Reviewer row is added.
             if (dymc.FOrgOrgId != null && !string.IsNullOrWhiteSpace(dymc.FOrgOrgId.OrgFunctions))
             {
-                string resultStr = dymc.FOrgOrgId.FOrgFunctions;
+                string resultStr = dymc.FOrgOrgId.OrgFunctions;
                 List<string> functions = resultStr.Split(',').ToList();
                 var orgFunctions = new KeyValuePair<string, string>[] { new KeyValuePair<string, string>("201", "Translator"), new KeyValuePair<string, string>("202", "Reviewer"), new KeyValuePair<string, string>("203", "Tester") };
                 var entity = this.View.BusinessInfo.GetEntryEntity("FRoleInfo");
                 foreach (var function in orgFunctions)
                 {
-                    if (!functions.Contains(function.Key))
+                    if (!functions.Contains(function.Key) || this.View.Model.GetEntityDataObject(entity).Any(r => r["RoleId"] is DynamicObject && Convert.ToString(((DynamicObject)r["RoleId"])["Number"]) == function.Value))
                         continue;
                     // Each role is inserted at row 0 and set there, so later roles end up above
-                    // earlier ones. Nothing checks for a role already in the grid, so changing the
-                    // org again adds duplicate rows.
+                    // earlier ones. A role already in the grid is not added again.
                     this.View.Model.CreateNewEntryRow(entity, 0);
                     this.View.Model.SetItemValueByNumber("FRoleId", function.Value, 0);
                 }

@@ -97,10 +97,14 @@ where c.FSUBSYSTEMID = @SUBSYS and a.FSTATUS = '1' order by c.FSUBFUNCID, a.FDET
 
         public static DynamicFormShowParameter GetDynamicFormShowParameter(string funcId, Context ctx, IDynamicFormModel model, ref string sslId)
         {
-            DynamicObjectCollection rows = DBServiceHelper.ExecuteDynamicObject(ctx, @"select a.FOBJECTID, b.FNAME from T_META_CONSOLEDETAIL a
-left join T_META_CONSOLEDETAIL_L b on b.FDETAILFUNCID = a.FDETAILFUNCID and b.FLOCALEID = @LCID where a.FDETAILFUNCID = @ID", null, null, CommandType.Text,
+            DynamicObjectCollection rows = DBServiceHelper.ExecuteDynamicObject(ctx, @"select a.FOBJECTID, b.FNAME, o.FMODELTYPEID from T_META_CONSOLEDETAIL a
+left join T_META_CONSOLEDETAIL_L b on b.FDETAILFUNCID = a.FDETAILFUNCID and b.FLOCALEID = @LCID
+left join T_META_OBJECTTYPE o on o.FID = a.FOBJECTID where a.FDETAILFUNCID = @ID", null, null, CommandType.Text,
                 new SqlParam("@LCID", DbType.Int32, ctx.UserLocale.LCID), new SqlParam("@ID", DbType.String, funcId));
-            var param = new DynamicFormShowParameter { FormId = funcId, PermissionItemId = "" };
+            // A bill (model type 100) opens as its list.
+            var param = rows.Count > 0 && Convert.ToString(rows[0]["FMODELTYPEID"]) == "100" ? new Kingdee.BOS.Core.List.ListShowParameter() : new DynamicFormShowParameter();
+            param.FormId = funcId;
+            param.PermissionItemId = "";
             if (rows.Count > 0)
             {
                 param.FormId = Convert.ToString(rows[0]["FOBJECTID"]);

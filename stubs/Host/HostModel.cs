@@ -2,6 +2,7 @@
 using System;
 using System.Collections.Generic;
 using System.Linq;
+using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Core.DependencyRules;
 using Kingdee.BOS.Core.DynamicForm;
@@ -127,7 +128,19 @@ namespace Kingdee.BOS.Host
             }
         }
 
-        public void SetItemValueByNumber(string key, string number, int row) { SetValue(key, number, row); }
+        public void SetItemValueByNumber(string key, string number, int row)
+        {
+            var field = BusinessInfo.GetField(key) as BaseDataField;
+            if (field == null || string.IsNullOrEmpty(field.LookUpObjectId))
+            {
+                SetValue(key, number, row);
+                return;
+            }
+            BusinessInfo info = FormMetaDataCache.GetCachedFormMetaData(view.Context, field.LookUpObjectId).BusinessInfo;
+            object id = DBUtils.ExecuteScalar(view.Context, string.Format("select {0} from {1} where {2} = @N", info.GetForm().PkFieldName, info.Entrys[0].TableName, info.GetField("FNumber").FieldName),
+                new[] { new SqlParam("@N", KDDbType.String, number) });
+            SetValue(key, id, row);
+        }
 
         public int GetEntryRowCount(string entityKey)
         {
@@ -188,9 +201,17 @@ namespace Kingdee.BOS.Host
         }
     }
 
-    public class RuleSender
+    /// <summary>The rule's sender; as a dynamic it also reads the active row's fields by their keys (sender.FOrgOrgId).</summary>
+    public class RuleSender : System.Dynamic.DynamicObject
     {
         public DynamicObject ActiveObject { get; set; }
         public IDynamicFormView View { get; set; }
+
+        public override bool TryGetMember(System.Dynamic.GetMemberBinder binder, out object result)
+        {
+            Field field = View.BusinessInfo.GetField(binder.Name);
+            result = ActiveObject == null ? null : ActiveObject[field == null ? binder.Name : field.PropertyName];
+            return true;
+        }
     }
 }

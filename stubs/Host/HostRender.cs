@@ -1,6 +1,7 @@
 // Stand-in for the host platform's SDK: renders what an open form shows as plain text, for the start and tests.
 using System;
 using System.Collections;
+using System.Collections.Generic;
 using System.Linq;
 using System.Text;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
@@ -19,7 +20,7 @@ namespace Kingdee.BOS.Host
         {
             var sb = new StringBuilder();
             sb.AppendLine("== " + view.GetFormTitle() + " [" + view.Metadata.Id + "] page " + view.PageId + (view.Parent == null ? "" : " parent " + view.Parent.PageId));
-            foreach (Entity entity in view.BusinessInfo.Entrys)
+            foreach (Entity entity in view.IsList || view.IsReport ? new List<Entity>() : view.BusinessInfo.Entrys)
             {
                 var fields = entity.Fields.Where(f => f.PropertyType != null).ToList();
                 if (entity is HeadEntity)
@@ -33,6 +34,13 @@ namespace Kingdee.BOS.Host
                 {
                     sb.AppendLine("    " + i + ": " + string.Join(" | ", fields.Select(f => f.Key + "=" + Text(rows[i][f.PropertyName]))));
                 }
+            }
+            if (view.IsList || view.IsReport) sb.AppendLine("  [FList] " + view.Rows.Count + " rows");
+            for (int i = 0; i < view.Rows.Count; i++)
+            {
+                HostRow r = view.Rows[i];
+                sb.AppendLine("    " + i + ": " + (r.Selected ? "* " : "") + string.Join(" | ", r.Values.Select(kv => kv.Key + "=" + Text(kv.Value)))
+                    + (r.BackColor == null ? "" : " {" + r.BackColor + (r.Bold ? " bold" : "") + "}"));
             }
             foreach (Control c in view.Controls.Where(c => !(c is EntryGrid) || c.CustomProperties.Count > 0))
             {

@@ -102,10 +102,18 @@ namespace Kingdee.BOS.Host
 
         public IEnumerable<HostMessage> PendingQuestions { get { return Messages.Where(m => m.IsQuestion && !m.Answered); } }
 
-        public HostView OpenForm(string formId, string pageId = null)
+        /// <summary>Opens a form from the current one; with a primary key, the bill of that record.</summary>
+        public HostView OpenForm(string formId, string pageId = null, object pkey = null)
         {
-            var p = new DynamicFormShowParameter { FormId = formId, PageId = pageId ?? (Current == null ? Kingdee.BOS.Util.FormConst.MainPageId : null) };
-            return Act(() => Current = (Current == null ? Show(p, null, null) : Current.ShowFormView(p, null)) ?? Current);
+            var p = pkey == null ? new DynamicFormShowParameter() : new Kingdee.BOS.Core.Bill.BillShowParameter { PKey = pkey, Status = OperationStatus.EDIT };
+            p.FormId = formId;
+            p.PageId = pageId ?? (Current == null ? Kingdee.BOS.Util.FormConst.MainPageId : null);
+            return Act(() =>
+            {
+                HostView v = Current == null ? Show(p, null, null) : Current.ShowFormView(p, null);
+                // A modal dialog the form opened on opening (a report's filter) keeps the focus.
+                return Current = v == null ? Current : views.LastOrDefault(c => c.Parent == v && c.ShowParameter.OpenStyle.ShowType == ShowType.Modal) ?? v;
+            });
         }
 
         public HostView Show(DynamicFormShowParameter param, HostView parent, Action<FormResult> callback)
@@ -191,10 +199,17 @@ namespace Kingdee.BOS.Host
         {
             return Act(() =>
             {
+                if (Current.IsList) return Current.ListRowClick(row, doubleClick);
                 Current.SetEntityFocusRow(entityKey, row);
                 var e = new EntityRowClickEventArgs { Key = entityKey, Row = row };
                 return Current.Fire(p => { if (doubleClick) p.EntityRowDoubleClick(e); else p.EntityRowClick(e); });
             });
+        }
+
+        /// <summary>The look-up button (F7) of a field.</summary>
+        public HostView F7(string key, int row = -1)
+        {
+            return Act(() => Current.Fire(p => p.BeforeF7Select(new BeforeF7SelectEventArgs { FieldKey = key, Row = row })));
         }
 
         public HostView CustomEvent(string key, string eventName, string args = null)

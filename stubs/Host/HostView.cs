@@ -5,18 +5,24 @@ using System.Linq;
 using Kingdee.BOS.Core.Bill;
 using Kingdee.BOS.Core.Bill.PlugIn;
 using Kingdee.BOS.Core.Bill.PlugIn.Args;
+using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Core.DependencyRules;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.Operation;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.Args;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
+using Kingdee.BOS.Core.Enums;
+using Kingdee.BOS.Core.List;
 using Kingdee.BOS.Core.List.PlugIn;
 using Kingdee.BOS.Core.List.PlugIn.Args;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ControlElement;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Core.Report;
+using Kingdee.BOS.Core.Report.PlugIn;
+using Kingdee.BOS.Core.Report.PlugIn.Args;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
@@ -26,6 +32,17 @@ using PlugInElement = Kingdee.BOS.Core.Metadata.FormElement.PlugIn;
 
 namespace Kingdee.BOS.Host
 {
+    /// <summary>A line of a list (a record of the form) or of a report (its formatted cells and colour).</summary>
+    public class HostRow
+    {
+        public object Id { get; set; }
+        public string Name { get; set; }
+        public List<KeyValuePair<string, object>> Values { get; } = new List<KeyValuePair<string, object>>();
+        public string BackColor { get; set; }
+        public bool Bold { get; set; }
+        public bool Selected { get; set; }
+    }
+
     public class HostView : IDynamicFormView, IDynamicFormViewService, IDynamicFormState
     {
         readonly Dictionary<string, Control> controls = new Dictionary<string, Control>(StringComparer.OrdinalIgnoreCase);
@@ -34,6 +51,7 @@ namespace Kingdee.BOS.Host
         AbstractDynamicFormDataBinder binder;
         FormResult result;
         LocaleValue title;
+        DynamicObject reportFilter;
 
         public HostView(HostSession host, Context context, FormMetadata metadata, DynamicFormShowParameter param, HostView parent, Action<FormResult> callback)
         {
@@ -58,7 +76,8 @@ namespace Kingdee.BOS.Host
             RuleContainer = new RuleContainer();
             var form = metadata.BusinessInfo.GetForm();
             string replaced;
-            IEnumerable<PlugInElement> formPlugIns = host.FormPlugIns.TryGetValue(metadata.Id, out replaced) ? new[] { new PlugInElement { ClassName = replaced } } : form.FormPlugins;
+            IEnumerable<PlugInElement> formPlugIns = param is ListShowParameter ? form.ListPlugins
+                : host.FormPlugIns.TryGetValue(metadata.Id, out replaced) ? new[] { new PlugInElement { ClassName = replaced } } : form.FormPlugins;
             foreach (PlugInElement p in formPlugIns.Concat(form.WebFormBuilderPlugins).Concat(param.DynamicPlugins).Where(p => p.IsEnabled))
             {
                 object plugIn = Activator.CreateInstance(FindType(p.ClassName));
@@ -76,7 +95,11 @@ namespace Kingdee.BOS.Host
         public List<AbstractDynamicFormPlugIn> PlugIns { get; } = new List<AbstractDynamicFormPlugIn>();
         public List<AbstractDynamicWebFormBuilderPlugIn> BuilderPlugIns { get; } = new List<AbstractDynamicWebFormBuilderPlugIn>();
         public bool IsClosed { get; private set; }
-        public bool IsBill { get { return ShowParameter is BillShowParameter || PlugIns.Any(p => p is AbstractBillPlugIn); } }
+        public bool IsBill { get { return !IsList && (ShowParameter is BillShowParameter || PlugIns.Any(p => p is AbstractBillPlugIn)); } }
+        public bool IsList { get { return ShowParameter is ListShowParameter; } }
+        public bool IsReport { get { return BusinessInfo.GetForm().ReportService != null; } }
+        /// <summary>The lines a list or a report shows.</summary>
+        public List<HostRow> Rows { get; } = new List<HostRow>();
         public IEnumerable<Control> Controls { get { return controls.Values; } }
         public IEnumerable<BarItemControl> BarItems { get { return barItems.Values; } }
 
@@ -145,10 +168,22 @@ namespace Kingdee.BOS.Host
             foreach (TreeView tree in LayoutInfo.Controls.Where(a => a.Kind == "TreeView").Select(a => GetControl<TreeView>(a.Key)).ToList())
             {
                 var args = new TreeNodeArgs { Key = tree.Key, NodeId = "0" };
-                List<TreeNode> nodes = PlugIns.Select(p => p.GetTreeViewData(args)).FirstOrDefault(n => n != null);
+                List<TreeNode> nodes = PlugIns.Select(p => p.GetTreeViewData(args)).FirstOrDefault(n => n != null)
+                    ?? (IsList ? Rows.Select(r => new TreeNode { id = Convert.ToString(r.Id), text = r.Name, parentid = "0" }).ToList() : null);
                 if (nodes == null) continue;
                 if (tree.RootNode == null) tree.SetRootNode(new TreeNode { id = "0", parentid = "", text = tree.Key, children = nodes });
                 CustomEvents(tree.Key, "TreeViewDataSourceChanged", null);
+            }
+            string filterForm = BusinessInfo.GetForm().FilterFormId;
+            if (IsReport && filterForm != null)
+            {
+                ShowFormView(new DynamicFormShowParameter { FormId = filterForm, OpenStyle = new OpenStyle { ShowType = ShowType.Modal } }, r =>
+                {
+                    var filter = r.ReturnData as FilterParameter;
+                    if (filter == null || IsClosed) return;
+                    reportFilter = filter.CustomFilter;
+                    LoadRows();
+                });
             }
             return true;
         }
@@ -188,13 +223,78 @@ namespace Kingdee.BOS.Host
                 Fire(p => { if (p is AbstractListPlugIn) ((AbstractListPlugIn)p).PrepareFilterParameter(f); });
                 ListFilter = f.FilterString;
             }
+            LoadRows();
             Fire(p => p.BeforeBindData(EventArgs.Empty));
             if (binder != null) binder.UpdateView();
             Fire(p => p.AfterBindData(EventArgs.Empty));
         }
 
+        void LoadRows()
+        {
+            var form = BusinessInfo.GetForm();
+            if (IsList)
+            {
+                Rows.Clear();
+                foreach (DynamicObject obj in BusinessDataServiceHelper.Load(Context, Metadata.Id, null, OQLFilter.CreateHeadEntityFilter(ListFilter)))
+                {
+                    var row = new HostRow { Id = obj["Id"], Name = Convert.ToString(obj["Name"] ?? obj["Number"] ?? obj["Id"]) };
+                    row.Values.AddRange(BusinessInfo.Entrys[0].Fields.Where(f => f.PropertyType != null).Select(f => new KeyValuePair<string, object>(f.Key, obj[f.PropertyName])));
+                    Rows.Add(row);
+                }
+            }
+            else if (IsReport && (form.FilterFormId == null || reportFilter != null))
+            {
+                var service = (SysReportBaseService)Activator.CreateInstance(FindType(form.ReportService));
+                System.Data.DataTable table = service.GetData(Context, new ReportParameter { CustomParams = OpenParameter.GetCustomParameters(), CustomFilter = reportFilter });
+                Rows.Clear();
+                foreach (System.Data.DataRow r in table.Rows)
+                {
+                    var row = new HostRow();
+                    foreach (System.Data.DataColumn c in table.Columns)
+                    {
+                        var e = new FormatCellValueArgs { Header = new ReportHeader { Key = c.ColumnName }, Value = r[c] is DBNull ? null : r[c] };
+                        Fire(p => { if (p is AbstractSysReportPlugIn) ((AbstractSysReportPlugIn)p).FormatCellValue(e); });
+                        row.Values.Add(new KeyValuePair<string, object>(c.ColumnName, e.FormateValue ?? Convert.ToString(e.Value)));
+                    }
+                    foreach (FormatCondition fc in form.ListFormatConditions.Where(fc => fc.Condition == ConditionType.Equals && table.Columns.Contains(fc.Key)
+                        && Convert.ToString(r[fc.Key]) == fc.Cellvalue1))
+                    {
+                        row.BackColor = fc.BackColor;
+                        row.Bold = fc.FontBold;
+                    }
+                    Rows.Add(row);
+                }
+            }
+        }
+
+        /// <summary>A click on a list line selects it (a look-up may keep several); a double click opens the record, or returns it from a look-up.</summary>
+        internal HostView ListRowClick(int row, bool doubleClick)
+        {
+            if (row < 0 || row >= Rows.Count) return this;
+            var list = (ListShowParameter)ShowParameter;
+            if (!doubleClick || list.IsLookUp)
+            {
+                if (!list.MultiSelect || doubleClick) Rows.ForEach(r => r.Selected = false);
+                Rows[row].Selected = doubleClick || !Rows[row].Selected;
+                if (doubleClick) ReturnSelectedRows();
+                return this;
+            }
+            return Host.Show(new BillShowParameter { FormId = Metadata.Id, PKey = Rows[row].Id, Status = OperationStatus.EDIT }, this, null);
+        }
+
+        void ReturnSelectedRows()
+        {
+            var rows = new ListSelectedRowCollection();
+            rows.AddRange(Rows.Where(r => r.Selected).Select(r => new ListSelectedRow { PrimaryKeyValue = r.Id, Name = r.Name }));
+            ReturnToParentWindow(new FormResult(rows));
+            Close();
+        }
+
         internal HostView UserSetValue(string key, object value, int row)
         {
+            Field field = BusinessInfo.GetField(key);
+            Entity entity = field == null ? null : BusinessInfo.GetEntity(field.EntityKey);
+            if (entity is EntryEntity && row >= 0 && row == Model.GetEntryRowCount(entity.Key)) Model.CreateNewEntryRow(entity, -1);
             var e = new BeforeUpdateValueEventArgs { Key = key, Row = row, Value = value };
             Fire(p => p.BeforeUpdateValue(e));
             if (!e.Cancel) Model.SetValue(key, ((HostModel)Model).Convert(key, e.Value), row);
@@ -212,6 +312,8 @@ namespace Kingdee.BOS.Host
                 else p.BarItemClick(e);
             });
             if (e.Cancel) return this;
+            if (IsList && string.Equals(key, "tbNew", StringComparison.OrdinalIgnoreCase)) return Host.Show(new BillShowParameter { FormId = Metadata.Id }, this, null);
+            if (IsList && string.Equals(key, "tbReturnData", StringComparison.OrdinalIgnoreCase)) ReturnSelectedRows();
             Dictionary<string, object> status;
             if (IsBill && BusinessInfo.GetForm().BarOperations.TryGetValue(key, out status))
             {
@@ -242,6 +344,9 @@ namespace Kingdee.BOS.Host
             {
                 var save = new BeforeSaveEventArgs { DynamicObjects = new[] { Model.DataObject } };
                 Fire(p => { if (p is AbstractBillPlugIn) ((AbstractBillPlugIn)p).BeforeSave(save); });
+                if (!save.Cancel) ((HostModel)Model).RunRules(RaiseEventType.BeforeSave, null, Model.DataObject);
+                Field status = BusinessInfo.GetField("FDocumentStatus");
+                if (!save.Cancel && status != null && "Z".Equals(Model.DataObject[status.PropertyName])) Model.DataObject[status.PropertyName] = "A";
                 r = save.Cancel ? new OperationResult() : BusinessDataServiceHelper.Save(Context, BusinessInfo, Model.DataObject);
             }
             Fire(p => p.AfterDoOperation(new AfterDoOperationEventArgs { Operation = new FormOperation { Operation = operation }, ExecuteResult = r.IsSuccess, OperationResult = r }));

@@ -122,14 +122,18 @@ namespace Kingdee.BOS.ServiceHelper
                 {
                     continue;
                 }
-                foreach (BaseDataField f in info.Entrys[0].Fields.OfType<BaseDataField>().Where(f => !string.IsNullOrEmpty(f.LookUpObjectId)))
+                // The head's base-data fields, and those of its entries' rows.
+                foreach (Entity entity in info.Entrys.Where(e => !(e is SubEntryEntity)))
                 {
-                    var id = obj[f.PropertyName + "_Id"];
-                    var refInfo = TryInfo(ctx, f.LookUpObjectId);
-                    if (id != null && refInfo != null && !string.IsNullOrEmpty(refInfo.Entrys[0].TableName))
+                    var rows = entity is HeadEntity ? new[] { obj } : (IEnumerable<DynamicObject>)obj[entity.EntryName] ?? new DynamicObject[0];
+                    foreach (BaseDataField f in entity.Fields.OfType<BaseDataField>().Where(f => !string.IsNullOrEmpty(f.LookUpObjectId)))
                     {
-                        obj[f.PropertyName] = Load(ctx, refInfo, refInfo.GetDynamicObjectType(), " where " + refInfo.GetForm().PkFieldName + " = @ID",
-                            new[] { new SqlParam("@ID", KDDbType.Object, id) }).FirstOrDefault();
+                        var refInfo = TryInfo(ctx, f.LookUpObjectId);
+                        foreach (var row in rows.Where(r => r[f.PropertyName + "_Id"] != null && refInfo != null && !string.IsNullOrEmpty(refInfo.Entrys[0].TableName)))
+                        {
+                            row[f.PropertyName] = Load(ctx, refInfo, refInfo.GetDynamicObjectType(), " where " + refInfo.GetForm().PkFieldName + " = @ID",
+                                new[] { new SqlParam("@ID", KDDbType.Object, row[f.PropertyName + "_Id"]) }).FirstOrDefault();
+                        }
                     }
                 }
             }
@@ -180,6 +184,10 @@ namespace Kingdee.BOS.ServiceHelper
                 id = type.ToUpperInvariant().Contains("INT") ? DBUtils.ExecuteScalar(ctx, string.Format("select ifnull(max({0}), 0) + 1 from {1}", pk, entity.TableName))
                     : Guid.NewGuid().ToString("N");
                 obj["Id"] = id;
+            }
+            if (parentColumn == null && columns.ContainsKey("FMASTERID") && IsEmptyId(columns["FMASTERID"]))
+            {
+                columns["FMASTERID"] = id; // a new master record is its own master
             }
             bool exists = Convert.ToInt64(DBUtils.ExecuteScalar(ctx, string.Format("select count(*) from {0} where {1} = @ID", entity.TableName, pk),
                 new[] { new SqlParam("@ID", KDDbType.Object, id) })) > 0;

@@ -7,6 +7,7 @@ using Kingdee.BOS.App.Data;
 using Kingdee.BOS.Authentication;
 using Kingdee.BOS.Core.Log;
 using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.SystemElement;
 using Kingdee.BOS.Core.Permission;
 using Kingdee.BOS.DataCenterInfo;
@@ -172,9 +173,30 @@ inner join T_SEC_USERROLE r on r.FROLEID = t1.FROLEID where r.FUSERID = @U", nul
 
     public static class QueryServiceHelper
     {
+        /// <summary>
+        /// Selects the items (field keys, or the primary key's column) of the form's rows that match the filter
+        /// (field keys and parameters): entry fields join their entry table, texts the head's _L table.
+        /// </summary>
         public static DynamicObjectCollection GetDynamicObjectCollection(Context ctx, Kingdee.BOS.Core.SqlBuilder.QueryBuilderParemeter para, List<SqlParam> ps = null)
         {
-            throw new NotImplementedException();
+            BusinessInfo info = FormMetaDataCache.GetCachedFormMetaData(ctx, para.FormId).BusinessInfo;
+            string pk = info.GetForm().PkFieldName;
+            var joins = new SortedSet<string>();
+            Func<string, string> column = key =>
+            {
+                Field f = info.GetField(key);
+                if (f == null || string.IsNullOrEmpty(f.FieldName)) return string.Equals(key, pk, StringComparison.OrdinalIgnoreCase) ? "t0." + pk : null;
+                int i = info.Entrys.IndexOf(info.GetEntity(f.EntityKey));
+                if (i > 0) joins.Add(string.Format(" left join {0} t{1} on t{1}.{2} = t0.{2}", info.Entrys[i].TableName, i, pk));
+                if (f.Kind != "MultiLangText") return "t" + i + "." + f.FieldName;
+                joins.Add(string.Format(" left join {0}_L l0 on l0.{1} = t0.{1} and l0.FLOCALEID = @QueryLocaleId", info.Entrys[0].TableName, pk));
+                return "l0." + f.FieldName;
+            };
+            string select = string.Join(", ", para.SelectItems.Select(item => (column(item.Key) ?? item.Key) + " as " + item.Key));
+            string where = System.Text.RegularExpressions.Regex.Replace(para.FilterClauseWihtKey ?? "", @"(?<![@\w.'])[A-Za-z_]\w*", m => column(m.Value) ?? m.Value);
+            string sql = "select distinct " + select + " from " + info.Entrys[0].TableName + " t0" + string.Concat(joins) + (where.Trim().Length == 0 ? "" : " where " + where);
+            var all = new List<SqlParam>(ps ?? new List<SqlParam>()) { new SqlParam("@QueryLocaleId", KDDbType.Int32, ctx.UserLocale.LCID) };
+            return DBUtils.ExecuteDynamicObject(ctx, sql, null, all);
         }
     }
 

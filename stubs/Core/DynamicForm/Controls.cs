@@ -71,13 +71,17 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
     {
         public List<string> HiddenItems { get; } = new List<string>();
         public int SelectedIndex { get; set; }
-        public void HideTabItem(string key) { HiddenItems.Add(key); }
+        public void HideTabItem(string key)
+        {
+            HiddenItems.Add(key);
+            CustomProperties["hiddenTabs"] = string.Join(",", HiddenItems);
+        }
     }
 
     public class SplitContainer : Control
     {
         public bool FirstPanelHidden { get; private set; }
-        public void HideFirstPanel(bool hide) { FirstPanelHidden = hide; }
+        public void HideFirstPanel(bool hide) { CustomProperties["firstPanelHidden"] = FirstPanelHidden = hide; }
     }
 
     public class ProgressBar : Control

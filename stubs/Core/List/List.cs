@@ -7,9 +7,15 @@ using Kingdee.BOS.Core.List.PlugIn.Args;
 
 namespace Kingdee.BOS.Core.List
 {
-    public class ListSelBillShowParameter : DynamicFormShowParameter
+    /// <summary>Opens a form's list: its rows, filtered by the list plug-ins; a look-up returns the selected rows.</summary>
+    public class ListShowParameter : DynamicFormShowParameter
     {
         public bool IsLookUp { get; set; }
+        public bool MultiSelect { get; set; } = true;
+    }
+
+    public class ListSelBillShowParameter : ListShowParameter
+    {
         public bool IsShowApproved { get; set; }
         public bool IsShowUsed { get; set; }
     }

@@ -15,6 +15,11 @@ namespace Kingdee.BOS.Core.Metadata.FormElement
         public string PkFieldName { get; set; }
         public string SubsysId { get; set; }
         public List<PlugIn> FormPlugins { get; } = new List<PlugIn>();
+        /// <summary>Plug-ins of the form's list (the form opened with a ListShowParameter).</summary>
+        public List<PlugIn> ListPlugins { get; } = new List<PlugIn>();
+        /// <summary>Stand-in: class of a system report's data service, and the report's filter form.</summary>
+        public string ReportService { get; set; }
+        public string FilterFormId { get; set; }
         public List<PlugIn> WebFormBuilderPlugins { get; } = new List<PlugIn>();
         public List<FormatCondition> ListFormatConditions { get; } = new List<FormatCondition>();
         /// <summary>Stand-in: bar item key to the field values its bound status operation sets before the save ("@User", "@Now").</summary>
@@ -97,6 +102,7 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string Kind { get; set; }
         public int ListTabIndex { get; set; }
         public int FireUpdateEvent { get; set; }
+        public object DefaultValue { get; set; }
         public DynamicProperty DynamicProperty { get; set; }
 
         public virtual Type PropertyType

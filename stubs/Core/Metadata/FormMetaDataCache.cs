@@ -44,6 +44,9 @@ namespace Kingdee.BOS.Core.Metadata
             string id = S(d, "Id");
             var form = new Form { Id = id, Key = id, Name = new LocaleValue(S(d, "Name") ?? id), SubsysId = S(d, "SubSystemId") };
             form.FormPlugins.AddRange(L(d, "PlugIns").Select(p => new FormElement.PlugIn { ClassName = (string)p }));
+            form.ListPlugins.AddRange(L(d, "ListPlugIns").Select(p => new FormElement.PlugIn { ClassName = (string)p }));
+            form.ReportService = S(d, "ReportService");
+            form.FilterFormId = S(d, "FilterForm");
             object ops;
             if (d.TryGetValue("Operations", out ops) && ops is Dictionary<string, object>)
             {
@@ -82,6 +85,7 @@ namespace Kingdee.BOS.Core.Metadata
                     field.FieldName = S(f, "Column");
                     field.Name = new LocaleValue(S(f, "Name") ?? field.Key);
                     field.ListTabIndex = I(f, "ListTabIndex", entity.Fields.Count);
+                    field.DefaultValue = f.ContainsKey("Default") ? f["Default"] : null;
                     entity.Fields.Add(field);
                     layout.Add(new FieldAppearance { Key = field.Key, Kind = fieldKind, EntityKey = entity.Key, Caption = field.Name, Visible = I(f, "Visible", -1) });
                 }

@@ -1,5 +1,7 @@
 // Stand-in for the host platform's SDK: system report plug-in base and its cell format arguments.
 using System;
+using System.Collections.Generic;
+using System.Data;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn;
 using Kingdee.BOS.Core.Report.PlugIn.Args;
@@ -16,6 +18,22 @@ namespace Kingdee.BOS.Core.Report.PlugIn.Args
         public ReportHeader Header { get; set; }
         public object Value { get; set; }
         public string FormateValue { get; set; }
+    }
+}
+
+namespace Kingdee.BOS.Core.Report
+{
+    /// <summary>What a system report's data service gets: the report's open parameters and the values of its filter form (null without one).</summary>
+    public class ReportParameter
+    {
+        public Dictionary<string, object> CustomParams { get; set; }
+        public Kingdee.BOS.Orm.DataEntity.DynamicObject CustomFilter { get; set; }
+    }
+
+    /// <summary>The server-side data service that a system report's definition names: one row a report line, columns named by the report's field keys.</summary>
+    public abstract class SysReportBaseService
+    {
+        public abstract DataTable GetData(Context ctx, ReportParameter parameter);
     }
 }
 

@@ -31,9 +31,17 @@ namespace Kingdee.BOS.Lang
             return result;
         }
 
+        /// <summary>
+        /// The data centres the user works on: those of the audited, enabled schemes admitted to the
+        /// user's organisation.
+        /// </summary>
         public static List<string> GetDataCenters(Context ctx, int userId)
         {
-            throw new NotImplementedException();
+            return DBServiceHelper.ExecuteDynamicObject(ctx, @"select distinct d.FDATACENTERID from t_bas_solutiondbid d
+                inner join T_BAS_RESTEXTTRANFILTER s on s.FID = d.FID inner join t_bas_solutionorg o on o.FID = d.FID
+                inner join T_SEC_USER u on u.FORGID = o.FORGID
+                where u.FUSERID = @FUSERID and s.FDOCUMENTSTATUS = 'C' and s.FFORBIDSTATUS <> 'B'", null, null, CommandType.Text,
+                new SqlParam("@FUSERID", KDDbType.Int64, userId)).Select(r => Convert.ToString(r["FDATACENTERID"])).ToList();
         }
 
         public static Dictionary<string, DynamicObjectCollection> GetDbObjTrees(Context ctx, int userId, List<string> dataCenterIds, int expandTo, DynamicObjectType entryType)

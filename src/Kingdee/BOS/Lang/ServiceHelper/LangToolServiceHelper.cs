@@ -1,4 +1,5 @@
 using Kingdee.BOS.Lang.Enum;
+using Kingdee.BOS.ServiceHelper;
 using System.Data;
 using System;
 using System.Collections.Generic;
@@ -15,9 +16,18 @@ namespace Kingdee.BOS.Lang.ServiceHelper
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The character library of the locale pair (T_BAS_CHARLIB): each source character or word to its target form.
+        /// </summary>
         public static Dictionary<string, string> InitDbWordCharLibInstance(Context ctx, int sourceLocaleId, int destLocaleId)
         {
-            throw new NotImplementedException();
+            var charLib = new Dictionary<string, string>();
+            foreach (var row in DBServiceHelper.ExecuteDynamicObject(ctx, "select FSOURCEVALUE, FDESTVALUE from T_BAS_CHARLIB where FSOURCELOCALEID = @SRC and FDESTLOCALEID = @DEST",
+                null, null, CommandType.Text, new SqlParam("@SRC", KDDbType.Int32, sourceLocaleId), new SqlParam("@DEST", KDDbType.Int32, destLocaleId)))
+            {
+                charLib[Convert.ToString(row["FSOURCEVALUE"])] = Convert.ToString(row["FDESTVALUE"]);
+            }
+            return charLib;
         }
 
         public static List<string> GetAllObjectIdsByType(Context ctx, Context metaCtx, LangEnums.ResSourceType resSourceType, int modelTypeId = 0)
