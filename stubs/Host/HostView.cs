@@ -345,6 +345,7 @@ namespace Kingdee.BOS.Host
                 var save = new BeforeSaveEventArgs { DynamicObjects = new[] { Model.DataObject } };
                 Fire(p => { if (p is AbstractBillPlugIn) ((AbstractBillPlugIn)p).BeforeSave(save); });
                 if (!save.Cancel) ((HostModel)Model).RunRules(RaiseEventType.BeforeSave, null, Model.DataObject);
+                // Saving a temporarily saved bill (status Z) creates it (status A).
                 Field status = BusinessInfo.GetField("FDocumentStatus");
                 if (!save.Cancel && status != null && "Z".Equals(Model.DataObject[status.PropertyName])) Model.DataObject[status.PropertyName] = "A";
                 r = save.Cancel ? new OperationResult() : BusinessDataServiceHelper.Save(Context, BusinessInfo, Model.DataObject);
