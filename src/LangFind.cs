@@ -120,33 +120,22 @@ namespace Kingdee.BOS.Lang.PlugIn
             List<DynamicObject> datas = new List<DynamicObject>();
             List<DynamicObject> wherestatusdatas = new List<DynamicObject>();
             DynamicObjectCollection entrys = (DynamicObjectCollection)this.View.ParentFormView.Model.DataObject[TargetEntityKey];
-            // The first pass is always case-sensitive, whatever the match-case flag says. A
-            // whole-word match therefore needs exact case to survive this pass, and ToUpper below
-            // only loosens the equality check.
-            datas = entrys.Where(data => System.Convert.ToString(data["SourceValue"]).Contains(searchText)
-                    || System.Convert.ToString(data["DestValue"]).Contains(searchText)).ToList();
-            // isMatchCase is read above but no filter here uses it.
+            // Source texts are matched in the source locale and target texts in the target locale,
+            // ignoring case unless "match case" is ticked.
+            datas = entrys.Where(data => SourceReplacer.IsMatch(System.Convert.ToString(data["SourceValue"]), searchText, !isMatchCase)
+                    || DestReplacer.IsMatch(System.Convert.ToString(data["DestValue"]), searchText, !isMatchCase)).ToList();
             if (datas.Count == 0) return datas;
             if (isMatchWhole) {//整个源词匹配
+                StringComparison comparison = isMatchCase ? StringComparison.Ordinal : StringComparison.OrdinalIgnoreCase;
                 datas = datas.Where(data =>
-                    System.Convert.ToString(data["SourceValue"]).ToUpper() == searchText.ToUpper()
-                     || System.Convert.ToString(data["DestValue"]).ToUpper() == searchText.ToUpper()).ToList();
+                    string.Equals(System.Convert.ToString(data["SourceValue"]), searchText, comparison)
+                     || string.Equals(System.Convert.ToString(data["DestValue"]), searchText, comparison)).ToList();
             }
 
-            // The status filters are joined with OR. Each status can appear only once, so a row is
-            // never added twice.
-            if (isNotTran) {//未翻译
-                var nottrandata = datas.Where(data => data["DocumentStatus"].ToString() == "A");
-                wherestatusdatas.AddRange(nottrandata.ToList());
-            }
-            if (isTran) {//已翻译
-                var istrandata = datas.Where(data => data["DocumentStatus"].ToString() == "B");
-                wherestatusdatas.AddRange(istrandata.ToList());
-            }
-            if (isApprove) {//已审核
-                var isapprove = datas.Where(data => data["DocumentStatus"].ToString() == "C");
-                wherestatusdatas.AddRange(isapprove.ToList());
-            }
+            // The status filters are joined with OR, and the matches stay in grid order.
+            wherestatusdatas = datas.Where(data => (isNotTran && data["DocumentStatus"].ToString() == "A") //未翻译
+                || (isTran && data["DocumentStatus"].ToString() == "B") //已翻译
+                || (isApprove && data["DocumentStatus"].ToString() == "C")).ToList(); //已审核
             if (isNotTran || isTran || isApprove) {//符合词条状态
                 return wherestatusdatas;
             }

@@ -139,6 +139,8 @@ namespace Kingdee.BOS.Lang.PlugIn
             {
                 return;
             }
+            // Replace all matches the rows as they are now, so rows replaced before don't count again.
+            if (operationType == LangReplace.OperationType.ReplaceAll) ResetContext();
             this._matchDatas = GetMatchData(_replaceObject.SearchText);
             if (_matchDatas.Count == 0)
             {
@@ -246,7 +248,7 @@ namespace Kingdee.BOS.Lang.PlugIn
             }
             ResetContext();
             List<DynamicObject> result = new List<DynamicObject>();
-            IEnumerable<DynamicObject> enumerable = ParentList.Where(data => Replacer.IsMatch(data["DestValue"].ToString(), searchText, !_replaceObject.IsMatchCase));
+            IEnumerable<DynamicObject> enumerable = ParentList.Where(data => Replacer.IsMatch(Convert.ToString(data["DestValue"]), searchText, !_replaceObject.IsMatchCase));
             result = enumerable.ToList();
             return result;
         }
@@ -411,7 +413,7 @@ namespace Kingdee.BOS.Lang.PlugIn
         // 按需替换当前选中的文本
         private string GetResultString(DynamicObjectCollection parentList, int nowListIndex)
         {
-            string result = Replacer.Replace(parentList[nowListIndex]["DestValue"].ToString(), _replaceObject.SearchText, _replaceObject.ReplaceText, !_replaceObject.IsMatchCase);
+            string result = Replacer.Replace(Convert.ToString(parentList[nowListIndex]["DestValue"]), _replaceObject.SearchText, _replaceObject.ReplaceText, !_replaceObject.IsMatchCase);
             return result;
         }
 

@@ -416,10 +416,13 @@ namespace Kingdee.BOS.Lang.PlugIn
                     BusinessDataServiceHelper.Save(View.Context, entry.Values.ToArray());
                 }
                 // The metadata refresh is queued to run in the background, so the success message
-                // shows before it completes.
+                // shows before it completes. It works on the saved entries; later edits start a new
+                // queue.
+                var savedData = NeedSaveData;
+                NeedSaveData = null;
                 var rtn = MainWorker.QuequeTask(this.Context, () =>
                 {
-                    UpdateMetaData();
+                    UpdateMetaData(savedData);
                 }, result =>
                 {
                 });
@@ -433,9 +436,9 @@ namespace Kingdee.BOS.Lang.PlugIn
         /// <summary>
         /// 更新内存中的元数据
         /// </summary>
-        private void UpdateMetaData()
+        private void UpdateMetaData(Dictionary<string, Dictionary<string, DynamicObject>> savedData)
         {
-            foreach (var entry in NeedSaveData)
+            foreach (var entry in savedData)
             {
                 // Only metadata entries (type "2") also need their in-memory metadata refreshed.
                 // The other types are finished by the database save.
@@ -563,7 +566,9 @@ namespace Kingdee.BOS.Lang.PlugIn
                     {
                         NeedSaveData[type] = new Dictionary<string, DynamicObject>();
                     }
-                    target = objAry[0];
+                    // An entry edited again goes on from its queued copy, whose last history line
+                    // is this session's edit.
+                    target = NeedSaveData[type].ContainsKey(unionKey) ? NeedSaveData[type][unionKey] : objAry[0];
                     // Editing an entry puts its status back to "B", the status that is not yet
                     // approved.
                     target["DocumentStatus"] = "B";

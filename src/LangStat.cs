@@ -107,6 +107,7 @@ namespace Kingdee.BOS.Lang.PlugIn
                 var matches = Regex.Matches(item, @"\s");
                 wordCount += matches.Count;
                 charCount += item.Length;
+                letterCount += item.Count(char.IsLetter);
             }
 
             DynamicObjectCollection collection = View.Model.DataObject["StatList"] as DynamicObjectCollection;
@@ -114,7 +115,6 @@ namespace Kingdee.BOS.Lang.PlugIn
             dataRow["Description"] = title;
             dataRow["StringCount"] = stringCount.ToString();
             dataRow["WordCount"] = wordCount.ToString();
-            // The letter count is never computed, so this column always shows "0".
             dataRow["LetterCount"] = letterCount.ToString();
             dataRow["CharCount"] = charCount.ToString();
             collection.Add(dataRow);

@@ -125,6 +125,7 @@ namespace Kingdee.BOS.Host
                     var control = new JSONObject();
                     control["key"] = a.Key;
                     b.CreateControl(new CreateControlEventArgs { ControlAppearance = a, Control = control });
+                    foreach (var kv in control.Where(kv => kv.Key != "key")) GetControl(a.Key).CustomProperties[kv.Key] = kv.Value;
                 }
                 var fa = LayoutInfo.GetFormAppearance();
                 if (fa != null) b.CreateMainMenu(fa.Menu);
@@ -335,7 +336,14 @@ namespace Kingdee.BOS.Host
             c.CustomProperties[property ?? ""] = value;
         }
 
-        public void UpdateView(string key) { }
+        /// <summary>Rows sent again to a grid lose the colours set on them.</summary>
+        public void UpdateView(string key)
+        {
+            Control c;
+            if (key == null || !controls.TryGetValue(key, out c) || !(c is EntryGrid)) return;
+            ((EntryGrid)c).RowBackcolors.Clear();
+            c.CustomProperties.Remove("rowBackcolor");
+        }
 
         public void UpdateView(string key, int row) { }
 

@@ -1,6 +1,7 @@
 // Stand-in for the host platform's SDK: control objects of a form, keeping what code sets on them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ControlElement;
 using Kingdee.BOS.Core.Metadata.EntityElement;
@@ -64,7 +65,13 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
         public void SetFireDoubleClickEvent(bool value) { FireDoubleClickEvent = value; }
         public void CreateDyanmicList(EntityAppearance appearance) { DynamicList = appearance; }
         public void SetSort(List<KeyValuePair<string, EntryGridFieldSortOrder>> sort) { Sort = sort; }
-        public void SetRowBackcolor(List<KeyValuePair<int, string>> colors) { RowBackcolors.AddRange(colors); }
+        /// <summary>A row keeps the last colour set on it.</summary>
+        public void SetRowBackcolor(List<KeyValuePair<int, string>> colors)
+        {
+            RowBackcolors.RemoveAll(c => colors.Any(n => n.Key == c.Key));
+            RowBackcolors.AddRange(colors);
+            CustomProperties["rowBackcolor"] = string.Join(",", RowBackcolors.Select(c => c.Key + ":" + c.Value));
+        }
     }
 
     public class TabControl : Control

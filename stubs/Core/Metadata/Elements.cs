@@ -100,6 +100,7 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
         public string Kind { get; set; }
         public int ListTabIndex { get; set; }
         public int FireUpdateEvent { get; set; }
+        public object DefaultValue { get; set; }
         public DynamicProperty DynamicProperty { get; set; }
 
         public virtual Type PropertyType

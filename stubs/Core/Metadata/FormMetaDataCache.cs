@@ -82,6 +82,7 @@ namespace Kingdee.BOS.Core.Metadata
                     field.FieldName = S(f, "Column");
                     field.Name = new LocaleValue(S(f, "Name") ?? field.Key);
                     field.ListTabIndex = I(f, "ListTabIndex", entity.Fields.Count);
+                    field.DefaultValue = f.ContainsKey("Default") ? f["Default"] : null;
                     entity.Fields.Add(field);
                     layout.Add(new FieldAppearance { Key = field.Key, Kind = fieldKind, EntityKey = entity.Key, Caption = field.Name, Visible = I(f, "Visible", -1) });
                 }

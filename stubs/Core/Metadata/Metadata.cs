@@ -108,7 +108,7 @@ namespace Kingdee.BOS.Core.Metadata
             type.RegisterSimpleProperty("Id", typeof(object));
             foreach (Field f in entity.Fields.Where(f => f.PropertyType != null))
             {
-                f.DynamicProperty = type.RegisterSimpleProperty(f.PropertyName, f.PropertyType);
+                f.DynamicProperty = type.RegisterSimpleProperty(f.PropertyName, f.PropertyType, f.DefaultValue);
                 if (f is BaseDataField)
                 {
                     ((BaseDataField)f).RefIDDynamicProperty = type.RegisterSimpleProperty(f.PropertyName + "_Id", typeof(object));

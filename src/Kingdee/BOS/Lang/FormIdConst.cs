@@ -19,6 +19,7 @@ namespace Kingdee.BOS.Lang
         public const string BOS_LangReplace = "BOS_LangReplace";
         public const string BOS_LangFind = "BOS_LangFind";
         public const string BOS_LangSearch = "BOS_LangSearch";
+        public const string BOS_LangStat = "BOS_LangStat";
         public const string BOS_LangFilter = "BOS_LangFilter";
         public const string BOS_LangTranSolution = "BOS_LangTranSolution";
     }

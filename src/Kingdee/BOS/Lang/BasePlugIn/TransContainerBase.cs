@@ -308,6 +308,11 @@ namespace Kingdee.BOS.Lang.BasePlugIn
                 case BarItemKey.TBREPLACE:
                     ExecuteShowFormCommand(new ReplaceCommand(), null);
                     break;
+                case BarItemKey.TBSTAT:
+                    // The home page keeps the name of the scheme in use.
+                    object solutionName = View.GetView(FormConst.MainPageId).OpenParameter.GetCustomParameter("TranSolutionName");
+                    ExecuteShowFormCommand(new StatCommand { SolutionName = Convert.ToString(solutionName) }, null);
+                    break;
                 case BarItemKey.TBFILTER:
                     // The filter callback changes the column layout and binds the data again once
                     // a FilterParameter comes back.

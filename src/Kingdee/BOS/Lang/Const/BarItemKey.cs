@@ -19,6 +19,7 @@ namespace Kingdee.BOS.Lang.Const
         public const string TBFIND = "TBFIND";
         public const string TBSEARCH = "TBSEARCH";
         public const string TBREPLACE = "TBREPLACE";
+        public const string TBSTAT = "TBSTAT";
         public const string TBFILTER = "TBFILTER";
         public const string TBCWB = "TBCWB";
         public const string TBDWB = "TBDWB";

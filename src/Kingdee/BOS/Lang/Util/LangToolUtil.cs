@@ -1,5 +1,6 @@
 using Kingdee.BOS.Core.CommonFilter;
 using Kingdee.BOS.Core.DynamicForm;
+using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
 using Kingdee.BOS.Core.Enums;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ControlElement;
@@ -14,6 +15,7 @@ using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Util;
 using System;
 using System.Collections.Generic;
+using System.Data;
 using System.Linq;
 
 namespace Kingdee.BOS.Lang.Util
@@ -138,14 +140,52 @@ namespace Kingdee.BOS.Lang.Util
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Gives the translation of each chosen row (selected and kept by the filter) to the grid's
+        /// other rows of the same key value and source text that are neither approved nor
+        /// forbidden; the edits go through the model, so the view queues them for saving.
+        /// </summary>
         public static void SyncCurSelectRow(IDynamicFormView view, string entityKey, AbstractDynamicObjectFilter filter, string keyPropertyName)
         {
-            throw new NotImplementedException();
+            DynamicObjectCollection rows = view.Model.GetEntityDataObject(view.BusinessInfo.GetEntity(entityKey));
+            foreach (DynamicObject chosen in view.GetControl<EntryGrid>(entityKey).GetSelectedRows().Where(i => i >= 0 && i < rows.Count).Select(i => rows[i]).Where(filter.Filter).ToList())
+            {
+                for (int i = 0; i < rows.Count; i++)
+                {
+                    DynamicObject row = rows[i];
+                    if (row != chosen && Convert.ToString(row[keyPropertyName]) == Convert.ToString(chosen[keyPropertyName]) && Convert.ToString(row["SourceValue"]) == Convert.ToString(chosen["SourceValue"])
+                        && Convert.ToString(row["DestValue"]) != Convert.ToString(chosen["DestValue"])
+                        && Convert.ToString(row["DocumentStatus"]) != BillStatus.Approved && Convert.ToString(row["InvalideStatus"]) != BillStatus.Forbid)
+                    {
+                        view.Model.SetValue("FDestValue", chosen["DestValue"], i);
+                    }
+                }
+            }
+            view.UpdateView(entityKey);
         }
 
+        /// <summary>
+        /// Writes the saved translations of metadata words back into their forms: each form of the
+        /// rows is updated in every data centre of the user's enabled scheme that holds it. The
+        /// other kinds of words reach their objects through the language packages.
+        /// </summary>
         public static void SaveOperateDataMeta(Context ctx, LangToolContext langContext, LangEnums.ResSourceType resSourceType, IEnumerable<DynamicObject> rows)
         {
-            throw new NotImplementedException();
+            List<string> objectIds = rows.Select(r => Convert.ToString(r["ObjectId"])).Where(id => id != "").Distinct().ToList();
+            if (resSourceType != LangEnums.ResSourceType.Metadata || objectIds.Count == 0)
+                return;
+            DataTable dataCentres = DBServiceHelper.ExecuteDataSet(ctx, @"select distinct D.FDATACENTERID from t_bas_solutiondbid D
+join T_BAS_RESTEXTTRANFILTER S on S.FID = D.FID join T_BAS_SolutionSelect T on T.FTRANSOLUTION = S.FMASTERID
+where T.FTRANSLATOR = @U and T.FENABLE = '1'", new SqlParam("@U", KDDbType.Int64, ctx.UserId)).Tables[0];
+            foreach (DataRow dataCentre in dataCentres.Rows)
+            {
+                Context metaCtx = DataCenterService.GetDataCenterContextByID(dataCentre[0].ToString());
+                foreach (string objectId in objectIds.Where(id => metaCtx != null && Convert.ToInt32(DBServiceHelper.ExecuteDataSet(metaCtx, "select count(*) from T_META_OBJECTTYPE where FID = @ID",
+                    new SqlParam("@ID", KDDbType.String, id)).Tables[0].Rows[0][0]) > 0))
+                {
+                    UpdateMetaDataItem(ctx, new LangToolContext { FormID = objectId, SourceLocaleID = langContext.SourceLocaleID, DestLocaleID = langContext.DestLocaleID }, metaCtx);
+                }
+            }
         }
     }
 }

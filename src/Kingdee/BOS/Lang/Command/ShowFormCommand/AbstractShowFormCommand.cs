@@ -39,4 +39,19 @@ namespace Kingdee.BOS.Lang.Command.ShowFormCommand
     {
         protected override string FormId => FormIdConst.BOS_LangReplace;
     }
+
+    /// <summary>
+    /// Opens the statistics of the view's word list, with the name of the scheme in use.
+    /// </summary>
+    public class StatCommand : AbstractShowFormCommand
+    {
+        public string SolutionName { get; set; }
+
+        protected override string FormId => FormIdConst.BOS_LangStat;
+
+        protected override void SetCustomParams(Dictionary<string, object> customParams, LangToolContext ctx)
+        {
+            customParams.Add("SolutionName", SolutionName);
+        }
+    }
 }
