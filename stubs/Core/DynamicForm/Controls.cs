@@ -1,6 +1,7 @@
 // Stand-in for the host platform's SDK: control objects of a form, keeping what code sets on them.
 using System;
 using System.Collections.Generic;
+using System.Linq;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ControlElement;
 using Kingdee.BOS.Core.Metadata.EntityElement;
@@ -64,20 +65,30 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
         public void SetFireDoubleClickEvent(bool value) { FireDoubleClickEvent = value; }
         public void CreateDyanmicList(EntityAppearance appearance) { DynamicList = appearance; }
         public void SetSort(List<KeyValuePair<string, EntryGridFieldSortOrder>> sort) { Sort = sort; }
-        public void SetRowBackcolor(List<KeyValuePair<int, string>> colors) { RowBackcolors.AddRange(colors); }
+        /// <summary>A row keeps the last colour set on it.</summary>
+        public void SetRowBackcolor(List<KeyValuePair<int, string>> colors)
+        {
+            RowBackcolors.RemoveAll(c => colors.Any(n => n.Key == c.Key));
+            RowBackcolors.AddRange(colors);
+            CustomProperties["rowBackcolor"] = string.Join(",", RowBackcolors.Select(c => c.Key + ":" + c.Value));
+        }
     }
 
     public class TabControl : Control
     {
         public List<string> HiddenItems { get; } = new List<string>();
         public int SelectedIndex { get; set; }
-        public void HideTabItem(string key) { HiddenItems.Add(key); }
+        public void HideTabItem(string key)
+        {
+            HiddenItems.Add(key);
+            CustomProperties["hiddenTabs"] = string.Join(",", HiddenItems);
+        }
     }
 
     public class SplitContainer : Control
     {
         public bool FirstPanelHidden { get; private set; }
-        public void HideFirstPanel(bool hide) { FirstPanelHidden = hide; }
+        public void HideFirstPanel(bool hide) { CustomProperties["firstPanelHidden"] = FirstPanelHidden = hide; }
     }
 
     public class ProgressBar : Control
