@@ -148,6 +148,37 @@ insert into t_bas_resmetadatawordstran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEENTR
     }
 
     [Fact]
+    public void BatchBuildFromTheSchemeBillRunsTheTickedStepsInOrderEachWithItsOwnBar()
+    {
+        Sql("LANG", @"insert into t_bas_restexttran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEVALUE,FDESTVALUE,FDOCUMENTSTATUS,FSUBSYSID,FRESFILEID) values (2052,1033,'保存成功','Saved','C','BOS','K1');
+insert into t_bas_resinitdataitemtran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEENTRYID,FSOURCEVALUE,FDESTVALUE,FDOCUMENTSTATUS,FTABLEID,FFIELDID) values (2052,1033,'7','人民币','RMB','C',11,21);
+insert into t_bas_resmetadatawordstran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEENTRYID,FSOURCEVALUE,FDESTVALUE,FDOCUMENTSTATUS,FOBJECTID) values (2052,1033,'FDate','日期','Date','B','PUR_PurchaseOrder');
+insert into t_bas_resxmldatawordstran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEENTRYID,FSOURCEVALUE,FDESTVALUE,FDOCUMENTSTATUS,FOBJECTID,FMODELTYPEID) values (2052,1033,'Name','申请转订单','To order','C','CR_1',790);");
+        HostSession host = Start("Administrator");
+        host.OpenForm("BOS_LangTranSolution", null, 1001);
+        host.ClickRow("FDbEntity", 0);
+        host.ClickBarItem("tbCreateLangPkg", "FDbEntity");
+        HostView batch = host.Current;
+        Assert.Equal("DC1", batch.Model.GetValue("FDataCenterIds"));
+        host.SetValue("FCheckBox", "true");
+        host.SetValue("FCheckBox1", "true");
+        host.SetValue("FCheckBox3", "true");
+        host.ClickButton("FStart");
+        host.Wait();
+        string[] bars = { "FProgressBar", "FProgressBar1", "FProgressBar2", "FProgressBar3" };
+        Assert.Equal(new[] { 100, 100, 0, 100 }, bars.Select(k => host.QueryProgress(k).Value));
+        Assert.Equal("正在处理界面元数据100%....", host.QueryProgress("FProgressBar3").Caption);
+        Assert.Equal(new[] { "PreInitDataBuilderProxy", "CodeResBuilderProxy", "MetaDataBuilderProxy" },
+            File.ReadAllLines(Path.Combine(Folder, "Log", "LangPackage.log")).Select(l => l.Split(' ')[2]));
+        string package = Path.Combine(Folder, "LangPackage", "DC1", "1033");
+        Assert.Equal("21:7\t人民币\tRMB", File.ReadAllText(Path.Combine(package, "InitData", "11.txt")).Trim());
+        Assert.True(File.Exists(Path.Combine(package, "ResourceFile", "BOS.txt")));
+        Assert.True(File.Exists(Path.Combine(package, "MetaData", "PUR_PurchaseOrder.txt")));
+        Assert.False(Directory.Exists(Path.Combine(package, "InitData", "XML")));
+        Assert.Empty(host.Errors);
+    }
+
+    [Fact]
     public void ChineseToEnglishOnlyJobsRefuseOtherSchemesAndEveryJobNeedsASchemeAndDataCentres()
     {
         Sql("LANG", @"insert into T_BAS_RESTEXTTRANFILTER(FID,FMASTERID,FNUMBER,FSOURCELOCALEID,FDESTLOCALEID,FDOCUMENTSTATUS) values(1004,1004,'S4',2052,3076,'C');
