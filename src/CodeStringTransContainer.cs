@@ -55,6 +55,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 
         protected override void OnInitialize()
         {
+            base.OnInitialize();
             if (this.View.ParentFormView != null)
             {
                 Dictionary<string, object> session = this.View.ParentFormView.Session as Dictionary<string, object>;
@@ -138,7 +139,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 
         protected override void CommitToDomainWordBank(List<DynamicObject> words)
         {
-            WordBankProxy.CommitToDomainWordBank(words, (int)LangContext.ResSourceType, this.GetTopClassID(), "341d8008f8dc4556b675aee1feda409a");
+            WordBankProxy.CommitToDomainWordBank(words, (int)LangContext.ResSourceType, this.GetTopClassID(), SelectedNodeID);
         }
 
         protected override void CustomBindDataToGrid(DynamicObject dynamicObject, DynamicObject row)
@@ -171,6 +172,8 @@ namespace Kingdee.BOS.Lang.PlugIn
             if (ListUtils.IsEmpty(dateIterator)) return string.Empty;
 
             var localResFileName = GetResourceTempFilePath(MetaContext, Enum.LangEnums.ResSourceType.BusinessProcessStep, fid, DesLCID);
+            if (DesLCID == (int)Enum.LangEnums.LocalLngEnum.ZH_TW && SrcLCID == (int)Enum.LangEnums.LocalLngEnum.ZH_CN)
+                KDTransTool.InitInstance(LangToolServiceHelper.InitDbWordCharLibInstance(Context, SrcLCID, DesLCID), DesLCID);
             using (ResourceWriter writer = new ResourceWriter(localResFileName))
             {
                 foreach (var item in dateIterator)

@@ -360,7 +360,12 @@ namespace Kingdee.BOS.Lang.PlugIn
                     needrefresh = true;
                 }
 
-                // Refresh happens only when one of the two flags actually changed, so reapplying
+                if (GetValueFromFilterParam(FilterParam, ref LoadExistData, "FShowCurDbData"))
+                {
+                    needrefresh = true;
+                }
+
+                // Refresh happens only when one of the flags actually changed, so reapplying
                 // the same filter does not reload the tree.
                 if (needrefresh) Refresh();
             }

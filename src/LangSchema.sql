@@ -141,3 +141,18 @@ CREATE TABLE IF NOT EXISTS t_bas_resxmldatawordstran (
     FOBJECTID TEXT, FMODELTYPEID INTEGER NOT NULL DEFAULT 0
 );
 CREATE TABLE IF NOT EXISTS t_bas_resxmldatawordstran_his (FENTRYID INTEGER PRIMARY KEY, FID INTEGER NOT NULL, FMODDATE TEXT, FMODUSERID INTEGER NOT NULL DEFAULT 0, FMODTEXT TEXT);
+
+-- Code strings of the program (resource key FRESFILEID, unique in the one resource file) per subsystem and locale:
+-- the source texts of t_bas_restexttran, whose FSOURCEENTRYID is the key.
+CREATE TABLE IF NOT EXISTS t_bas_restextitem (FID INTEGER PRIMARY KEY, FRESFILEID TEXT NOT NULL, FSUBSYSID TEXT NOT NULL, FLOCALEID INTEGER NOT NULL, FVALUE TEXT);
+
+-- Preset-data tables registered for translation (form BOS_LangInitDataTable), with their domain, and their
+-- translatable columns (FID "<table id>-<field id>"; the field id is the column's position in the table).
+CREATE TABLE IF NOT EXISTS t_bas_restable (FTABLEID INTEGER PRIMARY KEY, FTABLENAME TEXT NOT NULL, FSUBSYSID TEXT);
+CREATE TABLE IF NOT EXISTS t_bas_resfield (FID TEXT PRIMARY KEY, FTABLEID INTEGER NOT NULL, FFIELDNAME TEXT NOT NULL);
+-- Distinct values of a registered column per locale, read from a data centre's table: the source texts of
+-- t_bas_resinitdataitemtran, whose FSOURCEENTRYID is the item's FID.
+CREATE TABLE IF NOT EXISTS t_bas_resinitdataitem (FID INTEGER PRIMARY KEY, FTABLEID INTEGER NOT NULL, FFIELDID INTEGER NOT NULL, FLOCALEID INTEGER NOT NULL, FVALUE TEXT);
+
+-- Character library: simplified Chinese character (or word) → traditional.
+CREATE TABLE IF NOT EXISTS T_LANG_CHARLIB (FSIMPLIFIED TEXT PRIMARY KEY, FTRADITIONAL TEXT NOT NULL);

@@ -34,7 +34,8 @@ namespace Kingdee.BOS.Host
                 sb.AppendLine("  [" + entity.Key + "] " + (rows == null ? 0 : rows.Count) + " rows");
                 for (int i = 0; rows != null && i < rows.Count; i++)
                 {
-                    sb.AppendLine("    " + i + ": " + string.Join(" | ", fields.Select(f => f.Key + "=" + Text(rows[i][f.PropertyName]))));
+                    var colors = view.Controls.OfType<EntryGrid>().Where(g => g.Key == entity.Key).SelectMany(g => g.RowBackcolors).Where(c => c.Key == i).Select(c => " [" + c.Value + "]");
+                    sb.AppendLine("    " + i + ": " + string.Join(" | ", fields.Select(f => f.Key + "=" + Text(rows[i][f.PropertyName]))) + string.Concat(colors.Distinct()));
                 }
             }
             foreach (Control c in view.Controls.Where(c => !(c is EntryGrid) || c.CustomProperties.Count > 0))

@@ -45,6 +45,8 @@ namespace Kingdee.BOS.Host
             this.callback = callback;
             BusinessInfo = BillBusinessInfo = metadata.BusinessInfo;
             LayoutInfo = metadata.GetLayoutInfo() ?? new LayoutInfo();
+            var menu = LayoutInfo.GetFormAppearance();
+            if (menu != null) foreach (var item in menu.Menu.BarItems.Where(i => !i.Visible)) GetBarItem("", item.Key).Visible = false;
             var bill = param as BillShowParameter;
             OpenParameter = new DynamicFormOpenParameter
             {
@@ -200,6 +202,9 @@ namespace Kingdee.BOS.Host
                 Host.Add(new HostMessage { PageId = PageId, Kind = "Locked", Text = key + " can't be edited" });
                 return this;
             }
+            Entity entry = BusinessInfo.GetField(key) == null ? null : BusinessInfo.GetEntity(BusinessInfo.GetField(key).EntityKey);
+            // Typing into a grid's blank last row adds the row.
+            if (entry is EntryEntity && row >= 0 && row == Model.GetEntryRowCount(entry.Key)) Model.CreateNewEntryRow(entry, -1);
             var e = new BeforeUpdateValueEventArgs { Key = key, Row = row, Value = value };
             Fire(p => p.BeforeUpdateValue(e));
             if (!e.Cancel) Model.SetValue(key, ((HostModel)Model).Convert(key, e.Value), row);
@@ -335,7 +340,12 @@ namespace Kingdee.BOS.Host
             c.CustomProperties[property ?? ""] = value;
         }
 
-        public void UpdateView(string key) { }
+        /// <summary>A grid drawn again from its rows loses the row colours code gave it.</summary>
+        public void UpdateView(string key)
+        {
+            Control c;
+            if (key != null && controls.TryGetValue(key, out c) && c is EntryGrid) ((EntryGrid)c).RowBackcolors.Clear();
+        }
 
         public void UpdateView(string key, int row) { }
 

@@ -185,9 +185,10 @@ namespace Kingdee.BOS.Util
 
     public static class PathUtils
     {
+        /// <summary>The site's folder (it exists, as a site's folders do).</summary>
         public static string GetPhysicalPath(string folder)
         {
-            return Path.Combine(Kingdee.BOS.App.Data.DBUtils.DataFolder, folder);
+            return Directory.CreateDirectory(Path.Combine(Kingdee.BOS.App.Data.DBUtils.DataFolder, folder)).FullName;
         }
 
         public static string GetPhysicalPath(string folder, string file)

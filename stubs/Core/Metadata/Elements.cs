@@ -169,6 +169,7 @@ namespace Kingdee.BOS.Core.Metadata.BarElement
     {
         public string Key { get; set; }
         public LocaleValue Caption { get; set; }
+        public bool Visible { get; set; } = true;
     }
 
     public class ToolBar : BarItem { }

@@ -93,7 +93,7 @@ namespace Kingdee.BOS.Core.Metadata
                 if (kind == "BarItem")
                 {
                     IMenuSurport owner = (parent == null ? null : layout.GetControlAppearance(parent) as IMenuSurport) ?? formAppearance;
-                    owner.Menu.BarItems.Add(new BarItem { Key = key, Caption = caption });
+                    owner.Menu.BarItems.Add(new BarItem { Key = key, Caption = caption, Visible = I(c, "Visible", 1) != 0 });
                 }
                 else if (layout.GetControlAppearance(key) == null)
                 {

@@ -20,7 +20,8 @@ namespace Kingdee.BOS.Lang.Const
 
         /// <summary>
         /// Code-string subsystem id to the top class its words are filed under in the domain word
-        /// bank; subsystems without an entry use "OTHER".
+        /// bank; subsystems without an entry use "OTHER". The subsystems' own top classes are added
+        /// as the code-string subsystems are read (MultiLangToolServiceHelper.GetCodeStringSubSystemData).
         /// </summary>
         public static readonly Dictionary<string, string> TopClassID = new Dictionary<string, string>
         {

@@ -1,7 +1,9 @@
 using Kingdee.BOS.Lang.Enum;
+using Kingdee.BOS.ServiceHelper;
 using System.Data;
 using System;
 using System.Collections.Generic;
+using System.Linq;
 
 namespace Kingdee.BOS.Lang.ServiceHelper
 {
@@ -15,9 +17,14 @@ namespace Kingdee.BOS.Lang.ServiceHelper
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// The character library (T_LANG_CHARLIB: simplified → traditional character or word) for converting
+        /// simplified Chinese into traditional.
+        /// </summary>
         public static Dictionary<string, string> InitDbWordCharLibInstance(Context ctx, int sourceLocaleId, int destLocaleId)
         {
-            throw new NotImplementedException();
+            return DBServiceHelper.ExecuteDataSet(ctx, "select FSIMPLIFIED, FTRADITIONAL from T_LANG_CHARLIB").Tables[0].Rows.Cast<DataRow>()
+                .ToDictionary(r => r["FSIMPLIFIED"].ToString(), r => r["FTRADITIONAL"].ToString());
         }
 
         public static List<string> GetAllObjectIdsByType(Context ctx, Context metaCtx, LangEnums.ResSourceType resSourceType, int modelTypeId = 0)

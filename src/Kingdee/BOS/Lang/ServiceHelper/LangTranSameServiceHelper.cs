@@ -1,8 +1,14 @@
 using Kingdee.BOS.Core.CommonFilter;
+using Kingdee.BOS.Lang.Const;
 using Kingdee.BOS.Lang.Enum;
+using Kingdee.BOS.Lang.Util;
 using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
+using Kingdee.BOS.ServiceHelper;
 using System;
 using System.Collections.Generic;
+using System.Data;
+using System.Linq;
 
 namespace Kingdee.BOS.Lang.ServiceHelper
 {
@@ -11,14 +17,35 @@ namespace Kingdee.BOS.Lang.ServiceHelper
     /// </summary>
     public static class LangTranSameServiceHelper
     {
+        /// <summary>
+        /// Translated, valid code strings of the locale pair (of any subsystem) whose source text is one of the
+        /// subsystem's, as bills, approved ones first.
+        /// </summary>
         public static DynamicObject[] GetTranlateSameData_ForCodeTip(Context ctx, string subSystemId, int sourceLocaleId, int destLocaleId, FilterParameter filter)
         {
-            throw new NotImplementedException();
+            return GetSame(ctx, FormIdConst.BOS_LangCodeStringTransBill, DbConst.ResTextTranTable, "select FVALUE from t_bas_restextitem where FLOCALEID = @SRC and FSUBSYSID = @K",
+                sourceLocaleId, destLocaleId, new SqlParam("@K", KDDbType.String, subSystemId));
         }
 
+        /// <summary>
+        /// The same for the words of a registered column (node "tableId-fieldId").
+        /// </summary>
         public static DynamicObject[] GetTranlateSameData_ForInitData(Context ctx, string nodeId, int sourceLocaleId, int destLocaleId, FilterParameter filter)
         {
-            throw new NotImplementedException();
+            int tableId, fieldId;
+            MulLangGetDataServiceHelper.ParseNodeId(nodeId, out tableId, out fieldId);
+            return GetSame(ctx, FormIdConst.BOS_LangInitDataTransBill, DbConst.ResInitDataItemTran, "select FVALUE from t_bas_resinitdataitem where FLOCALEID = @SRC and FTABLEID = @T and FFIELDID = @F",
+                sourceLocaleId, destLocaleId, new SqlParam("@T", KDDbType.Int32, tableId), new SqlParam("@F", KDDbType.Int32, fieldId));
+        }
+
+        private static DynamicObject[] GetSame(Context ctx, string formId, string table, string sourceSql, int sourceLocaleId, int destLocaleId, params SqlParam[] more)
+        {
+            string sql = string.Format(@"select FID from {0} where FSOURCELOCALEID = @SRC and FDESTLOCALEID = @DEST and FDOCUMENTSTATUS in ('B', 'C') and FINVALIDESTATUS = 'A'
+and ifnull(FDESTVALUE, '') <> '' and FSOURCEVALUE in ({1}) order by FDOCUMENTSTATUS desc, FMODIFYDATE desc", table, sourceSql);
+            List<object> ids = DBServiceHelper.ExecuteDataSet(ctx, sql, new[] { new SqlParam("@SRC", KDDbType.Int32, sourceLocaleId), new SqlParam("@DEST", KDDbType.Int32, destLocaleId) }
+                .Concat(more).ToArray()).Tables[0].Rows.Cast<DataRow>().Select(r => r[0]).ToList();
+            DynamicObjectType type = CacheManagerHelper.GetFormMetaData(ctx, formId).BusinessInfo.GetDynamicObjectType();
+            return BusinessDataServiceHelper.Load(ctx, ids.ToArray(), type).OrderBy(w => ids.FindIndex(id => id.ToString() == w["Id"].ToString())).ToArray();
         }
 
         public static DynamicObject[] GetTranlateSameData_ForMeta(Context ctx, string metaDataId, int sourceLocaleId, int destLocaleId, FilterParameter filter)
