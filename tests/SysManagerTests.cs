@@ -179,6 +179,36 @@ insert into t_bas_resxmldatawordstran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEENTRY
     }
 
     [Fact]
+    public void PresetDataSyncStopsOnCancelAndResetsTheBarAndButtonWhenDone()
+    {
+        Sql("DC1", @"create table T_BD_CURRENCY_L (FPKID INTEGER PRIMARY KEY, FID INTEGER, FLOCALEID INTEGER, FNAME TEXT, FDESC TEXT);
+insert into T_BD_CURRENCY_L(FID,FLOCALEID,FNAME,FDESC) values(1,2052,'人民币','本位币'),(2,2052,'美元','外币'),(1,1033,'RMB',null);");
+        Sql("LANG", @"insert into t_bas_restable(FTABLEID,FTABLENAME,FSUBSYSID) values(11,'T_BD_CURRENCY_L','BD');
+insert into t_bas_resfield(FID,FTABLEID,FFIELDNAME) values('11-21',11,'FDESC'),('11-22',11,'FNAME');");
+        HostSession host = Start("Administrator");
+        HostView job = OpenJob(host, "FBtnSysncPreInitDatas", "1001", "DC1");
+        using (Lock("DC1"))
+        {
+            host.ClickButton("FStart");
+            host.ClickButton("FCancel");
+            host.Answer(MessageBoxResult.Yes);
+        }
+        host.Wait();
+        Assert.Equal("0", Scalar("LANG", "select count(*) from t_bas_resinitdataitem where FFIELDID = 22"));
+        Assert.False(job.GetControl("FProgressBar").Visible);
+
+        host.ClickButton("FStart");
+        host.Wait();
+        Assert.Equal("本位币,外币,人民币,美元,RMB", Scalar("LANG", "select group_concat(FVALUE) from (select FVALUE from t_bas_resinitdataitem order by FFIELDID, FLOCALEID desc, FID)"));
+        Assert.Equal(100, host.QueryProgress("FProgressBar").Value);
+        Assert.False(job.GetControl("FProgressBar").Visible);
+        Assert.False(job.GetControl("FCancel").Enabled);
+        host.Close();
+        Assert.True(job.IsClosed);
+        Assert.Empty(host.Errors);
+    }
+
+    [Fact]
     public void ChineseToEnglishOnlyJobsRefuseOtherSchemesAndEveryJobNeedsASchemeAndDataCentres()
     {
         Sql("LANG", @"insert into T_BAS_RESTEXTTRANFILTER(FID,FMASTERID,FNUMBER,FSOURCELOCALEID,FDESTLOCALEID,FDOCUMENTSTATUS) values(1004,1004,'S4',2052,3076,'C');
