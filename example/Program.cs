@@ -12,6 +12,7 @@ public static class Program
   click <buttonKey> [menuKey]        click a button or one of its menu items
   bar <barItemKey> [parentKey]       click a bar item
   event <controlKey> <event> [args]  a client event, e.g. event FMAINTAB LoadAllFeature FMainTab, event FSearch setSearchMenuData
+  menu <itemKey> [json]              click a context-menu item, e.g. menu SaveLayout [{""k"":""FBillNo"",""x"":""20""}]
   node <treeKey> <nodeId>            click a tree node
   item <listKey> <itemId>            click a list item (also a search hit: item FSEARCH <key>)
   row <entityKey> <row> [double]     click (or double-click) a grid row
@@ -77,6 +78,7 @@ public static class Program
                 case "click": host.ClickButton(a1, a2); break;
                 case "bar": host.ClickBarItem(a1, a2); break;
                 case "event": host.CustomEvent(a1, a2, a3); break;
+                case "menu": host.ClickContextMenu(a1, w.Length > 2 ? line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries)[2] : null); break;
                 case "node": host.ClickTreeNode(a1, a2); break;
                 case "item": host.ClickListItem(a1, a2); break;
                 case "select": host.SelectRows(a1, a2.Split(',').Select(int.Parse).ToArray()); break;

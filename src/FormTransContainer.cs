@@ -198,7 +198,7 @@ namespace Kingdee.BOS.Lang.PlugIn
         /// <returns>成功翻译词条数量</returns>
         protected override int DoAutoTranFromDomainWordBank()
         {
-            SubSystem subSystem = MetaDataServiceHelper.GetSubSystemByID(this.View.Context, this.ToTranslateMetaData.BusinessInfo.GetForm().SubsysId);
+            SubSystem subSystem = MetaDataServiceHelper.GetSubSystemByID(MetaContext, this.ToTranslateMetaData.BusinessInfo.GetForm().SubsysId);
             System.Data.DataTable domainBankWords = MultiLangToolServiceHelper.GetDomainBankWord(this.Context, LangContext.SourceLocaleID, LangContext.DestLocaleID, subSystem.TopClassID);
 
             return this.AutoTransFromWordBank(domainBankWords);
@@ -226,11 +226,12 @@ namespace Kingdee.BOS.Lang.PlugIn
                 {
                     continue;
                 }
-                // Matching ignores case on the source text. Bank rows whose translation already
-                // equals the row's DestValue are passed over, so a row is only counted when its
-                // value really changes. The first match wins when the bank holds several
-                // translations for one source.
-                var bankWord = wordBank.Where(p => StringUtils.EqualsIgnoreCase(p.SourceValue.ToString(), entryWord["SourceValue"].ToString()) && !StringUtils.EqualsIgnoreCase(p.DestValue.ToString(), entryWord["DestValue"].ToString())).FirstOrDefault();
+                // Matching ignores case on the source text. A row that already holds one of the
+                // bank's translations of its source is passed over, so a row is only counted when
+                // its value really changes and reruns keep it. Otherwise the first match wins when
+                // the bank holds several translations for one source.
+                var bankWords = wordBank.Where(p => StringUtils.EqualsIgnoreCase(p.SourceValue.ToString(), entryWord["SourceValue"].ToString()));
+                var bankWord = bankWords.Any(p => StringUtils.EqualsIgnoreCase(p.DestValue.ToString(), Convert.ToString(entryWord["DestValue"]))) ? null : bankWords.FirstOrDefault();
 
                 if (bankWord != null)
                 {
@@ -539,7 +540,7 @@ namespace Kingdee.BOS.Lang.PlugIn
                 TranFormPageId = Guid.NewGuid().ToString();
                 param.PageId = TranFormPageId;
             }
-            param.Status = OperationStatus.VIEW;
+            param.Status = statusType;
 
             // 自定义参数
             param.CustomParams.Add("TargetKey", this.WordListEntityKey);
@@ -781,8 +782,13 @@ namespace Kingdee.BOS.Lang.PlugIn
 
             // The form stays "Translating" while any row with InvalideStatus "A" has an empty or
             // null DestValue. Otherwise it is "Translated". An empty grid therefore counts as
-            // translated.
-            if (entryData.FirstOrDefault(p => (p["DestValue"] == null || StringUtils.IsEmpty(p["DestValue"].ToString()))
+            // translated. A filtered grid holds only some words, so then all of them are counted.
+            if (FilterParam != null && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(FilterParam.FilterString))
+            {
+                bool changed;
+                metaStatus = LangToolUtil.GetTranslatedStatus(this.multiLangMetaDataProxy.GetMetaDataMultiLangTransItems(out changed, true).Values.ToList(), false);
+            }
+            else if (entryData.FirstOrDefault(p => (p["DestValue"] == null || StringUtils.IsEmpty(p["DestValue"].ToString()))
                 && p["INVALIDESTATUS"].ToString() == "A") != null)
             {
                 metaStatus = BOSEnums.Enu_MetaObjTransStatus.Translating;
@@ -816,14 +822,15 @@ namespace Kingdee.BOS.Lang.PlugIn
             }
 
             // Decoration is applied to the UI copy, leaving ToTranslateMetaData, which is what
-            // gets saved, untouched.
-            this.DecorateMetaDataForm(UIMetaData);
+            // gets saved, untouched. The floating form is made translatable in place: its own
+            // plug-ins are disabled and the translation edit plug-in (a disabled-function one)
+            // takes their place.
+            new TranslatableDecorator().Decorate(UIMetaData.BusinessInfo.GetForm());
 
             string pluginname;
 
             var param = GetDynamicFormShowParameter(ToTranslateMetaData, out pluginname);
 
-            param.DynamicPlugins.Add(new Kingdee.BOS.Core.Metadata.FormElement.PlugIn() { ClassName = "Kingdee.BOS.Lang.PlugIn.DisabledFuncFormEditPlugIn,Kingdee.BOS.Lang.PlugIn", IsEnabled = true });
             param.OpenStyle.TagetKey = "FPanelTranForm";
             param.OpenStyle.ShowType = showType;
             if (param is BillShowParameter)
@@ -844,6 +851,7 @@ namespace Kingdee.BOS.Lang.PlugIn
             MetaContext.CurrentUserTimeZone = Context.CurrentUserTimeZone;
             MetaContext.SystemTimeZone = Context.SystemTimeZone;
             param.Context = MetaContext;
+            param.PageId = pageid = Guid.NewGuid().ToString();
 
             this.View.ShowForm(param);
         }

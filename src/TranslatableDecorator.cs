@@ -1,3 +1,4 @@
+using System.Linq;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Lang.Core;
 
@@ -27,16 +28,18 @@ namespace Kingdee.BOS.Lang.PlugIn
     }
 
     /// <summary>
-    /// Disables every form plug-in so business logic does not run on the form.
+    /// Disables every form and builder plug-in so business logic does not run on the form, and
+    /// builds it with the disabled-function builder.
     /// </summary>
     public class DisableBizFuncDecorator : FormDecorator
     {
         public override void Decorate(Form form)
         {
-            foreach (var item in form.FormPlugins)
+            foreach (var item in form.FormPlugins.Concat(form.WebFormBuilderPlugins))
             {
                 item.IsEnabled = false;
             }
+            form.WebFormBuilderPlugins.Add(new Kingdee.BOS.Core.Metadata.FormElement.PlugIn() { ClassName = "Kingdee.BOS.Lang.PlugIn.DisabledFuncBuilderPlugin,Kingdee.BOS.Lang.PlugIn", IsEnabled = true });
         }
     }
 }

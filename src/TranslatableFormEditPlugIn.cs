@@ -68,6 +68,8 @@ namespace Kingdee.BOS.Lang.PlugIn
         /// <param name="e">创建事件,参数e的属性有:格式服务状态、数据绑定器</param>
         public override void OnCreateDataBinder(CreateDataBinderArgs e)
         {
+            // The base keeps the form state too, for showing menus and fields after binding.
+            base.OnCreateDataBinder(e);
             TranslationDataBinder binder = new TranslationDataBinder();
             binder.Initialize(e.FormState, this.View);
             e.DataBinder = binder;

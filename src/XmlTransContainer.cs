@@ -141,10 +141,11 @@ namespace Kingdee.BOS.Lang.PlugIn
                 if (StringUtils.EqualsIgnoreCase(entryWord["DocumentStatus"].ToString(), "C") || StringUtils.EqualsIgnoreCase(entryWord["InvalideStatus"].ToString(), "B"))//提交或者失效的词条不再自动修改
                 { continue; }
 
-                // Takes the first bank entry whose source matches case-insensitively and whose
-                // target differs; rows already holding the bank's target are skipped, so rerunning
-                // adds no history or save entries.
-                var newDestValue = wordData.Where(p => StringUtils.EqualsIgnoreCase(p.SourceValue.ToString(), entryWord["SourceValue"].ToString()) && !StringUtils.EqualsIgnoreCase(p.DestValue.ToString(), entryWord["DestValue"].ToString())).FirstOrDefault();
+                // Takes the first bank entry whose source matches case-insensitively; rows already
+                // holding one of the bank's targets for that source are skipped, so rerunning adds
+                // no history or save entries.
+                var bankWords = wordData.Where(p => StringUtils.EqualsIgnoreCase(p.SourceValue.ToString(), entryWord["SourceValue"].ToString()));
+                var newDestValue = bankWords.Any(p => StringUtils.EqualsIgnoreCase(p.DestValue.ToString(), Convert.ToString(entryWord["DestValue"]))) ? null : bankWords.FirstOrDefault();
                 if (newDestValue != null)
                 {
                     entryWord["DocumentStatus"] = "B";
@@ -315,7 +316,7 @@ namespace Kingdee.BOS.Lang.PlugIn
                 this.TranFormPageId = Guid.NewGuid().ToString();
                 showParameter.PageId = this.TranFormPageId;
             }
-            showParameter.Status = OperationStatus.ADDNEW;
+            showParameter.Status = statusType;
             showParameter.CustomParams.Add("TargetKey", this.WordListEntityKey);
             showParameter.CustomParams.Add("SourceLocaleID", this.LangContext.SourceLocaleID);
             showParameter.CustomParams.Add("DestLocaleID", this.LangContext.DestLocaleID);
@@ -500,8 +501,13 @@ namespace Kingdee.BOS.Lang.PlugIn
             var wordList = this.View.Model.DataObject[this.WordListEntityKey] as DynamicObjectCollection;
             Kingdee.BOS.Core.Enums.BOSEnums.Enu_MetaObjTransStatus metaStatus = Kingdee.BOS.Core.Enums.BOSEnums.Enu_MetaObjTransStatus.All;
             // The object is Part when at least one valid (status A) row has a null or empty
-            // target; invalid rows never lower the status. An empty grid yields All.
-            if (wordList.FirstOrDefault(p => (p["DestValue"] == null || StringUtils.IsEmpty(p["DestValue"].ToString())) && p["INVALIDESTATUS"].ToString() == "A") != null)
+            // target; invalid rows never lower the status. An empty grid yields All. A filtered
+            // grid holds only some words, so then all of them are counted.
+            if (FilterParam != null && !ObjectUtils.IsNullOrEmptyOrWhiteSpace(FilterParam.FilterString))
+            {
+                metaStatus = LangToolUtil.GetTranslatedStatus(multiLangMetaDataProxy.GetMetaDataMultiLangTransItems(out var changed, true).Values.ToList(), false);
+            }
+            else if (wordList.FirstOrDefault(p => (p["DestValue"] == null || StringUtils.IsEmpty(p["DestValue"].ToString())) && p["INVALIDESTATUS"].ToString() == "A") != null)
             {//词条列表中是否有一条的译文为空，并且是有效的，如果有，则修改元数据的状态为部分译文
                 metaStatus = Kingdee.BOS.Core.Enums.BOSEnums.Enu_MetaObjTransStatus.Part;
             }
@@ -553,6 +559,10 @@ namespace Kingdee.BOS.Lang.PlugIn
                     showParameter.PermissionItemId = "";
                     showParameter.CustomParams["TransTargetFormID"] = this.ToTranslateMetaData.BaseObjectId;
                     showParameter.FormId = showParameter.ObjectTypeId = "BOS_LangFormTransContainer";
+                    // The base object is an XML object of the same model type, so it opens in this
+                    // same XML container.
+                    showParameter.CustomParams["ModelTypeId"] = multiLangMetaDataProxy.ModelTypeId.ToString();
+                    showParameter.CustomUIMetaData = e => e.FormMetadata = this.View.OpenParameter.FormMetaData;
                     showParameter.CustomParams["SourceLocaleId"] = this.LangContext.SourceLocaleID;
                     showParameter.CustomParams["DestLocaleId"] = this.LangContext.DestLocaleID;
                     // 处理翻译元数据名称的上下文

@@ -202,6 +202,22 @@ namespace Kingdee.BOS.Host
             return Act(() => { Current.GetControl<EntryGrid>(entityKey).SelectedRows = rows; return Current; });
         }
 
+        /// <summary>A context-menu item of the form (e.g. SaveLayout) with the client's data: a JSON array of objects.</summary>
+        public HostView ClickContextMenu(string barItemKey, string datas = null)
+        {
+            return Act(() =>
+            {
+                var items = new Kingdee.BOS.JSON.JSONArray();
+                foreach (object o in datas == null ? new object[0] : (object[])new System.Web.Script.Serialization.JavaScriptSerializer().DeserializeObject(datas))
+                {
+                    var item = new Kingdee.BOS.JSON.JSONObject();
+                    foreach (var kv in (Dictionary<string, object>)o) item[kv.Key] = kv.Value;
+                    items.Add(item);
+                }
+                return Current.Fire(p => p.ContextMenuItemClick(new ContextMenuItemClickEventArgs { BarItemKey = barItemKey, Datas = items }));
+            });
+        }
+
         public HostView CustomEvent(string key, string eventName, string args = null)
         {
             return Act(() => { HostView v = Current; v.CustomEvents(key, eventName, args); return v; });

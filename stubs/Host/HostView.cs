@@ -117,15 +117,28 @@ namespace Kingdee.BOS.Host
                 if (!string.IsNullOrEmpty(pre.CancelMessage)) ShowErrMessage(pre.CancelMessage);
                 return false;
             }
+            foreach (IMenuSurport owner in LayoutInfo.Appearances.OfType<IMenuSurport>())
+            {
+                foreach (var item in owner.Menu.BarItems.Where(b => b.Visible == 0)) GetBarItem(owner is Kingdee.BOS.Core.Metadata.FormElement.FormAppearance ? "" : ((Appearance)owner).Key, item.Key).Visible = false;
+            }
             Fire(p => p.OnInitialize(new InitializeEventArgs { Paramter = OpenParameter }));
+            // The web form's controls: a must-input field is marked, a grid lists its columns; builder plug-ins may change them.
+            foreach (ControlAppearance a in LayoutInfo.Appearances.OfType<ControlAppearance>())
+            {
+                var control = new JSONObject();
+                control["key"] = a.Key;
+                if (a is FieldAppearance && ((FieldAppearance)a).MustInput != 0) control["mustinput"] = true;
+                if (a is EntryEntityAppearance)
+                {
+                    var columns = new JSONArray();
+                    columns.AddRange(LayoutInfo.Appearances.OfType<FieldAppearance>().Where(f => f.EntityKey == a.Key).Select(f => new JSONObject { { "key", f.Key }, { "editor", new JSONObject { { "xtype", f.Kind } } } }));
+                    control["columns"] = columns;
+                }
+                foreach (var b in BuilderPlugIns) b.CreateControl(new CreateControlEventArgs { ControlAppearance = a, Control = control });
+                if (control.ContainsKey("mustinput")) GetControl(a.Key).CustomProperties["mustinput"] = control["mustinput"];
+            }
             foreach (var b in BuilderPlugIns)
             {
-                foreach (ControlAppearance a in LayoutInfo.Appearances.OfType<ControlAppearance>())
-                {
-                    var control = new JSONObject();
-                    control["key"] = a.Key;
-                    b.CreateControl(new CreateControlEventArgs { ControlAppearance = a, Control = control });
-                }
                 var fa = LayoutInfo.GetFormAppearance();
                 if (fa != null) b.CreateMainMenu(fa.Menu);
             }
@@ -195,7 +208,7 @@ namespace Kingdee.BOS.Host
 
         internal HostView UserSetValue(string key, object value, int row)
         {
-            if (BusinessInfo.GetField(key) != null && !GetFieldEditor(key, row).Enabled)
+            if (BusinessInfo.GetField(key) != null && (!GetFieldEditor(key, row).Enabled || IsBill && OpenParameter.Status == OperationStatus.VIEW))
             {
                 Host.Add(new HostMessage { PageId = PageId, Kind = "Locked", Text = key + " can't be edited" });
                 return this;
@@ -217,6 +230,7 @@ namespace Kingdee.BOS.Host
                 else p.BarItemClick(e);
             });
             if (e.Cancel) return this;
+            if (IsBill && key.ToUpperInvariant() == "TBMODIFY") OpenParameter.Status = OperationStatus.EDIT;
             string op = key.ToUpperInvariant() == "TBSAVE" && IsBill ? FormOperation.Operation_Save
                 : IsBill && BusinessInfo.GetForm().BarOperations.ContainsKey(key) ? key.ToUpperInvariant() : key.ToUpperInvariant() == "TBREFRESH" ? FormOperation.Operation_Refresh
                 : key.ToUpperInvariant() == "TBCLOSE" ? FormOperation.Operation_Close : null;
@@ -276,7 +290,7 @@ namespace Kingdee.BOS.Host
         {
             c.Key = key;
             c.ControlAppearance = a;
-            if (c.Text == null && a != null && a.Caption != null) c.Text = a.Caption.ToString();
+            if (c.Text == null && a != null && a.Caption != null) c.Text = a.Caption[Context.UserLocale.LCID] ?? a.Caption.ToString();
             controls[key] = c;
             return c;
         }
@@ -407,7 +421,7 @@ namespace Kingdee.BOS.Host
 
         public void SetFormTitle(LocaleValue title) { this.title = title; }
 
-        public LocaleValue GetFormTitle() { return title ?? (ShowParameter.Caption != null ? new LocaleValue(ShowParameter.Caption) : Metadata.Name); }
+        public LocaleValue GetFormTitle() { return title ?? new LocaleValue(ShowParameter.Caption ?? Metadata.Name[Context.UserLocale.LCID] ?? Metadata.Name.ToString()); }
 
         public void AddAction(string action, object param) { Host.Actions.Add(new HostAction { PageId = PageId, Name = action, Param = param }); }
 

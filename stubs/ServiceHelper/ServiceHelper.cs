@@ -143,7 +143,7 @@ inner join T_SEC_USERROLE r on r.FROLEID = t1.FROLEID where r.FUSERID = @U", nul
 
         public static void Save(Context ctx, FormMetadata metadata)
         {
-            throw new NotImplementedException();
+            FormMetaDataCache.Save(ctx, metadata);
         }
 
         public static List<TopClass> GetTopClasses(Context ctx)

@@ -185,9 +185,10 @@ namespace Kingdee.BOS.Util
 
     public static class PathUtils
     {
+        /// <summary>The site's folder (in the data folder); the site has it, so it is made when missing.</summary>
         public static string GetPhysicalPath(string folder)
         {
-            return Path.Combine(Kingdee.BOS.App.Data.DBUtils.DataFolder, folder);
+            return Directory.CreateDirectory(Path.Combine(Kingdee.BOS.App.Data.DBUtils.DataFolder, folder)).FullName;
         }
 
         public static string GetPhysicalPath(string folder, string file)

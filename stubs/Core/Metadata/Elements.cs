@@ -131,6 +131,7 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
 
     public class FieldAppearance : ControlAppearance
     {
+        public int MustInput { get; set; }
         public bool IsBillVisible() { return Visible != 0; }
     }
 }
@@ -169,6 +170,7 @@ namespace Kingdee.BOS.Core.Metadata.BarElement
     {
         public string Key { get; set; }
         public LocaleValue Caption { get; set; }
+        public int Visible { get; set; } = -1;
     }
 
     public class ToolBar : BarItem { }

@@ -1,4 +1,4 @@
-// Stand-in for the host platform's SDK: form definitions read from forms/<FormId>.json, and the system tree.
+// Stand-in for the host platform's SDK: form definitions read from forms/<FormId>.json or from the data centre's business objects, and the system tree.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -30,7 +30,8 @@ namespace Kingdee.BOS.Core.Metadata
                     string file = DBUtils.FindFile(Path.Combine("forms", formId + ".json"));
                     if (file == null)
                     {
-                        throw new NotImplementedException("Form " + formId + " has no definition file; forms kept in the database are not read yet.");
+                        // A business object lives in the data centre and is read afresh, so a save shows at once.
+                        return Load(ctx, formId) ?? Throw(formId);
                     }
                     Cache[formId] = meta = Parse(File.ReadAllText(file));
                 }
@@ -38,11 +39,133 @@ namespace Kingdee.BOS.Core.Metadata
             }
         }
 
+        private static FormMetadata Throw(string formId)
+        {
+            throw new NotImplementedException("Form " + formId + " has no definition file and no definition in the data centre.");
+        }
+
+        /// <summary>Tables of a data centre's business objects (forms, views, then the XML objects of each model type), each with its definition in FKERNELXML.</summary>
+        public static readonly string[] ObjectTables = { "T_META_OBJECTTYPE", "T_META_OBJECTTYPEVIEW", "T_META_CONVERTRULE", "T_BF_PROCDEF", "T_BF_WRITEBACKRULE", "T_BF_DEFVERSION" };
+
+        /// <summary>The object's row in the first table that holds it (a view takes model type and subsystem from the form it depends on), or null.</summary>
+        public static DynamicObject FindObject(Context ctx, string id, out string table)
+        {
+            table = null;
+            if (ctx == null || string.IsNullOrEmpty(ctx.DBId) || id == null) return null;
+            foreach (string t in ObjectTables.Where(t => DBUtils.IsExistTable(ctx, t)))
+            {
+                string sql = t == "T_META_OBJECTTYPEVIEW"
+                    ? "select v.*, o.FMODELTYPEID, o.FMODELTYPESUBID, o.FSUBSYSID from T_META_OBJECTTYPEVIEW v left join T_META_OBJECTTYPE o on o.FID = v.FDEPENDENCYOBJECTID where v.FID = @ID"
+                    : "select * from " + t + " where FID = @ID";
+                DynamicObject row = DBUtils.ExecuteDynamicObject(ctx, sql, null, new[] { new SqlParam("@ID", KDDbType.String, id) }).FirstOrDefault();
+                if (row != null && row["FKERNELXML"] != null)
+                {
+                    table = t;
+                    return row;
+                }
+            }
+            return null;
+        }
+
+        private static FormMetadata Load(Context ctx, string id)
+        {
+            string table;
+            DynamicObject row = FindObject(ctx, id, out table);
+            if (row == null) return null;
+            FormMetadata meta = Parse(row["FKERNELXML"].ToString());
+            Func<string, object> col = c => row.Contains(c) ? row[c] : null;
+            if (col("FMODELTYPEID") != null) meta.ModelTypeId = meta.ModelTypeSubId = Convert.ToInt32(col("FMODELTYPEID"));
+            if (col("FMODELTYPESUBID") != null) meta.ModelTypeSubId = Convert.ToInt32(col("FMODELTYPESUBID"));
+            if (col("FSUBSYSID") != null) meta.BusinessInfo.GetForm().SubsysId = col("FSUBSYSID").ToString();
+            meta.BaseObjectId = Convert.ToString(col("FBASEOBJECTID"));
+            meta.IsInheritElement = !string.IsNullOrEmpty(meta.BaseObjectId);
+            meta.Version = Convert.ToString(col("FVERSION"));
+            return meta;
+        }
+
+        /// <summary>Writes the object's texts (per locale) and layout back into its stored definition and its name table.</summary>
+        public static void Save(Context ctx, FormMetadata meta)
+        {
+            string table;
+            DynamicObject row = FindObject(ctx, meta.Id, out table);
+            if (row == null) throw new KDException("META", "No business object " + meta.Id + " in data centre " + ctx.DBId);
+            var serializer = new JavaScriptSerializer();
+            var d = (Dictionary<string, object>)serializer.DeserializeObject(row["FKERNELXML"].ToString());
+            BusinessInfo info = meta.BusinessInfo;
+            LayoutInfo layout = meta.GetLayoutInfo();
+            d["Name"] = Loc(meta.Name);
+            if (d.ContainsKey("Width")) d["Width"] = layout.GetFormAppearance().Width;
+            if (d.ContainsKey("Height")) d["Height"] = layout.GetFormAppearance().Height;
+            foreach (Dictionary<string, object> e in L(d, "Entities"))
+            {
+                Entity entity = info.GetEntity(S(e, "Key"));
+                if (entity != null && e.ContainsKey("Name")) e["Name"] = Loc(entity.Name);
+                foreach (Dictionary<string, object> f in L(e, "Fields"))
+                {
+                    Field field = info.GetField(S(f, "Key"));
+                    if (field != null && f.ContainsKey("Name")) f["Name"] = Loc(field.Name);
+                    WriteLayout(f, layout.GetControlAppearance(S(f, "Key")));
+                }
+            }
+            var barItems = layout.Appearances.OfType<IMenuSurport>().SelectMany(m => m.Menu.BarItems).ToList();
+            foreach (Dictionary<string, object> c in L(d, "Controls"))
+            {
+                BarItem item = S(c, "Kind") == "BarItem" ? barItems.FirstOrDefault(b => BusinessInfo.Same(b.Key, S(c, "Key"))) : null;
+                ControlAppearance ca = item == null ? layout.GetControlAppearance(S(c, "Key")) : null;
+                if (c.ContainsKey("Name") && (item != null || ca != null)) c["Name"] = Loc(item != null ? item.Caption : ca.Caption);
+                WriteLayout(c, ca);
+            }
+            var id = new SqlParam("@ID", KDDbType.String, meta.Id);
+            DBUtils.Execute(ctx, "update " + table + " set FKERNELXML = @X where FID = @ID", new[] { new SqlParam("@X", KDDbType.String, serializer.Serialize(d)), id });
+            foreach (var name in meta.Name ?? new LocaleValue())
+            {
+                var ps = new[] { id, new SqlParam("@L", KDDbType.Int32, name.Key), new SqlParam("@N", KDDbType.String, name.Value) };
+                if (DBUtils.Execute(ctx, "update " + table + "_L set FNAME = @N where FID = @ID and FLOCALEID = @L", ps) == 0)
+                    DBUtils.Execute(ctx, "insert into " + table + "_L (FID, FLOCALEID, FNAME) values (@ID, @L, @N)", ps);
+            }
+            DBUtils.Execute(ctx, "delete from t_Meta_ObjectTypeCache where FID = @ID", new[] { id });
+        }
+
+        private static void WriteLayout(Dictionary<string, object> d, ControlAppearance ca)
+        {
+            if (ca == null) return;
+            foreach (var p in new[] { "Left", "Top", "Width", "Height", "LabelWidth" })
+            {
+                var v = (LocaleValue)typeof(ControlAppearance).GetProperty(p).GetValue(ca);
+                if (v != null && v.Keys.Any()) d[p] = Loc(v);
+            }
+        }
+
+        private static Dictionary<string, string> Loc(LocaleValue v)
+        {
+            return (v ?? new LocaleValue()).ToDictionary(kv => kv.Key.ToString(), kv => kv.Value);
+        }
+
+        /// <summary>A text given as a string (the current locale's), or per locale as {"2052": "...", "1033": "..."}; null when absent.</summary>
+        private static LocaleValue T(Dictionary<string, object> d, string key)
+        {
+            object v;
+            if (!d.TryGetValue(key, out v) || v == null) return null;
+            var texts = v as Dictionary<string, object>;
+            if (texts == null) return new LocaleValue(v.ToString());
+            var value = new LocaleValue();
+            foreach (var t in texts) value[int.Parse(t.Key)] = Convert.ToString(t.Value);
+            return value;
+        }
+
+        private static void ReadLayout(Dictionary<string, object> d, ControlAppearance ca)
+        {
+            foreach (var p in new[] { "Left", "Top", "Width", "Height", "LabelWidth" })
+            {
+                typeof(ControlAppearance).GetProperty(p).SetValue(ca, T(d, p) ?? new LocaleValue());
+            }
+        }
+
         public static FormMetadata Parse(string json)
         {
             var d = (Dictionary<string, object>)new JavaScriptSerializer().DeserializeObject(json);
             string id = S(d, "Id");
-            var form = new Form { Id = id, Key = id, Name = new LocaleValue(S(d, "Name") ?? id), SubsysId = S(d, "SubSystemId") };
+            var form = new Form { Id = id, Key = id, Name = T(d, "Name") ?? new LocaleValue(id), SubsysId = S(d, "SubSystemId") };
             form.FormPlugins.AddRange(L(d, "PlugIns").Select(p => new FormElement.PlugIn { ClassName = (string)p }));
             object ops;
             if (d.TryGetValue("Operations", out ops) && ops is Dictionary<string, object>)
@@ -51,14 +174,14 @@ namespace Kingdee.BOS.Core.Metadata
             }
             var info = new BusinessInfo { Form = form };
             var layout = new LayoutInfo();
-            var formAppearance = new FormAppearance { Key = id, Kind = "Form" };
+            var formAppearance = new FormAppearance { Key = id, Kind = "Form", Width = I(d, "Width", 800), Height = I(d, "Height", 600) };
             layout.Add(formAppearance);
             foreach (Dictionary<string, object> e in L(d, "Entities"))
             {
                 string kind = S(e, "Kind");
                 Entity entity = kind == "Entry" ? new EntryEntity() : kind == "SubEntry" ? new SubEntryEntity { ParentEntityKey = S(e, "Parent") } : (Entity)new HeadEntity();
                 entity.Key = S(e, "Key");
-                entity.Name = new LocaleValue(S(e, "Name") ?? entity.Key);
+                entity.Name = T(e, "Name") ?? new LocaleValue(entity.Key);
                 entity.EntryName = S(e, "EntryName");
                 entity.TableName = S(e, "Table");
                 entity.SeqFieldKey = S(e, "SeqFieldKey");
@@ -80,20 +203,22 @@ namespace Kingdee.BOS.Core.Metadata
                     field.EntityKey = entity.Key;
                     field.PropertyName = S(f, "PropertyName") ?? (field.Key.StartsWith("F") ? field.Key.Substring(1) : field.Key);
                     field.FieldName = S(f, "Column");
-                    field.Name = new LocaleValue(S(f, "Name") ?? field.Key);
+                    field.Name = T(f, "Name") ?? new LocaleValue(field.Key);
                     field.ListTabIndex = I(f, "ListTabIndex", entity.Fields.Count);
                     entity.Fields.Add(field);
-                    layout.Add(new FieldAppearance { Key = field.Key, Kind = fieldKind, EntityKey = entity.Key, Caption = field.Name, Visible = I(f, "Visible", -1) });
+                    var fa = new FieldAppearance { Key = field.Key, Kind = fieldKind, EntityKey = entity.Key, Caption = field.Name, Visible = I(f, "Visible", -1), MustInput = I(f, "MustInput", 0) };
+                    ReadLayout(f, fa);
+                    layout.Add(fa);
                 }
             }
             foreach (Dictionary<string, object> c in L(d, "Controls"))
             {
                 string key = S(c, "Key"), kind = S(c, "Kind"), parent = S(c, "Parent");
-                var caption = new LocaleValue(S(c, "Name") ?? key);
+                var caption = T(c, "Name") ?? new LocaleValue(key);
                 if (kind == "BarItem")
                 {
                     IMenuSurport owner = (parent == null ? null : layout.GetControlAppearance(parent) as IMenuSurport) ?? formAppearance;
-                    owner.Menu.BarItems.Add(new BarItem { Key = key, Caption = caption });
+                    owner.Menu.BarItems.Add(new BarItem { Key = key, Caption = caption, Visible = I(c, "Visible", -1) });
                 }
                 else if (layout.GetControlAppearance(key) == null)
                 {
@@ -101,6 +226,7 @@ namespace Kingdee.BOS.Core.Metadata
                     ca.Key = key;
                     ca.Kind = kind;
                     ca.Caption = caption;
+                    ReadLayout(c, ca);
                     layout.Add(ca);
                 }
             }

@@ -124,13 +124,16 @@ namespace Kingdee.BOS.Core.Metadata
     {
         public LayoutInfo() { }
 
-        internal LayoutInfo(IEnumerable<Appearance> appearances) { Appearances.AddRange(appearances); }
+        /// <summary>An entity's own layout: its controls are its fields.</summary>
+        internal LayoutInfo(IEnumerable<Appearance> appearances) { Appearances.AddRange(appearances); entityLayout = true; }
+
+        private readonly bool entityLayout;
 
         public List<Appearance> Appearances { get; } = new List<Appearance>();
 
         public List<ControlAppearance> Controls
         {
-            get { return Appearances.OfType<ControlAppearance>().Where(c => string.IsNullOrEmpty(c.EntityKey) || c is EntityAppearance).ToList(); }
+            get { return Appearances.OfType<ControlAppearance>().Where(c => entityLayout || string.IsNullOrEmpty(c.EntityKey) || c is EntityAppearance).ToList(); }
         }
 
         public void Add(Appearance appearance)

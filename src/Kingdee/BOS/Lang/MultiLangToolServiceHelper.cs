@@ -1,9 +1,11 @@
 using Kingdee.BOS.Lang.Const;
+using Kingdee.BOS.Lang.Util;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.ServiceHelper;
 using System;
 using System.Collections.Generic;
 using System.Data;
+using System.Linq;
 
 namespace Kingdee.BOS.Lang
 {
@@ -68,7 +70,8 @@ namespace Kingdee.BOS.Lang
         }
 
         /// <summary>
-        /// Approved, valid words of the common bank for the locale pair (FSOURCEVALUE, FDESTVALUE).
+        /// Approved, valid words of the common bank for the locale pair (FSOURCEVALUE, FDESTVALUE,
+        /// with their translator FMODIFIERID and date FMODIFYDATE).
         /// </summary>
         public static DataTable GetCommonBankWord(Context ctx, string sourceLocaleId, string destLocaleId)
         {
@@ -85,20 +88,42 @@ namespace Kingdee.BOS.Lang
 
         private static DataTable GetBankWords(Context ctx, string table, string sourceLocaleId, string destLocaleId, string condition, string topClassId)
         {
-            string sql = string.Format(@"select FSOURCEVALUE, FDESTVALUE from {0} where FSOURCELOCALEID = @SRC and FDESTLOCALEID = @DEST
+            string sql = string.Format(@"select FSOURCEVALUE, FDESTVALUE, FMODIFIERID, FMODIFYDATE from {0} where FSOURCELOCALEID = @SRC and FDESTLOCALEID = @DEST
 and FDOCUMENTSTATUS = 'C' and FINVALIDESTATUS = 'A'{1} order by FID", table, condition);
             return DBServiceHelper.ExecuteDataSet(ctx, sql, new SqlParam("@SRC", KDDbType.Int32, int.Parse(sourceLocaleId)),
                 new SqlParam("@DEST", KDDbType.Int32, int.Parse(destLocaleId)), new SqlParam("@T", KDDbType.String, topClassId ?? "")).Tables[0];
         }
 
+        /// <summary>
+        /// Name (in the user's locale) and subsystem (FName, fsubsystemid) of a business object of
+        /// the data centre; an XML object gives its model type as subsystem.
+        /// </summary>
         public static DataTable GetObject(Context metaCtx, string objectId)
         {
-            throw new NotImplementedException();
+            SqlParam[] ps = { new SqlParam("@ID", KDDbType.String, objectId), new SqlParam("@L", KDDbType.Int32, metaCtx.UserLocale.LCID) };
+            DataTable table = DBServiceHelper.ExecuteDataSet(metaCtx, @"select t1.FID, t2.FNAME as FName, t3.FID as fsubsystemid from T_META_OBJECTTYPE t1
+left join T_META_OBJECTTYPE_L t2 on t1.FID = t2.FID and t2.FLOCALEID = @L left join T_META_SUBSYSTEM t3 on t1.FSUBSYSID = t3.FID where t1.FID = @ID", ps).Tables[0];
+            foreach (string xmlTable in LangToolUtil.GetModelTypeTables().Values.Where(t => table.Rows.Count == 0))
+            {
+                table = DBServiceHelper.ExecuteDataSet(metaCtx, string.Format(@"select t1.FID, t2.FNAME as FName, t1.FMODELTYPEID as fsubsystemid from {0} t1
+left join {0}_L t2 on t1.FID = t2.FID and t2.FLOCALEID = @L where t1.FID = @ID", xmlTable), ps).Tables[0];
+            }
+            return table;
         }
 
+        /// <summary>
+        /// Gives the form (or view) a new version, unless it changed since oldVersion was read, and
+        /// drops its cached layout so it is built again.
+        /// </summary>
         public static void UpdateMedadataVersion(Context metaCtx, string formId, string oldVersion)
         {
-            throw new NotImplementedException();
+            List<SqlParam> ps = new List<SqlParam> { new SqlParam("@ID", KDDbType.String, formId), new SqlParam("@OLD", KDDbType.String, oldVersion ?? ""),
+                new SqlParam("@NEW", KDDbType.String, Guid.NewGuid().ToString()) };
+            foreach (string table in new[] { "T_META_OBJECTTYPE", "T_META_OBJECTTYPEVIEW" })
+            {
+                DBServiceHelper.Execute(metaCtx, "update " + table + " set FVERSION = @NEW where FID = @ID and ifnull(FVERSION, '') = @OLD", ps);
+            }
+            DBServiceHelper.Execute(metaCtx, "delete from t_Meta_ObjectTypeCache where FID = @ID", ps);
         }
     }
 }

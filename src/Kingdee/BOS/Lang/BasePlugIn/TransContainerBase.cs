@@ -1279,10 +1279,10 @@ namespace Kingdee.BOS.Lang.BasePlugIn
         /// <param name="multiLangWordTransList"></param>
         protected void CheckMetadataName(AbstractBusinessMetadata toTranslateMetaData, Dictionary<string, MetaDataMultiLangTransItem> multiLangWordTransList)
         {
-            // The destination-locale form name must not be longer than the set limit. If it is too
-            // long, the error is shown and the grid moves to the form-name word row, if there is
-            // one.
-            bool overCount = toTranslateMetaData.Name[int.Parse(LangContext.DestLocaleID)].Length > DbConst.MetadataNameMaxLang;
+            // The destination-locale form name (none yet counts as empty) must not be longer than
+            // the set limit. If it is too long, the error is shown and the grid moves to the
+            // form-name word row, if there is one.
+            bool overCount = (toTranslateMetaData.Name[int.Parse(LangContext.DestLocaleID)] ?? "").Length > DbConst.MetadataNameMaxLang;
             if (overCount)
             {
                 //表单名称翻译不允许超过{0}个字符, 请重新编辑!

@@ -12,6 +12,13 @@ namespace Kingdee.BOS.Lang.Const
         public const string ResTextTranTable = "t_bas_restexttran";
         public const string ResInitDataItemTran = "t_bas_resinitdataitemtran";
         public const string ResMetadataWordsTran = "t_bas_resmetadatawordstran";
+        public const string ResXmlDataWordsTran = "t_bas_resxmldatawordstran";
+
+        /// <summary>
+        /// Translated status of each form or view, and of each XML object.
+        /// </summary>
+        public const string ResMetadataIndex = "t_bas_resmetadataindex";
+        public const string ResXmlDataIndex = "t_bas_resxmldataindex";
 
         /// <summary>
         /// Longest translated form name that the name column takes.

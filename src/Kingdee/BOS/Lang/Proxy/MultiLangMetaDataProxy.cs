@@ -1,12 +1,7 @@
-using Kingdee.BOS.Core.CommonFilter;
-using Kingdee.BOS.Core.Enums;
 using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Lang.Const;
 using Kingdee.BOS.Lang.LangEntity;
-using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.ServiceHelper;
-using Kingdee.BOS.Util;
-using System;
-using System.Collections.Generic;
 
 namespace Kingdee.BOS.Lang.Proxy
 {
@@ -14,20 +9,20 @@ namespace Kingdee.BOS.Lang.Proxy
     /// Reads the translatable words of a form's metadata in a data centre, keeps them in the
     /// tool's word table and writes translations back into the metadata.
     /// </summary>
-    public class MultiLangMetaDataProxy
+    public class MultiLangMetaDataProxy : MultiLangWordProxyBase
     {
-        protected Context _ctx;
-        protected LangToolContext _langContext;
-        protected Context _metaContext;
-
         public MultiLangMetaDataProxy(Context ctx, LangToolContext langContext, Context metaContext)
+            : base(ctx, langContext, metaContext)
         {
-            this._ctx = ctx;
-            this._langContext = langContext;
-            this._metaContext = metaContext ?? ctx;
         }
 
-        public bool InvalidateDeleteWordOpen { get; set; }
+        protected override string StoreTable { get { return DbConst.ResMetadataWordsTran; } }
+
+        protected override string IndexTable { get { return DbConst.ResMetadataIndex; } }
+
+        protected override string DefaultListFormId { get { return FormIdConst.BOS_LangFormTransBill; } }
+
+        protected override AbstractBusinessMetadata Current { get { return FormMultiLangMetaData.MetaData; } }
 
         private MultiLangMetaData _formMultiLangMetaData;
 
@@ -40,7 +35,7 @@ namespace Kingdee.BOS.Lang.Proxy
             {
                 if (this._formMultiLangMetaData == null)
                 {
-                    this._formMultiLangMetaData = new MultiLangMetaData() { MetaData = this.GetToTranslateMetaData() };
+                    this.GetToTranslateMetaData();
                 }
                 return this._formMultiLangMetaData;
             }
@@ -48,41 +43,14 @@ namespace Kingdee.BOS.Lang.Proxy
         }
 
         /// <summary>
-        /// A copy of the target form's metadata in the data centre, free to change and save.
+        /// Loads the target form's metadata from its data centre afresh; the copy becomes the one
+        /// this proxy reads and saves.
         /// </summary>
         public virtual FormMetadata GetToTranslateMetaData()
         {
-            return (FormMetadata)ObjectUtils.CreateCopy(FormMetaDataCache.GetCachedFormMetaData(this._metaContext, this._langContext.FormID));
-        }
-
-        public virtual Dictionary<string, MetaDataMultiLangTransItem> GetMetaDataMultiLangTransItems(out bool changed, bool loadTranslated = false, FilterParameter filter = null)
-        {
-            throw new NotImplementedException();
-        }
-
-        public virtual void SyncMultiLangWordList(bool addNew = false, bool updateChanged = false, bool invalidateDeleted = false)
-        {
-            throw new NotImplementedException();
-        }
-
-        public virtual DynamicObject[] GetTranslatedWords(string formId, string sourceLocaleId, string destLocaleId)
-        {
-            throw new NotImplementedException();
-        }
-
-        public virtual bool ExistTranslatedStatus()
-        {
-            throw new NotImplementedException();
-        }
-
-        public virtual void UpdateTranslatedStatus(BOSEnums.Enu_MetaObjTransStatus status)
-        {
-            throw new NotImplementedException();
-        }
-
-        public virtual void SaveTranslatedMetaData()
-        {
-            throw new NotImplementedException();
+            FormMetadata meta = MetaDataServiceHelper.Load(this._metaContext, this._langContext.FormID, false);
+            this._formMultiLangMetaData = new MultiLangMetaData() { MetaData = meta };
+            return meta;
         }
     }
 }

@@ -1,9 +1,7 @@
-using Kingdee.BOS.Core.CommonFilter;
-using Kingdee.BOS.Core.Enums;
 using Kingdee.BOS.Core.Metadata;
+using Kingdee.BOS.Lang.Const;
 using Kingdee.BOS.Lang.LangEntity;
-using Kingdee.BOS.Orm.DataEntity;
-using System;
+using Kingdee.BOS.ServiceHelper;
 using System.Collections.Generic;
 
 namespace Kingdee.BOS.Lang.Proxy
@@ -12,23 +10,28 @@ namespace Kingdee.BOS.Lang.Proxy
     /// Reads the translatable words of an XML object (convert rule, process, write-back rule,
     /// version) of one model type, and writes translations back into it.
     /// </summary>
-    public class MultiLangXmlProxy
+    public class MultiLangXmlProxy : MultiLangWordProxyBase
     {
-        private Context _ctx;
-        private LangToolContext _langContext;
-        private Context _metaContext;
-
         public MultiLangXmlProxy(Context ctx, LangToolContext langContext, Context metaContext, int modelTypeId)
+            : base(ctx, langContext, metaContext)
         {
-            this._ctx = ctx;
-            this._langContext = langContext;
-            this._metaContext = metaContext ?? ctx;
             this.ModelTypeId = modelTypeId;
         }
 
         public int ModelTypeId { get; private set; }
 
-        public bool InvalidateDeleteWordOpen { get; set; }
+        protected override string StoreTable { get { return DbConst.ResXmlDataWordsTran; } }
+
+        protected override string IndexTable { get { return DbConst.ResXmlDataIndex; } }
+
+        protected override string DefaultListFormId { get { return FormIdConst.BOS_LangXmlTransBill; } }
+
+        protected override AbstractBusinessMetadata Current { get { return MultiLangXmlDataList.XmlData; } }
+
+        protected override Dictionary<string, object> ObjectColumns(string objectId)
+        {
+            return new Dictionary<string, object> { { "FOBJECTID", objectId }, { "FMODELTYPEID", ModelTypeId } };
+        }
 
         private MultiLangXmlData _multiLangXmlDataList;
 
@@ -41,46 +44,22 @@ namespace Kingdee.BOS.Lang.Proxy
             {
                 if (this._multiLangXmlDataList == null)
                 {
-                    this._multiLangXmlDataList = new MultiLangXmlData() { XmlData = this.GetToTranslateMetaData() };
+                    this.GetToTranslateMetaData();
                 }
                 return this._multiLangXmlDataList;
             }
             set { this._multiLangXmlDataList = value; }
         }
 
+        /// <summary>
+        /// Loads the XML object from its data centre afresh; the copy becomes the one this proxy
+        /// reads and saves.
+        /// </summary>
         public AbstractBusinessMetadata GetToTranslateMetaData()
         {
-            throw new NotImplementedException();
-        }
-
-        public Dictionary<string, MetaDataMultiLangTransItem> GetMetaDataMultiLangTransItems(out bool changed, bool loadTranslated = false, FilterParameter filter = null)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void SyncMultiLangWordList(bool addNew = false, bool updateChanged = false, bool invalidateDeleted = false)
-        {
-            throw new NotImplementedException();
-        }
-
-        public DynamicObject[] GetTranslatedWords(string formId, string sourceLocaleId, string destLocaleId)
-        {
-            throw new NotImplementedException();
-        }
-
-        public bool ExistTranslatedStatus()
-        {
-            throw new NotImplementedException();
-        }
-
-        public void UpdateTranslatedStatus(BOSEnums.Enu_MetaObjTransStatus status)
-        {
-            throw new NotImplementedException();
-        }
-
-        public void SaveTranslatedMetaData()
-        {
-            throw new NotImplementedException();
+            AbstractBusinessMetadata data = MetaDataServiceHelper.Load(this._metaContext, this._langContext.FormID, false);
+            this._multiLangXmlDataList = new MultiLangXmlData() { XmlData = data };
+            return data;
         }
     }
 }

@@ -9,6 +9,7 @@ using Kingdee.BOS.Lang.Const;
 using Kingdee.BOS.Lang.Core;
 using Kingdee.BOS.Lang.Enum;
 using Kingdee.BOS.Lang.LangEntity;
+using Kingdee.BOS.Lang.Proxy;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.ServiceHelper;
 using Kingdee.BOS.Util;
@@ -103,19 +104,31 @@ namespace Kingdee.BOS.Lang.Util
             return GetUserData(ctx, long.Parse(userId));
         }
 
+        /// <summary>
+        /// Translated when every valid word has a translation, else translating. Only the stored
+        /// words count, unless recomputeKeyItems asks for every text of the object.
+        /// </summary>
         public static BOSEnums.Enu_MetaObjTransStatus GetTranslatedStatus(List<MetaDataMultiLangTransItem> items, bool recomputeKeyItems)
         {
-            throw new NotImplementedException();
+            return items.Any(i => (recomputeKeyItems || i.WordPK > 0) && i.InValidStatus != BillStatus.Forbid && string.IsNullOrEmpty(i.DestValue))
+                ? BOSEnums.Enu_MetaObjTransStatus.Translating : BOSEnums.Enu_MetaObjTransStatus.Translated;
         }
 
+        /// <summary>
+        /// Writes the stored translations of the form (or view) langContext.FormID, of its locale
+        /// pair, into its metadata in the data centre of metaContext and saves it.
+        /// </summary>
         public static void UpdateMetaDataItem(Context ctx, LangToolContext langContext, Context metaContext)
         {
-            throw new NotImplementedException();
+            new MultiLangMetaDataProxy(ctx, langContext, metaContext).SaveTranslatedMetaData();
         }
 
+        /// <summary>
+        /// The same for an XML object of the model type.
+        /// </summary>
         public static void UpdateXmlDataItem(Context ctx, LangToolContext langContext, Context metaContext, int modelTypeId)
         {
-            throw new NotImplementedException();
+            new MultiLangXmlProxy(ctx, langContext, metaContext, modelTypeId).SaveTranslatedMetaData();
         }
 
         /// <summary>
