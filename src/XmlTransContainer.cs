@@ -242,6 +242,9 @@ namespace Kingdee.BOS.Lang.PlugIn
                 case "EditSave":
                     try
                     {
+                        // The saved words (also those saved by the row editor) are read again, so
+                        // the metadata gets their translations.
+                        _multiLangWordTransList = multiLangMetaDataProxy.GetMetaDataMultiLangTransItems(out var isNewWord, true, FilterParam);
                         multiLangMetaDataProxy.SaveTranslatedMetaData();
                     }
                     finally
