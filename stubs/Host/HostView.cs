@@ -208,6 +208,7 @@ namespace Kingdee.BOS.Host
 
         internal HostView UserSetValue(string key, object value, int row)
         {
+            // A locked field, or any field of a bill shown for viewing (until tbModify), takes no edit.
             if (BusinessInfo.GetField(key) != null && (!GetFieldEditor(key, row).Enabled || IsBill && OpenParameter.Status == OperationStatus.VIEW))
             {
                 Host.Add(new HostMessage { PageId = PageId, Kind = "Locked", Text = key + " can't be edited" });

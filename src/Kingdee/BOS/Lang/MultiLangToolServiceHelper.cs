@@ -5,7 +5,6 @@ using Kingdee.BOS.ServiceHelper;
 using System;
 using System.Collections.Generic;
 using System.Data;
-using System.Linq;
 
 namespace Kingdee.BOS.Lang
 {
@@ -103,8 +102,9 @@ and FDOCUMENTSTATUS = 'C' and FINVALIDESTATUS = 'A'{1} order by FID", table, con
             SqlParam[] ps = { new SqlParam("@ID", KDDbType.String, objectId), new SqlParam("@L", KDDbType.Int32, metaCtx.UserLocale.LCID) };
             DataTable table = DBServiceHelper.ExecuteDataSet(metaCtx, @"select t1.FID, t2.FNAME as FName, t3.FID as fsubsystemid from T_META_OBJECTTYPE t1
 left join T_META_OBJECTTYPE_L t2 on t1.FID = t2.FID and t2.FLOCALEID = @L left join T_META_SUBSYSTEM t3 on t1.FSUBSYSID = t3.FID where t1.FID = @ID", ps).Tables[0];
-            foreach (string xmlTable in LangToolUtil.GetModelTypeTables().Values.Where(t => table.Rows.Count == 0))
+            foreach (string xmlTable in LangToolUtil.GetModelTypeTables().Values)
             {
+                if (table.Rows.Count > 0) break;
                 table = DBServiceHelper.ExecuteDataSet(metaCtx, string.Format(@"select t1.FID, t2.FNAME as FName, t1.FMODELTYPEID as fsubsystemid from {0} t1
 left join {0}_L t2 on t1.FID = t2.FID and t2.FLOCALEID = @L where t1.FID = @ID", xmlTable), ps).Tables[0];
             }
