@@ -185,7 +185,7 @@ namespace Kingdee.BOS.Util
 
     public static class PathUtils
     {
-        /// <summary>The site's folder (it exists, as a site's folders do).</summary>
+        /// <summary>The site's folder (in the data folder); the site has it, so it is made when missing.</summary>
         public static string GetPhysicalPath(string folder)
         {
             return Directory.CreateDirectory(Path.Combine(Kingdee.BOS.App.Data.DBUtils.DataFolder, folder)).FullName;
