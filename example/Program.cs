@@ -13,6 +13,7 @@ public static class Program
   f7 <fieldKey> [row]                the look-up button of a field
   bar <barItemKey> [parentKey]       click a bar item
   event <controlKey> <event> [args]  a client event, e.g. event FMAINTAB LoadAllFeature FMainTab, event FSearch setSearchMenuData
+  menu <itemKey> [json]              click a context-menu item, e.g. menu SaveLayout [{""k"":""FBillNo"",""x"":""20""}]
   node <treeKey> <nodeId>            click a tree node
   item <listKey> <itemId>            click a list item (also a search hit: item FSEARCH <key>)
   row <entityKey> <row> [double]     click (or double-click) a grid row (a list: FList; bar tbNew adds, a look-up returns with bar tbReturnData)
@@ -81,6 +82,7 @@ public static class Program
                 case "f7": host.F7(a1, a2 == null ? -1 : int.Parse(a2)); break;
                 case "bar": host.ClickBarItem(a1, a2); break;
                 case "event": host.CustomEvent(a1, a2, a3); break;
+                case "menu": host.ClickContextMenu(a1, w.Length > 2 ? line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries)[2] : null); break;
                 case "node": host.ClickTreeNode(a1, a2); break;
                 case "item": host.ClickListItem(a1, a2); break;
                 case "select": host.SelectRows(a1, a2.Split(',').Select(int.Parse).ToArray()); break;
