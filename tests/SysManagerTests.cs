@@ -208,6 +208,132 @@ insert into t_bas_resfield(FID,FTABLEID,FFIELDNAME) values('11-21',11,'FDESC'),(
         Assert.Empty(host.Errors);
     }
 
+    /// <summary>Business objects of DC1 with their definitions, a second granted form and a zh-CN → zh-TW scheme with its character library.</summary>
+    static void BusinessObjects()
+    {
+        Sql("DC1", @"update T_META_OBJECTTYPE set FKERNELXML = '{""Id"":""PUR_PurchaseOrder"",""Name"":{""2052"":""采购订单""},""Entities"":[{""Key"":""FBillHead"",""Kind"":""Header"",""Fields"":[{""Key"":""FBillNo"",""Name"":{""2052"":""单据编号""}},{""Key"":""FDate"",""Name"":{""2052"":""日期""}}]}]}' where FID = 'PUR_PurchaseOrder';
+update T_META_OBJECTTYPE set FKERNELXML = '{""Id"":""SAL_Order"",""Name"":{""2052"":""销售订单""}}' where FID = 'SAL_Order';
+update T_META_CONVERTRULE set FKERNELXML = '{""Id"":""'||FID||'"",""Name"":{""2052"":""'||(select FNAME from T_META_CONVERTRULE_L l where l.FID = T_META_CONVERTRULE.FID)||'""},""Controls"":[{""Key"":""P2"",""Kind"":""Element"",""Name"":{""2052"":""日期""}}]}';
+update T_META_OBJECTTYPEVIEW set FKERNELXML = '{""Id"":""PUR_PurchaseOrder_V1"",""Name"":{""2052"":""采购订单视图""},""Entities"":[{""Key"":""FBillHead"",""Kind"":""Header"",""Fields"":[{""Key"":""FBillNo"",""Name"":{""2052"":""订单号""}}]}]}';
+insert into T_META_OBJECTTYPEVIEW(FID,FDEPENDENCYOBJECTID,FKERNELXML) values('PUR_PurchaseOrder_V2','PUR_PurchaseOrder','{""Id"":""PUR_PurchaseOrder_V2"",""Name"":{""1033"":""PO view""},""Entities"":[{""Key"":""FBillHead"",""Kind"":""Header"",""Fields"":[{""Key"":""FBillNo"",""Name"":{""2052"":""单号""}}]}]}');");
+        Sql("LANG", @"insert into T_LANG_FUNCPERMISSION(FUSERID,FDATACENTERID,FOBJECTID,FSUBSYSID) values(2,'DC1','SAL_Order','SAL');
+insert into T_BAS_RESTEXTTRANFILTER(FID,FMASTERID,FNUMBER,FSOURCELOCALEID,FDESTLOCALEID,FDOCUMENTSTATUS) values(1004,1004,'S4',2052,3076,'C');
+insert into t_bas_solutiondbid(FID,FDATACENTERID) values(1004,'DC1');
+insert into T_BAS_CHARLIB(FDESTLOCALEID,FSOURCEVALUE,FDESTVALUE) values(3076,'采','採'),(3076,'购','購'),(3076,'订','訂'),(3076,'单','單'),(3076,'视','視'),(3076,'图','圖'),(3076,'号','號');");
+    }
+
+    /// <summary>Runs a job on DC1 to its end: the bar reaches 100 and is hidden, Cancel is disabled again.</summary>
+    static HostView Run(HostSession host, string button, string scheme = "1001")
+    {
+        HostView job = OpenJob(host, button, scheme, "DC1");
+        host.ClickButton("FStart");
+        host.Wait();
+        Assert.Equal(100, host.QueryProgress("FProgressBar").Value);
+        Assert.False(job.GetControl("FProgressBar").Visible);
+        Assert.False(job.GetControl("FCancel").Enabled);
+        Assert.Empty(host.Errors);
+        return job;
+    }
+
+    static string Words(string table, string objects)
+    {
+        return Scalar("LANG", "select group_concat(FOBJECTID || ':' || FSOURCEVALUE || ':' || FINVALIDESTATUS) from (select * from " + table + " where FOBJECTID like '" + objects + "' order by FOBJECTID, FID)");
+    }
+
+    [Fact]
+    public void MetadataWordSyncAddsThePermittedFormsWordsAndCancelStopsItPartWay()
+    {
+        BusinessObjects();
+        HostSession host = Start("Administrator");
+        HostView job = OpenJob(host, "FBtnSysncWords", "1001", "DC1");
+        using (Lock("DC1"))
+        {
+            host.ClickButton("FStart");
+            host.Close();
+            Assert.Equal("请等待线程结束!", Last(host));
+            host.ClickButton("FCancel");
+            host.Answer(MessageBoxResult.Yes);
+        }
+        host.Wait();
+        Assert.InRange(host.QueryProgress("FProgressBar").Value, 0, 34);
+        Assert.Equal("", Words("t_bas_resmetadatawordstran", "SAL%"));
+        host.Close();
+        Run(host, "FBtnSysncWords");
+        Assert.Equal("PUR_PurchaseOrder:采购订单:A,PUR_PurchaseOrder:单据编号:A,PUR_PurchaseOrder:日期:A,SAL_Order:销售订单:A", Words("t_bas_resmetadatawordstran", "%"));
+    }
+
+    [Fact]
+    public void StatusJobRevalidatesPermittedFormsInvalidatesOthersAndRecomputesTheIndex()
+    {
+        BusinessObjects();
+        Sql("LANG", @"insert into t_bas_resmetadatawordstran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEENTRYID,FSOURCEVALUE,FDESTVALUE,FINVALIDESTATUS,FOBJECTID,FTYPENAME,FELEMENTKEY,FPROPERTYNAME) values
+ (2052,1033,'1','采购订单','Purchase Order','B','PUR_PurchaseOrder','Form','PUR_PurchaseOrder','Name'),(2052,1033,'2','单据编号','','A','PUR_PurchaseOrder','Field','FBillNo','Name'),
+ (2052,1033,'3','旧单','Old','A','OLD_Form','Form','OLD_Form','Name');");
+        Run(Start("Administrator"), "FBtnUpdateIndexStatus");
+        Assert.Equal("OLD_Form:旧单:B,PUR_PurchaseOrder:采购订单:A,PUR_PurchaseOrder:单据编号:A", Words("t_bas_resmetadatawordstran", "%"));
+        Assert.Equal("1", Scalar("LANG", "select FSTATUS from t_bas_resmetadataindex where FOBJECTID = 'PUR_PurchaseOrder'"));
+    }
+
+    [Fact]
+    public void TargetMetadataJobWritesTheStoredTranslationsIntoThePermittedForms()
+    {
+        BusinessObjects();
+        Sql("LANG", @"insert into t_bas_resmetadatawordstran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEENTRYID,FSOURCEVALUE,FDESTVALUE,FDOCUMENTSTATUS,FOBJECTID,FTYPENAME,FELEMENTKEY,FPROPERTYNAME) values
+ (2052,1033,'1','单据编号','Bill No.','B','PUR_PurchaseOrder','Field','FBillNo','Name'),(2052,1033,'2','销售订单','Sales Order','C','SAL_Order','Form','SAL_Order','Name');");
+        Run(Start("Administrator"), "FBtnUpdateTranMeta");
+        Context dc = new Context { DBId = "DC1" };
+        Assert.Equal("Bill No.", Kingdee.BOS.ServiceHelper.MetaDataServiceHelper.Load(dc, "PUR_PurchaseOrder").BusinessInfo.GetField("FBillNo").Name[1033]);
+        Assert.Equal("Sales Order", Kingdee.BOS.ServiceHelper.MetaDataServiceHelper.Load(dc, "SAL_Order").Name[1033]);
+    }
+
+    [Fact]
+    public void XmlWordSyncAddsTheWordsOfTheDataCentresXmlObjects()
+    {
+        BusinessObjects();
+        Run(Start("Administrator"), "FBtnSysncXmlWords");
+        Assert.Equal("CR_1:申请转订单:A,CR_1:日期:A,CR_2:订单转入库:A,CR_2:日期:A", Words("t_bas_resxmldatawordstran", "%"));
+    }
+
+    [Fact]
+    public void TargetXmlJobWritesTheStoredTranslationsIntoTheXmlObjects()
+    {
+        BusinessObjects();
+        Sql("LANG", @"insert into t_bas_resxmldatawordstran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEENTRYID,FSOURCEVALUE,FDESTVALUE,FDOCUMENTSTATUS,FOBJECTID,FMODELTYPEID,FTYPENAME,FELEMENTKEY,FPROPERTYNAME) values
+ (2052,1033,'1','日期','Date','B','CR_2',790,'Control','P2','Caption');");
+        Run(Start("Administrator"), "FBtnUpdateTranXml");
+        Assert.Contains("\"Name\":{\"2052\":\"日期\",\"1033\":\"Date\"}", Scalar("DC1", "select FKERNELXML from T_META_CONVERTRULE where FID = 'CR_2'"));
+        Assert.DoesNotContain("1033", Scalar("DC1", "select FKERNELXML from T_META_CONVERTRULE where FID = 'CR_1'"));
+    }
+
+    [Fact]
+    public void XmlStatusJobInvalidatesWordsOfGoneObjectsAndRecomputesTheIndex()
+    {
+        BusinessObjects();
+        Sql("LANG", @"insert into t_bas_resxmldatawordstran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEENTRYID,FSOURCEVALUE,FDESTVALUE,FINVALIDESTATUS,FOBJECTID,FMODELTYPEID,FTYPENAME,FELEMENTKEY,FPROPERTYNAME) values
+ (2052,1033,'1','申请转订单','','B','CR_1',790,'Form','CR_1','Name'),(2052,1033,'2','已删规则','Gone','A','CR_9',790,'Form','CR_9','Name');");
+        Run(Start("Administrator"), "FBtnUpdateXmlIndexStatus");
+        Assert.Equal("CR_1:申请转订单:A,CR_9:已删规则:B", Words("t_bas_resxmldatawordstran", "%"));
+        Assert.Equal("1", Scalar("LANG", "select FSTATUS from t_bas_resxmldataindex where FOBJECTID = 'CR_1'"));
+    }
+
+    [Fact]
+    public void ViewWordSyncAddsTheWordsOfTheDataCentresViews()
+    {
+        BusinessObjects();
+        Run(Start("Administrator"), "FBtnSysncViewWords");
+        Assert.Equal("PUR_PurchaseOrder_V1:采购订单视图:A,PUR_PurchaseOrder_V1:订单号:A,PUR_PurchaseOrder_V2:单号:A", Words("t_bas_resmetadatawordstran", "%_V_"));
+    }
+
+    [Fact]
+    public void ViewUpdateConvertsSimplifiedToTraditionalAndSavesAViewWithoutASourceName()
+    {
+        BusinessObjects();
+        Run(Start("Administrator"), "FBtnUpdateTranView", "1004");
+        Assert.Equal("{\"Id\":\"PUR_PurchaseOrder_V1\",\"Name\":{\"2052\":\"采购订单视图\",\"3076\":\"採購訂單視圖\"},\"Entities\":[{\"Key\":\"FBillHead\",\"Kind\":\"Header\",\"Fields\":[{\"Key\":\"FBillNo\",\"Name\":{\"2052\":\"订单号\",\"3076\":\"訂單號\"}}]}]}",
+            Scalar("DC1", "select FKERNELXML from T_META_OBJECTTYPEVIEW where FID = 'PUR_PurchaseOrder_V1'"));
+        Assert.Contains("\"3076\":\"單號\"", Scalar("DC1", "select FKERNELXML from T_META_OBJECTTYPEVIEW where FID = 'PUR_PurchaseOrder_V2'"));
+    }
+
     [Fact]
     public void ChineseToEnglishOnlyJobsRefuseOtherSchemesAndEveryJobNeedsASchemeAndDataCentres()
     {

@@ -22,7 +22,7 @@ namespace Kingdee.BOS.Lang.Util
         public void WirteException(Exception ex, LangToolContext langContext, Context metaContext, string extra = null)
         {
             WriteLogText(string.Format("{0} [{1}] {2}->{3}: {4}{5}", langContext == null ? "" : langContext.FormID, metaContext == null ? "" : metaContext.DBId,
-                langContext == null ? "" : langContext.SourceLocaleID, langContext == null ? "" : langContext.DestLocaleID, ex.Message, extra == null ? "" : " " + extra));
+                langContext == null ? "" : langContext.SourceLocaleID, langContext == null ? "" : langContext.DestLocaleID, ex.ToString(), extra == null ? "" : " " + extra));
         }
 
         public void WriteLogText(string text)
