@@ -84,7 +84,7 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
             base.OnInitialize(e);
             // Runs when the view is created and again whenever FDataCenter changes, rebuilding the
             // subsystem tree for the chosen data center.
-            View.RuleContainer.AddPluginRule("FBillHead", BOS.Core.DependencyRules.RaiseEventType.ViewCreate, (DynamicObject obj, object dym)=> {
+            View.RuleContainer.AddPluginRule("FBillHead", BOS.Core.DependencyRules.RaiseEventType.ViewCreate | BOS.Core.DependencyRules.RaiseEventType.ValueChanged, (DynamicObject obj, object dym)=> {
                 if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(obj[FDataCenterKey])) 
                 {
                     // If the id matches no data center, the account type is left unchanged and no

@@ -241,10 +241,9 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
             switch (e.BarItemKey.ToUpper())
             {
                 case "TBSAVE":
-                    // Saves only rows edited since the last save; the buffer is cleared even when
-                    // ExecuteStateCommand returns early because it is empty.
+                    // Saves only rows edited since the last save; the buffer is cleared once the
+                    // save succeeds, so edits of a failed save stay queued.
                     this.ExecuteStateCommand(new TranslateCommand(true, HistroyEntityKey), NeedSaveData.Values.ToList());
-                    NeedSaveData.Clear();
                     break;
                 case "TBAUTOTRANSELECT":
                     DoAutoTranFromTranWords();
@@ -277,7 +276,9 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
 
         public override void EntityRowDoubleClick(EntityRowClickEventArgs e)
         {
-            BindEntryRowToTranForm(e.Row);
+            // The preset-data editor reads the allowed length of its column from the session; a word
+            // list has no column, so no limit.
+            BindEntryRowToTranForm(e.Row, _resSourceType == ResSourceType.InitData ? new Dictionary<string, object> { { "AllowLength", int.MaxValue } } : null);
         }
 
         public override void EntityRowClick(EntityRowClickEventArgs e)
@@ -679,28 +680,10 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
             if (collection.Count > row)
             {
                 var word = collection[row];
-                // Approved or forbidden rows open the translation form in EDIT state and the
-                // others in VIEW state, the reverse of the grid locking. When the form is already
-                // open it is refreshed in place, and only the VIEW path passes the focused row
-                // index.
+                // Approved or forbidden rows open the translation form in VIEW state and the
+                // others in EDIT state, as the grid locks them. When the form is already open it
+                // is refreshed in place on the clicked row.
                 if (StringUtils.EqualsIgnoreCase(word["DocumentStatus"].ToString(), BillStatus.Approved) || StringUtils.EqualsIgnoreCase(word["InvalideStatus"].ToString(), BillStatus.Forbid))
-                {
-                    if (string.IsNullOrEmpty(TranFormPageId))
-                    {
-                        LoadLangTranForm(word, ShowType.MainNewTabPage, OperationStatus.EDIT, param);
-                    }
-                    else
-                    {
-                        var frmView = View.GetView(TranFormPageId);
-                        if (frmView != null)
-                        {
-                            frmView.OpenParameter.Status = OperationStatus.EDIT;
-                            frmView.Refresh();
-                            View.SendDynamicFormAction(frmView);
-                        }
-                    }
-                }
-                else
                 {
                     if (string.IsNullOrEmpty(TranFormPageId))
                     {
@@ -712,6 +695,24 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
                         if (frmView != null)
                         {
                             frmView.OpenParameter.Status = OperationStatus.VIEW;
+                            frmView.OpenParameter.SetCustomParameter("GetFocusRowIndex", row);
+                            frmView.Refresh();
+                            View.SendDynamicFormAction(frmView);
+                        }
+                    }
+                }
+                else
+                {
+                    if (string.IsNullOrEmpty(TranFormPageId))
+                    {
+                        LoadLangTranForm(word, ShowType.MainNewTabPage, OperationStatus.EDIT, param);
+                    }
+                    else
+                    {
+                        var frmView = View.GetView(TranFormPageId);
+                        if (frmView != null)
+                        {
+                            frmView.OpenParameter.Status = OperationStatus.EDIT;
                             frmView.OpenParameter.SetCustomParameter("GetFocusRowIndex", row);
                             frmView.Refresh();
                             View.SendDynamicFormAction(frmView);

@@ -65,6 +65,7 @@ namespace Kingdee.BOS.Host
             LayoutInfo = metadata.GetLayoutInfo() ?? new LayoutInfo();
             var menu = LayoutInfo.GetFormAppearance();
             if (menu != null) foreach (var item in menu.Menu.BarItems.Where(i => !i.Visible)) GetBarItem("", item.Key).Visible = false;
+            foreach (var grid in LayoutInfo.Appearances.OfType<EntryEntityAppearance>()) foreach (var item in grid.Menu.BarItems.Where(i => !i.Visible)) GetBarItem(grid.Key, item.Key).Visible = false;
             var bill = param as BillShowParameter;
             OpenParameter = new DynamicFormOpenParameter
             {

@@ -44,6 +44,14 @@ namespace Kingdee.BOS.Lang.ServiceHelper
 and ifnull(FDESTVALUE, '') <> '' and FSOURCEVALUE in ({1}) order by FDOCUMENTSTATUS desc, FMODIFYDATE desc", table, sourceSql);
             List<object> ids = DBServiceHelper.ExecuteDataSet(ctx, sql, new[] { new SqlParam("@SRC", KDDbType.Int32, sourceLocaleId), new SqlParam("@DEST", KDDbType.Int32, destLocaleId) }
                 .Concat(more).ToArray()).Tables[0].Rows.Cast<DataRow>().Select(r => r[0]).ToList();
+            return LoadBills(ctx, formId, ids);
+        }
+
+        /// <summary>
+        /// The bills of the ids, in the order of the ids.
+        /// </summary>
+        internal static DynamicObject[] LoadBills(Context ctx, string formId, List<object> ids)
+        {
             DynamicObjectType type = CacheManagerHelper.GetFormMetaData(ctx, formId).BusinessInfo.GetDynamicObjectType();
             return BusinessDataServiceHelper.Load(ctx, ids.ToArray(), type).OrderBy(w => ids.FindIndex(id => id.ToString() == w["Id"].ToString())).ToArray();
         }
@@ -58,9 +66,18 @@ and ifnull(FDESTVALUE, '') <> '' and FSOURCEVALUE in ({1}) order by FDOCUMENTSTA
             throw new NotImplementedException();
         }
 
+        /// <summary>
+        /// Translated, valid words of the kind's store with one of the given source texts (id → source
+        /// text), other than the given words themselves, as bills, approved ones first.
+        /// </summary>
         public static DynamicObject[] GetTranlateSameDataBySourceValue(Context ctx, Dictionary<int, string> sourceValues, int sourceLocaleId, int destLocaleId, LangEnums.ResSourceType resSourceType)
         {
-            throw new NotImplementedException();
+            string formId;
+            if (sourceValues.Count == 0 || !LangToolUtil.GetResSourceTypeFormIdDictionary().TryGetValue(resSourceType, out formId))
+                return new DynamicObject[0];
+            return GetSame(ctx, formId, CacheManagerHelper.GetFormMetaData(ctx, formId).BusinessInfo.Entrys[0].TableName, "select FID from table(fn_StrSplit(@V, ',', 1))",
+                sourceLocaleId, destLocaleId, new SqlParam("@V", KDDbType.String, sourceValues.Values.Distinct().ToArray()))
+                .Where(w => !sourceValues.ContainsKey(Convert.ToInt32(w["Id"]))).ToArray();
         }
     }
 }

@@ -1,8 +1,12 @@
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Lang.Enum;
+using Kingdee.BOS.Lang.Util;
 using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.ServiceHelper;
 using System;
 using System.Collections.Generic;
+using System.Linq;
+using System.Text.RegularExpressions;
 
 namespace Kingdee.BOS.Lang.ServiceHelper
 {
@@ -11,24 +15,119 @@ namespace Kingdee.BOS.Lang.ServiceHelper
     /// </summary>
     public static class TranDataExceptionCheckServiceHelper
     {
+        private const string HaveChinese = "_TranHaveChinese.ResSourceType";
+        private const string SourceValueChange = "_TranSourceValueChange.ResSourceType";
+        private const string DestValueDiff = "_TranDestValueDiff.ResSourceType";
+        /// <summary>
+        /// Fixed leaves of a kind's diff node: words of one source entry, or of one source text, translated differently.
+        /// </summary>
+        private const string DiffSameEntry = "_TranDestValueDiff.SourceEntryId";
+        private const string DiffSameText = "_TranDestValueDiff.SourceValue";
+
+        private static readonly Regex Chinese = new Regex("[\u4e00-\u9fa5]");
+
+        private static readonly Dictionary<LangEnums.ResSourceType, string> TypeNames = new Dictionary<LangEnums.ResSourceType, string>
+        {
+            { LangEnums.ResSourceType.CodeString, "提示语" },
+            { LangEnums.ResSourceType.InitData, "预置数据" },
+            { LangEnums.ResSourceType.Metadata, "界面元数据" }
+        };
+
+        /// <summary>
+        /// Per word kind: its checks, ids "&lt;kind number&gt;_..." (the diff node holds fixed leaves).
+        /// </summary>
         public static TreeNode GetTranDataExceptionTreeRootNode(Context ctx, int sourceLocaleId, int destLocaleId)
         {
-            throw new NotImplementedException();
+            TreeNode root = new TreeNode { id = "0", parentid = "", text = "翻译数据检查" };
+            foreach (LangEnums.ResSourceType type in LangToolUtil.GetResSourceTypeFormIdDictionary().Keys)
+            {
+                string prefix = ((int)type).ToString();
+                TreeNode kind = Add(root, prefix + "_ResSourceType", TypeNames[type]);
+                Add(kind, prefix + HaveChinese, "译文含中文");
+                Add(kind, prefix + SourceValueChange, "原文变化");
+                TreeNode diff = Add(kind, prefix + DestValueDiff, "差异-同一原文的译文不同");
+                Add(diff, prefix + DiffSameEntry, "原文内码相同");
+                Add(diff, prefix + DiffSameText, "原文相同");
+            }
+            return root;
         }
 
+        private static TreeNode Add(TreeNode parent, string id, string text)
+        {
+            TreeNode node = new TreeNode { id = id, parentid = parent.id, text = text };
+            parent.children.Add(node);
+            return node;
+        }
+
+        /// <summary>
+        /// Valid words of the kind whose translation still holds Chinese characters, at most maxRows.
+        /// </summary>
         public static DynamicObject[] LoadTranHaveChinese(Context ctx, int sourceLocaleId, int destLocaleId, LangEnums.ResSourceType resSourceType, int maxRows)
         {
-            throw new NotImplementedException();
+            string formId, table = StoreTable(ctx, resSourceType, out formId);
+            List<object> ids = Query(ctx, "select FID, FDESTVALUE from " + table + " where " + Valid("") + " order by FBILLNO", sourceLocaleId, destLocaleId, -1)
+                .Where(r => Chinese.IsMatch(Convert.ToString(r["FDESTVALUE"]))).Select(r => r["FID"]).ToList();
+            return LangTranSameServiceHelper.LoadBills(ctx, formId, maxRows < 0 ? ids : ids.Take(maxRows).ToList());
         }
 
+        /// <summary>
+        /// Words of the kind whose source text has changed since: ftranid (the word) and FSOURCEVALUE (the
+        /// source text now), at most maxRows.
+        /// </summary>
         public static DynamicObjectCollection GetTranSourceValueChange(Context ctx, int sourceLocaleId, int destLocaleId, LangEnums.ResSourceType resSourceType, int maxRows)
         {
-            throw new NotImplementedException();
+            string formId, table = StoreTable(ctx, resSourceType, out formId);
+            string source;
+            if (!SourceItems.TryGetValue(resSourceType, out source))
+                return null;
+            return Query(ctx, "select t.FID as ftranid, i.FVALUE as FSOURCEVALUE from " + table + " t join " + source
+                + " where t.FSOURCELOCALEID = @SRC and t.FDESTLOCALEID = @DEST and ifnull(i.FVALUE, '') <> ifnull(t.FSOURCEVALUE, '') order by t.FBILLNO",
+                sourceLocaleId, destLocaleId, maxRows);
         }
 
+        /// <summary>
+        /// The source texts of the words of each kind: the items "i" of the source locale joined to the word "t".
+        /// </summary>
+        private static readonly Dictionary<LangEnums.ResSourceType, string> SourceItems = new Dictionary<LangEnums.ResSourceType, string>
+        {
+            { LangEnums.ResSourceType.CodeString, "t_bas_restextitem i on i.FRESFILEID = t.FSOURCEENTRYID and i.FLOCALEID = t.FSOURCELOCALEID" },
+            { LangEnums.ResSourceType.InitData, "t_bas_resinitdataitem i on cast(i.FID as text) = t.FSOURCEENTRYID and i.FLOCALEID = t.FSOURCELOCALEID" }
+        };
+
+        /// <summary>
+        /// Valid translated words of the kind whose source entry (leaf ..SourceEntryId) or source text (leaf
+        /// ..SourceValue) has another translation, grouped by source text.
+        /// </summary>
         public static DynamicObject[] LoadTranDestValueDiff(Context ctx, int sourceLocaleId, int destLocaleId, LangEnums.ResSourceType resSourceType, string key, int maxRows)
         {
-            throw new NotImplementedException();
+            string formId, table = StoreTable(ctx, resSourceType, out formId);
+            string sql = string.Format(@"select FID from {0} t where {1} and exists (select 1 from {0} o where {2} and o.FSOURCEVALUE = t.FSOURCEVALUE
+and o.FDESTVALUE <> t.FDESTVALUE{3}) order by FSOURCEVALUE, FSOURCEENTRYID, FBILLNO", table, Valid("t."), Valid("o."),
+                key.EndsWith(DiffSameEntry) ? " and o.FSOURCEENTRYID = t.FSOURCEENTRYID" : "");
+            return LangTranSameServiceHelper.LoadBills(ctx, formId, Query(ctx, sql, sourceLocaleId, destLocaleId, maxRows).Select(r => r["FID"]).ToList());
+        }
+
+        /// <summary>
+        /// Valid translated words of the locale pair (columns of alias a).
+        /// </summary>
+        private static string Valid(string a)
+        {
+            return string.Format("{0}FSOURCELOCALEID = @SRC and {0}FDESTLOCALEID = @DEST and {0}FINVALIDESTATUS = 'A' and ifnull({0}FDESTVALUE, '') <> ''", a);
+        }
+
+        private static string StoreTable(Context ctx, LangEnums.ResSourceType resSourceType, out string formId)
+        {
+            formId = LangToolUtil.GetResSourceTypeFormIdDictionary()[resSourceType];
+            return CacheManagerHelper.GetFormMetaData(ctx, formId).BusinessInfo.Entrys[0].TableName;
+        }
+
+        /// <summary>
+        /// The rows of the query, at most maxRows (-1: all).
+        /// </summary>
+        private static DynamicObjectCollection Query(Context ctx, string sql, int sourceLocaleId, int destLocaleId, int maxRows)
+        {
+            return DBServiceHelper.ExecuteDynamicObject(ctx, sql + " limit @MAX", null, null, System.Data.CommandType.Text, new SqlParam("@SRC", KDDbType.Int32, sourceLocaleId),
+                new SqlParam("@DEST", KDDbType.Int32, destLocaleId), new SqlParam("@MAX", KDDbType.Int32, maxRows));
         }
     }
 }

@@ -135,9 +135,17 @@ namespace Kingdee.BOS.Lang.Util
             }
         }
 
+        /// <summary>
+        /// The bill form of each kind of store word (the upper-case names of the exception check are aliases).
+        /// </summary>
         public static Dictionary<LangEnums.ResSourceType, string> GetResSourceTypeFormIdDictionary()
         {
-            throw new NotImplementedException();
+            return new Dictionary<LangEnums.ResSourceType, string>
+            {
+                { LangEnums.ResSourceType.CodeString, FormIdConst.BOS_LangCodeStringTransBill },
+                { LangEnums.ResSourceType.InitData, FormIdConst.BOS_LangInitDataTransBill },
+                { LangEnums.ResSourceType.Metadata, FormIdConst.BOS_LangFormTransBill }
+            };
         }
 
         /// <summary>
