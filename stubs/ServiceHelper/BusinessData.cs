@@ -60,6 +60,7 @@ namespace Kingdee.BOS.ServiceHelper
         public static DynamicObject[] Load(Context ctx, BusinessInfo info, DynamicObjectType type, string where, SqlParam[] ps)
         {
             Entity head = info.Entrys[0];
+            info.GetDynamicObjectType(); // gives the fields their properties when only a copy of the form was typed yet
             var rows = DBUtils.ExecuteDynamicObject(ctx, "select * from " + head.TableName + where, null, ps);
             var result = new List<DynamicObject>();
             foreach (var row in rows)
