@@ -63,9 +63,6 @@ namespace Kingdee.BOS.Host
             this.callback = callback;
             BusinessInfo = BillBusinessInfo = metadata.BusinessInfo;
             LayoutInfo = metadata.GetLayoutInfo() ?? new LayoutInfo();
-            var menu = LayoutInfo.GetFormAppearance();
-            if (menu != null) foreach (var item in menu.Menu.BarItems.Where(i => !i.Visible)) GetBarItem("", item.Key).Visible = false;
-            foreach (var grid in LayoutInfo.Appearances.OfType<EntryEntityAppearance>()) foreach (var item in grid.Menu.BarItems.Where(i => !i.Visible)) GetBarItem(grid.Key, item.Key).Visible = false;
             var bill = param as BillShowParameter;
             OpenParameter = new DynamicFormOpenParameter
             {
@@ -143,16 +140,28 @@ namespace Kingdee.BOS.Host
                 if (!string.IsNullOrEmpty(pre.CancelMessage)) ShowErrMessage(pre.CancelMessage);
                 return false;
             }
+            foreach (IMenuSurport owner in LayoutInfo.Appearances.OfType<IMenuSurport>())
+            {
+                foreach (var item in owner.Menu.BarItems.Where(b => b.Visible == 0)) GetBarItem(owner is Kingdee.BOS.Core.Metadata.FormElement.FormAppearance ? "" : ((Appearance)owner).Key, item.Key).Visible = false;
+            }
             Fire(p => p.OnInitialize(new InitializeEventArgs { Paramter = OpenParameter }));
+            // The web form's controls: a must-input field is marked, a grid lists its columns; builder plug-ins may change them.
+            foreach (ControlAppearance a in LayoutInfo.Appearances.OfType<ControlAppearance>())
+            {
+                var control = new JSONObject();
+                control["key"] = a.Key;
+                if (a is FieldAppearance && ((FieldAppearance)a).MustInput != 0) control["mustinput"] = true;
+                if (a is EntryEntityAppearance)
+                {
+                    var columns = new JSONArray();
+                    columns.AddRange(LayoutInfo.Appearances.OfType<FieldAppearance>().Where(f => f.EntityKey == a.Key).Select(f => new JSONObject { { "key", f.Key }, { "editor", new JSONObject { { "xtype", f.Kind } } } }));
+                    control["columns"] = columns;
+                }
+                foreach (var b in BuilderPlugIns) b.CreateControl(new CreateControlEventArgs { ControlAppearance = a, Control = control });
+                foreach (var kv in control.Where(kv => kv.Key != "key" && kv.Key != "columns")) GetControl(a.Key).CustomProperties[kv.Key] = kv.Value;
+            }
             foreach (var b in BuilderPlugIns)
             {
-                foreach (ControlAppearance a in LayoutInfo.Appearances.OfType<ControlAppearance>())
-                {
-                    var control = new JSONObject();
-                    control["key"] = a.Key;
-                    b.CreateControl(new CreateControlEventArgs { ControlAppearance = a, Control = control });
-                    foreach (var kv in control.Where(kv => kv.Key != "key")) GetControl(a.Key).CustomProperties[kv.Key] = kv.Value;
-                }
                 var fa = LayoutInfo.GetFormAppearance();
                 if (fa != null) b.CreateMainMenu(fa.Menu);
             }
@@ -298,15 +307,14 @@ namespace Kingdee.BOS.Host
         {
             Field field = BusinessInfo.GetField(key);
             Entity entity = field == null ? null : BusinessInfo.GetEntity(field.EntityKey);
+            // Typing into a grid's blank last row adds the row.
             if (entity is EntryEntity && row >= 0 && row == Model.GetEntryRowCount(entity.Key)) Model.CreateNewEntryRow(entity, -1);
-            if (field != null && !GetFieldEditor(key, row).Enabled)
+            // A locked field, or any field of a bill shown for viewing (until tbModify), takes no edit.
+            if (field != null && (!GetFieldEditor(key, row).Enabled || IsBill && OpenParameter.Status == OperationStatus.VIEW))
             {
                 Host.Add(new HostMessage { PageId = PageId, Kind = "Locked", Text = key + " can't be edited" });
                 return this;
             }
-            Entity entry = BusinessInfo.GetField(key) == null ? null : BusinessInfo.GetEntity(BusinessInfo.GetField(key).EntityKey);
-            // Typing into a grid's blank last row adds the row.
-            if (entry is EntryEntity && row >= 0 && row == Model.GetEntryRowCount(entry.Key)) Model.CreateNewEntryRow(entry, -1);
             var e = new BeforeUpdateValueEventArgs { Key = key, Row = row, Value = value };
             Fire(p => p.BeforeUpdateValue(e));
             if (!e.Cancel) Model.SetValue(key, ((HostModel)Model).Convert(key, e.Value), row);
@@ -326,6 +334,7 @@ namespace Kingdee.BOS.Host
             if (e.Cancel) return this;
             if (IsList && string.Equals(key, "tbNew", StringComparison.OrdinalIgnoreCase)) return Host.Show(new BillShowParameter { FormId = Metadata.Id }, this, null);
             if (IsList && string.Equals(key, "tbReturnData", StringComparison.OrdinalIgnoreCase)) ReturnSelectedRows();
+            if (IsBill && key.ToUpperInvariant() == "TBMODIFY") OpenParameter.Status = OperationStatus.EDIT;
             string op = key.ToUpperInvariant() == "TBSAVE" && IsBill ? FormOperation.Operation_Save
                 : IsBill && BusinessInfo.GetForm().BarOperations.ContainsKey(key) ? key.ToUpperInvariant() : key.ToUpperInvariant() == "TBREFRESH" ? FormOperation.Operation_Refresh
                 : key.ToUpperInvariant() == "TBCLOSE" ? FormOperation.Operation_Close : null;
@@ -389,7 +398,7 @@ namespace Kingdee.BOS.Host
         {
             c.Key = key;
             c.ControlAppearance = a;
-            if (c.Text == null && a != null && a.Caption != null) c.Text = a.Caption.ToString();
+            if (c.Text == null && a != null && a.Caption != null) c.Text = a.Caption[Context.UserLocale.LCID] ?? a.Caption.ToString();
             controls[key] = c;
             return c;
         }
@@ -527,7 +536,7 @@ namespace Kingdee.BOS.Host
 
         public void SetFormTitle(LocaleValue title) { this.title = title; }
 
-        public LocaleValue GetFormTitle() { return title ?? (ShowParameter.Caption != null ? new LocaleValue(ShowParameter.Caption) : Metadata.Name); }
+        public LocaleValue GetFormTitle() { return title ?? new LocaleValue(ShowParameter.Caption ?? Metadata.Name[Context.UserLocale.LCID] ?? Metadata.Name.ToString()); }
 
         public void AddAction(string action, object param) { Host.Actions.Add(new HostAction { PageId = PageId, Name = action, Param = param }); }
 
