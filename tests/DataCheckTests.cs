@@ -5,6 +5,7 @@ using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel;
 using Kingdee.BOS.Host;
 using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.ServiceHelper;
 using Xunit;
 
 /// <summary>Data checks: account type → subsystem output, the translation exception check and its word lists.</summary>
@@ -179,6 +180,33 @@ insert into t_bas_resinitdataitemtran(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEID
         Act(list, () => host.ClickBarItem("tbSaveSelect", "FEntity"));
         Assert.Equal("请先将修改的词条保存后再进行操作!", host.Messages.Last().Text);
         Assert.Equal("删除", Scalar("select FSOURCEVALUE from t_bas_restexttran where FID = 6"));
+    }
+
+    [Fact]
+    public void FormWordListsFindChangedSourcesInTheFormAndTheEditorsSaveWritesTheFormAndMovesOn()
+    {
+        Sql("LANG", @"update T_BAS_RESTEXTTRANFILTER set FMASTERID = FID;
+insert into T_BAS_SolutionSelect(FID,FBILLNO,FTRANSOLUTION,FTRANSLATOR,FENABLE) values(1,'SS1',1001,2,'1');
+insert into t_bas_resmetadatawordstran(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEID,FDESTLOCALEID,FSOURCEVALUE,FDESTVALUE,FDOCUMENTSTATUS,FOBJECTID,FTYPENAME,FELEMENTKEY,FPROPERTYNAME) values
+ (1,'1','1',2052,1033,'单据号','Bill No','B','PUR_PurchaseOrder','Field','FBillNo','Name'),(2,'2','2',2052,1033,'日期','Date','B','PUR_PurchaseOrder','Field','FDate','Name'),
+ (3,'3','3',2052,1033,'日期','Day','B','PUR_PurchaseOrder','Field','FEntryDate','Name');");
+        Sql("DC1", @"update T_META_OBJECTTYPE set FKERNELXML = '{""Id"":""PUR_PurchaseOrder"",""Name"":{""2052"":""采购订单""},""Entities"":[{""Key"":""FBillHead"",""Kind"":""Header"",
+ ""Fields"":[{""Key"":""FBillNo"",""Name"":{""2052"":""单据编号""}},{""Key"":""FDate"",""Name"":{""2052"":""日期""}}]},{""Key"":""FEntry"",""Kind"":""Entry"",""Fields"":[{""Key"":""FEntryDate"",""Name"":{""2052"":""日期""}}]}]}'
+ where FID = 'PUR_PurchaseOrder';");
+        HostView list = Check("2_TranSourceValueChange.ResSourceType");
+        Assert.Equal("FPanel1", list.OpenParameter.TagetKey);
+        Assert.Equal("1=Bill No:B", Grid(list));
+        Assert.Equal("单据编号", Words(list)[0]["SourceValue"]);
+
+        list = Check("2_TranDestValueDiff.SourceValue");
+        Act(list, () => host.ClickRow("FEntity", 0, true));
+        HostView bill = host.Current;
+        host.SetValue("FDestValue", "Day");
+        host.ClickBarItem("tbSave");
+        Assert.Equal("Day", MetaDataServiceHelper.Load(new Context { DBId = "DC1" }, "PUR_PurchaseOrder").BusinessInfo.GetField("FDate").Name[1033]);
+        Assert.Equal(1, list.GetControl<EntryGrid>("FEntity").GetFocusRowIndex());
+        Assert.Equal("3", bill.Model.GetValue("FBillNo"));
+        Assert.Empty(host.Errors);
     }
 
     [Fact]

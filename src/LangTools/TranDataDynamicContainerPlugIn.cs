@@ -739,7 +739,7 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
             {
                 billView.PKey = word["Id"].ToString();
             }
-            billView.Status = OperationStatus.VIEW;
+            billView.Status = statusType;
             // TargetKey tells the opened form which entry of this view to bind to.
             billView.CustomParams.Add("TargetKey", WordListEntityKey);
             billView.CustomParams.Add("SourceLocaleID", LangContext.SourceLocaleID);

@@ -1,7 +1,10 @@
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Lang.Enum;
+using Kingdee.BOS.Lang.LangEntity;
+using Kingdee.BOS.Lang.Proxy;
 using Kingdee.BOS.Lang.Util;
 using Kingdee.BOS.Orm.DataEntity;
+using Kingdee.BOS.Orm.Metadata.DataEntity;
 using Kingdee.BOS.ServiceHelper;
 using System;
 using System.Collections.Generic;
@@ -71,18 +74,56 @@ namespace Kingdee.BOS.Lang.ServiceHelper
         }
 
         /// <summary>
-        /// Words of the kind whose source text has changed since: ftranid (the word) and FSOURCEVALUE (the
-        /// source text now), at most maxRows.
+        /// Valid translated words of the kind whose source text has changed since: ftranid (the word) and
+        /// FSOURCEVALUE (the source text now), at most maxRows.
         /// </summary>
         public static DynamicObjectCollection GetTranSourceValueChange(Context ctx, int sourceLocaleId, int destLocaleId, LangEnums.ResSourceType resSourceType, int maxRows)
         {
             string formId, table = StoreTable(ctx, resSourceType, out formId);
             string source;
+            if (resSourceType == LangEnums.ResSourceType.Metadata)
+                return FormSourceValueChange(ctx, table, sourceLocaleId, destLocaleId, maxRows);
             if (!SourceItems.TryGetValue(resSourceType, out source))
                 return null;
             return Query(ctx, "select t.FID as ftranid, i.FVALUE as FSOURCEVALUE from " + table + " t join " + source
-                + " where t.FSOURCELOCALEID = @SRC and t.FDESTLOCALEID = @DEST and ifnull(i.FVALUE, '') <> ifnull(t.FSOURCEVALUE, '') order by t.FBILLNO",
+                + " where " + Valid("t.") + " and ifnull(i.FVALUE, '') <> ifnull(t.FSOURCEVALUE, '') order by t.FBILLNO",
                 sourceLocaleId, destLocaleId, maxRows);
+        }
+
+        /// <summary>
+        /// For form words, the source texts are the forms' texts now, read in the first data centre of the
+        /// user's enabled scheme that holds the form.
+        /// </summary>
+        private static DynamicObjectCollection FormSourceValueChange(Context ctx, string table, int sourceLocaleId, int destLocaleId, int maxRows)
+        {
+            DynamicObjectType type = new DynamicObjectType("QueryRow");
+            type.RegisterSimpleProperty("ftranid", typeof(object));
+            type.RegisterSimpleProperty("FSOURCEVALUE", typeof(object));
+            DynamicObjectCollection result = new DynamicObjectCollection(type);
+            List<Context> dataCentres = DBServiceHelper.ExecuteDynamicObject(ctx, @"select distinct D.FDATACENTERID from t_bas_solutiondbid D join T_BAS_RESTEXTTRANFILTER S on S.FID = D.FID
+join T_BAS_SolutionSelect T on T.FTRANSOLUTION = S.FMASTERID where T.FTRANSLATOR = @U and T.FENABLE = '1'", null, null, System.Data.CommandType.Text, new SqlParam("@U", KDDbType.Int64, ctx.UserId))
+                .Select(r => DataCenterService.GetDataCenterContextByID(r["FDATACENTERID"].ToString())).Where(c => c != null).ToList();
+            foreach (var form in Query(ctx, "select FID, FSOURCEENTRYID, FSOURCEVALUE, FOBJECTID from " + table + " where " + Valid("") + " order by FBILLNO",
+                sourceLocaleId, destLocaleId, -1).GroupBy(r => Convert.ToString(r["FOBJECTID"])))
+            {
+                Context metaCtx = dataCentres.FirstOrDefault(c => DBServiceHelper.ExecuteDynamicObject(c, "select FID from T_META_OBJECTTYPE where FID = @ID", null, null,
+                    System.Data.CommandType.Text, new SqlParam("@ID", KDDbType.String, form.Key)).Count > 0);
+                if (metaCtx == null)
+                    continue;
+                bool changed;
+                Dictionary<string, string> now = new MultiLangMetaDataProxy(ctx, new LangToolContext { FormID = form.Key, SourceLocaleID = sourceLocaleId.ToString(), DestLocaleID = destLocaleId.ToString() }, metaCtx)
+                    .GetMetaDataMultiLangTransItems(out changed).Values.Where(i => i.WordPK > 0).GroupBy(i => i.WordPK.ToString()).ToDictionary(g => g.Key, g => g.First().SourceValue);
+                foreach (DynamicObject row in form.Where(r => now.ContainsKey(Convert.ToString(r["FSOURCEENTRYID"])) && now[Convert.ToString(r["FSOURCEENTRYID"])] != Convert.ToString(r["FSOURCEVALUE"])))
+                {
+                    if (maxRows >= 0 && result.Count >= maxRows)
+                        return result;
+                    DynamicObject found = new DynamicObject(type);
+                    found["ftranid"] = row["FID"];
+                    found["FSOURCEVALUE"] = now[Convert.ToString(row["FSOURCEENTRYID"])];
+                    result.Add(found);
+                }
+            }
+            return result;
         }
 
         /// <summary>
