@@ -80,12 +80,9 @@ namespace Kingdee.BOS.Lang.ServiceHelper
         public static DynamicObjectCollection GetTranSourceValueChange(Context ctx, int sourceLocaleId, int destLocaleId, LangEnums.ResSourceType resSourceType, int maxRows)
         {
             string formId, table = StoreTable(ctx, resSourceType, out formId);
-            string source;
             if (resSourceType == LangEnums.ResSourceType.Metadata)
                 return FormSourceValueChange(ctx, table, sourceLocaleId, destLocaleId, maxRows);
-            if (!SourceItems.TryGetValue(resSourceType, out source))
-                return null;
-            return Query(ctx, "select t.FID as ftranid, i.FVALUE as FSOURCEVALUE from " + table + " t join " + source
+            return Query(ctx, "select t.FID as ftranid, i.FVALUE as FSOURCEVALUE from " + table + " t join " + SourceItems[resSourceType]
                 + " where " + Valid("t.") + " and ifnull(i.FVALUE, '') <> ifnull(t.FSOURCEVALUE, '') order by t.FBILLNO",
                 sourceLocaleId, destLocaleId, maxRows);
         }
