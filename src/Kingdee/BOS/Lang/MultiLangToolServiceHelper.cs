@@ -120,7 +120,7 @@ left join T_META_SUBSYSTEM_L l on l.FID = i.FSUBSYSID and l.FLOCALEID = @L order
                 ps.AddRange(wordColumns.Select((c, i) => new SqlParam("@W" + i, KDDbType.Object, word[c])));
                 if (id == 0)
                 {
-                    id = Convert.ToInt64(DBServiceHelper.ExecuteDataSet(ctx, "select ifnull(max(FID), 0) + 1 from " + table).Tables[0].Rows[0][0]);
+                    id = LangToolUtil.NextId(ctx, table);
                     ps.Add(new SqlParam("@ID", KDDbType.Int64, id));
                     DBServiceHelper.Execute(ctx, string.Format(@"insert into {0} (FID, FBILLNO, FSOURCEENTRYID, FSOURCELOCALEID, FDESTLOCALEID, FSOURCEVALUE, FDESTVALUE, FDOCUMENTSTATUS,
 FINVALIDESTATUS, FSOURCEWORDCOUNT, FDESTWORDCOUNT, FCREATORID, FCREATEDATE, FMODIFIERID, FMODIFYDATE, {1}) values (@ID, @BN, @SE, @SL, @DL, @SV, @V, 'B', 'A', @SC, @DC, @U, @D, @U, @D, {2})",

@@ -230,7 +230,7 @@ namespace Kingdee.BOS.Lang.Proxy
         /// </summary>
         private void AddWord(MetaDataMultiLangTransItem word, string source, string dest, string version)
         {
-            long id = Convert.ToInt64(DBServiceHelper.ExecuteDataSet(_ctx, "select ifnull(max(FID), 0) + 1 from " + StoreTable).Tables[0].Rows[0][0]);
+            long id = LangToolUtil.NextId(_ctx, StoreTable);
             var columns = new Dictionary<string, object>
             {
                 { "FID", id }, { "FBILLNO", id.ToString() }, { "FSOURCEENTRYID", id.ToString() }, { "FSOURCELOCALEID", Source }, { "FDESTLOCALEID", Dest },
@@ -251,16 +251,16 @@ namespace Kingdee.BOS.Lang.Proxy
         {
             var ps = new List<SqlParam> { new SqlParam("@SRC", KDDbType.Int32, int.Parse(sourceLocaleId)), new SqlParam("@DEST", KDDbType.Int32, int.Parse(destLocaleId)) };
             string sql = string.Format("select FID from {0} where {1} and FSOURCELOCALEID = @SRC and FDESTLOCALEID = @DEST order by FID", StoreTable, ObjectCondition(formId, ps));
-            return LoadRows(_ctx, _langContext.ListFormID ?? DefaultListFormId, DBServiceHelper.ExecuteDataSet(_ctx, sql, ps.ToArray()).Tables[0]);
+            return LoadRows(_ctx, _langContext.ListFormID ?? DefaultListFormId, DBServiceHelper.ExecuteDataSet(_ctx, sql, ps.ToArray()).Tables[0].AsEnumerable().Select(r => r[0]));
         }
 
         /// <summary>
-        /// The list form's records of the ids in the table's first column, in that order.
+        /// The list form's records of the ids, in the order of the ids.
         /// </summary>
-        internal static DynamicObject[] LoadRows(Context ctx, string listFormId, DataTable ids)
+        internal static DynamicObject[] LoadRows(Context ctx, string listFormId, IEnumerable<object> ids)
         {
             var type = CacheManagerHelper.GetFormMetaData(ctx, listFormId).BusinessInfo.GetDynamicObjectType();
-            object[] all = ids.AsEnumerable().Select(r => r[0]).ToArray();
+            object[] all = ids.ToArray();
             var rows = new List<DynamicObject>();
             for (int i = 0; i < all.Length; i += 500)
             {
@@ -289,7 +289,7 @@ namespace Kingdee.BOS.Lang.Proxy
             if (DBServiceHelper.Execute(_ctx, string.Format("update {0} set FSTATUS = @STATUS where {1}", IndexTable, ObjectCondition(_langContext.FormID, ps)), ps) == 0)
             {
                 Dictionary<string, object> columns = ObjectColumns(_langContext.FormID);
-                ps.Add(new SqlParam("@ID", KDDbType.Int64, Convert.ToInt64(DBServiceHelper.ExecuteDataSet(_ctx, "select ifnull(max(FID), 0) + 1 from " + IndexTable).Tables[0].Rows[0][0])));
+                ps.Add(new SqlParam("@ID", KDDbType.Int64, LangToolUtil.NextId(_ctx, IndexTable)));
                 DBServiceHelper.Execute(_ctx, string.Format("insert into {0} (FID, FSTATUS, {1}) values (@ID, @STATUS, {2})", IndexTable,
                     string.Join(", ", columns.Keys), string.Join(", ", columns.Keys.Select(k => "@" + k))), ps);
             }

@@ -24,7 +24,7 @@ namespace Kingdee.BOS.Lang.ServiceHelper
             { "RESMETADATAWORDSTRAN", new[] { DbConst.ResMetadataWordsTran, ((int)LangEnums.ResSourceType.Metadata).ToString(), "FOBJECTID" } },
             { "RESCOMMONWORDS", new[] { DbConst.ResCommonWordsTable, ((int)LangEnums.ResSourceType.CommonWord).ToString(), "FBILLNO" } },
             { "RESDOMAINWORDS", new[] { DbConst.ResDomainWordsTable, ((int)LangEnums.ResSourceType.Domain).ToString(), "FSUBSYSID" } },
-            { "RESXMLDATAWORDSTRAN", new[] { "t_bas_resxmldatawordstran", ((int)LangEnums.ResSourceType.XmlItem).ToString(), "FOBJECTID" } }
+            { "RESXMLDATAWORDSTRAN", new[] { DbConst.ResXmlDataWordsTran, ((int)LangEnums.ResSourceType.XmlItem).ToString(), "FOBJECTID" } }
         };
 
         /// <summary>
@@ -107,7 +107,7 @@ where FSOURCELOCALEID = @SRC and FDESTLOCALEID = @DEST and isnull(FSOURCEVALUE, 
 
         private static string StoreOf(LangEnums.ResSourceType resSourceType)
         {
-            return resSourceType == LangEnums.ResSourceType.XmlItem ? "t_bas_resxmldatawordstran" : Const.DbConst.ResMetadataWordsTran;
+            return resSourceType == LangEnums.ResSourceType.XmlItem ? DbConst.ResXmlDataWordsTran : DbConst.ResMetadataWordsTran;
         }
 
         /// <summary>

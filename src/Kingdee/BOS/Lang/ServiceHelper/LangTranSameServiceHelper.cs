@@ -45,16 +45,7 @@ namespace Kingdee.BOS.Lang.ServiceHelper
 and ifnull(FDESTVALUE, '') <> '' and FSOURCEVALUE in ({1}) order by FDOCUMENTSTATUS desc, FMODIFYDATE desc", table, sourceSql);
             List<object> ids = DBServiceHelper.ExecuteDataSet(ctx, sql, new[] { new SqlParam("@SRC", KDDbType.Int32, sourceLocaleId), new SqlParam("@DEST", KDDbType.Int32, destLocaleId) }
                 .Concat(more).ToArray()).Tables[0].Rows.Cast<DataRow>().Select(r => r[0]).ToList();
-            return LoadBills(ctx, formId, ids);
-        }
-
-        /// <summary>
-        /// The bills of the ids, in the order of the ids.
-        /// </summary>
-        internal static DynamicObject[] LoadBills(Context ctx, string formId, List<object> ids)
-        {
-            DynamicObjectType type = CacheManagerHelper.GetFormMetaData(ctx, formId).BusinessInfo.GetDynamicObjectType();
-            return BusinessDataServiceHelper.Load(ctx, ids.ToArray(), type).OrderBy(w => ids.FindIndex(id => id.ToString() == w["Id"].ToString())).ToArray();
+            return MultiLangWordProxyBase.LoadRows(ctx, formId, ids);
         }
 
         /// <summary>
@@ -80,7 +71,8 @@ and ifnull(FDESTVALUE, '') <> '' and FSOURCEVALUE in ({1}) order by FDOCUMENTSTA
 and ifnull(FDESTVALUE, '') <> ''{1} and FSOURCEVALUE in (select FSOURCEVALUE from {0} where FOBJECTID = @OBJ{1}{2}) order by FID", table, modelType,
                 filter == null || string.IsNullOrWhiteSpace(filter.FilterString) ? "" : " and (" + filter.FilterString + ")");
             return MultiLangWordProxyBase.LoadRows(ctx, listFormId, DBServiceHelper.ExecuteDataSet(ctx, sql, new SqlParam("@SRC", KDDbType.Int32, sourceLocaleId),
-                new SqlParam("@DEST", KDDbType.Int32, destLocaleId), new SqlParam("@OBJ", KDDbType.String, objectId), new SqlParam("@MT", KDDbType.Int32, modelTypeId)).Tables[0]);
+                new SqlParam("@DEST", KDDbType.Int32, destLocaleId), new SqlParam("@OBJ", KDDbType.String, objectId), new SqlParam("@MT", KDDbType.Int32, modelTypeId)).Tables[0]
+                .AsEnumerable().Select(r => r[0]));
         }
 
         /// <summary>

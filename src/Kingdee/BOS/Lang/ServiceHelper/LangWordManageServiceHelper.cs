@@ -49,7 +49,7 @@ namespace Kingdee.BOS.Lang.ServiceHelper
                     all = false;
                     continue;
                 }
-                long next = Convert.ToInt64(DBServiceHelper.ExecuteDataSet(ctx, "select ifnull(max(FID), 0) + 1 from " + table).Tables[0].Rows[0][0]);
+                long next = LangToolUtil.NextId(ctx, table);
                 DynamicObject entry = new DynamicObject(meta.BusinessInfo.GetDynamicObjectType());
                 entry["BillNo"] = (topClassId == null ? "CW" : "DW") + next.ToString("D6");
                 entry["SourceEntryId"] = word["SourceEntryId"];

@@ -15,7 +15,7 @@ namespace Kingdee.BOS.Lang.ServiceHelper
     public static class MulLangTranServiceHelper
     {
         private static readonly string[] WordTables = { DbConst.ResCommonWordsTable, DbConst.ResDomainWordsTable, DbConst.ResTextTranTable,
-            DbConst.ResInitDataItemTran, DbConst.ResMetadataWordsTran, "t_bas_resxmldatawordstran" };
+            DbConst.ResInitDataItemTran, DbConst.ResMetadataWordsTran, DbConst.ResXmlDataWordsTran };
 
         /// <summary>
         /// Fills the translations of every valid 2052 → destLocaleId word of the stores from its source

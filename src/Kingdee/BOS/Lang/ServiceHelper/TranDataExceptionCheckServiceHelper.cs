@@ -70,7 +70,7 @@ namespace Kingdee.BOS.Lang.ServiceHelper
             string formId, table = StoreTable(ctx, resSourceType, out formId);
             List<object> ids = Query(ctx, "select FID, FDESTVALUE from " + table + " where " + Valid("") + " order by FBILLNO", sourceLocaleId, destLocaleId, -1)
                 .Where(r => Chinese.IsMatch(Convert.ToString(r["FDESTVALUE"]))).Select(r => r["FID"]).ToList();
-            return LangTranSameServiceHelper.LoadBills(ctx, formId, maxRows < 0 ? ids : ids.Take(maxRows).ToList());
+            return MultiLangWordProxyBase.LoadRows(ctx, formId, maxRows < 0 ? ids : ids.Take(maxRows).ToList());
         }
 
         /// <summary>
@@ -97,14 +97,11 @@ namespace Kingdee.BOS.Lang.ServiceHelper
             type.RegisterSimpleProperty("ftranid", typeof(object));
             type.RegisterSimpleProperty("FSOURCEVALUE", typeof(object));
             DynamicObjectCollection result = new DynamicObjectCollection(type);
-            List<Context> dataCentres = DBServiceHelper.ExecuteDynamicObject(ctx, @"select distinct D.FDATACENTERID from t_bas_solutiondbid D join T_BAS_RESTEXTTRANFILTER S on S.FID = D.FID
-join T_BAS_SolutionSelect T on T.FTRANSOLUTION = S.FMASTERID where T.FTRANSLATOR = @U and T.FENABLE = '1'", null, null, System.Data.CommandType.Text, new SqlParam("@U", KDDbType.Int64, ctx.UserId))
-                .Select(r => DataCenterService.GetDataCenterContextByID(r["FDATACENTERID"].ToString())).Where(c => c != null).ToList();
+            List<Context> dataCentres = LangToolUtil.GetEnabledSchemeDataCenters(ctx);
             foreach (var form in Query(ctx, "select FID, FSOURCEENTRYID, FSOURCEVALUE, FOBJECTID from " + table + " where " + Valid("") + " order by FBILLNO",
                 sourceLocaleId, destLocaleId, -1).GroupBy(r => Convert.ToString(r["FOBJECTID"])))
             {
-                Context metaCtx = dataCentres.FirstOrDefault(c => DBServiceHelper.ExecuteDynamicObject(c, "select FID from T_META_OBJECTTYPE where FID = @ID", null, null,
-                    System.Data.CommandType.Text, new SqlParam("@ID", KDDbType.String, form.Key)).Count > 0);
+                Context metaCtx = dataCentres.FirstOrDefault(c => LangToolUtil.HoldsObject(c, form.Key));
                 if (metaCtx == null)
                     continue;
                 bool changed;
@@ -142,7 +139,7 @@ join T_BAS_SolutionSelect T on T.FTRANSOLUTION = S.FMASTERID where T.FTRANSLATOR
             string sql = string.Format(@"select FID from {0} t where {1} and exists (select 1 from {0} o where {2} and o.FSOURCEVALUE = t.FSOURCEVALUE
 and o.FDESTVALUE <> t.FDESTVALUE{3}) order by FSOURCEVALUE, FSOURCEENTRYID, FBILLNO", table, Valid("t."), Valid("o."),
                 key.EndsWith(DiffSameEntry) ? " and o.FSOURCEENTRYID = t.FSOURCEENTRYID" : "");
-            return LangTranSameServiceHelper.LoadBills(ctx, formId, Query(ctx, sql, sourceLocaleId, destLocaleId, maxRows).Select(r => r["FID"]).ToList());
+            return MultiLangWordProxyBase.LoadRows(ctx, formId, Query(ctx, sql, sourceLocaleId, destLocaleId, maxRows).Select(r => r["FID"]).ToList());
         }
 
         /// <summary>

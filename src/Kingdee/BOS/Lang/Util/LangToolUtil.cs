@@ -195,18 +195,41 @@ namespace Kingdee.BOS.Lang.Util
             List<string> objectIds = rows.Select(r => Convert.ToString(r["ObjectId"])).Where(id => id != "").Distinct().ToList();
             if (resSourceType != LangEnums.ResSourceType.Metadata || objectIds.Count == 0)
                 return;
-            DataTable dataCentres = DBServiceHelper.ExecuteDataSet(ctx, @"select distinct D.FDATACENTERID from t_bas_solutiondbid D
-join T_BAS_RESTEXTTRANFILTER S on S.FID = D.FID join T_BAS_SolutionSelect T on T.FTRANSOLUTION = S.FMASTERID
-where T.FTRANSLATOR = @U and T.FENABLE = '1'", new SqlParam("@U", KDDbType.Int64, ctx.UserId)).Tables[0];
-            foreach (DataRow dataCentre in dataCentres.Rows)
+            foreach (Context metaCtx in GetEnabledSchemeDataCenters(ctx))
             {
-                Context metaCtx = DataCenterService.GetDataCenterContextByID(dataCentre[0].ToString());
-                foreach (string objectId in objectIds.Where(id => metaCtx != null && Convert.ToInt32(DBServiceHelper.ExecuteDataSet(metaCtx, "select count(*) from T_META_OBJECTTYPE where FID = @ID",
-                    new SqlParam("@ID", KDDbType.String, id)).Tables[0].Rows[0][0]) > 0))
+                foreach (string objectId in objectIds.Where(id => HoldsObject(metaCtx, id)))
                 {
                     UpdateMetaDataItem(ctx, new LangToolContext { FormID = objectId, SourceLocaleID = langContext.SourceLocaleID, DestLocaleID = langContext.DestLocaleID }, metaCtx);
                 }
             }
+        }
+
+        /// <summary>
+        /// The contexts of the data centres of the user's enabled scheme.
+        /// </summary>
+        internal static List<Context> GetEnabledSchemeDataCenters(Context ctx)
+        {
+            return DBServiceHelper.ExecuteDataSet(ctx, @"select distinct D.FDATACENTERID from t_bas_solutiondbid D
+join T_BAS_RESTEXTTRANFILTER S on S.FID = D.FID join T_BAS_SolutionSelect T on T.FTRANSOLUTION = S.FMASTERID
+where T.FTRANSLATOR = @U and T.FENABLE = '1'", new SqlParam("@U", KDDbType.Int64, ctx.UserId)).Tables[0].AsEnumerable()
+                .Select(r => DataCenterService.GetDataCenterContextByID(r[0].ToString())).Where(c => c != null).ToList();
+        }
+
+        /// <summary>
+        /// The next free id (FID) of a table of the tool.
+        /// </summary>
+        internal static long NextId(Context ctx, string table)
+        {
+            return Convert.ToInt64(DBServiceHelper.ExecuteDataSet(ctx, "select ifnull(max(FID), 0) + 1 from " + table).Tables[0].Rows[0][0]);
+        }
+
+        /// <summary>
+        /// Whether the data centre holds the business object (form).
+        /// </summary>
+        internal static bool HoldsObject(Context metaCtx, string objectId)
+        {
+            return Convert.ToInt32(DBServiceHelper.ExecuteDataSet(metaCtx, "select count(*) from T_META_OBJECTTYPE where FID = @ID",
+                new SqlParam("@ID", KDDbType.String, objectId)).Tables[0].Rows[0][0]) > 0;
         }
     }
 }

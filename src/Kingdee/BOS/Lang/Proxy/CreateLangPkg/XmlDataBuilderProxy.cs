@@ -1,3 +1,4 @@
+using Kingdee.BOS.Lang.Const;
 using Kingdee.BOS.Lang.ServiceHelper;
 using Kingdee.BOS.Lang.Util;
 using System;
@@ -24,7 +25,7 @@ namespace Kingdee.BOS.Lang.Proxy.CreateLangPkg
         protected override IEnumerable<string[]> GetItems()
         {
             var objects = new HashSet<string>(LangToolUtil.GetModelTypeTables().Keys.SelectMany(m => LangPermissionServiceHelper.GetModelTypeAllObjsForDbs(_ctx, _dataCenterContext, m)));
-            return GetWords("t_bas_resxmldatawordstran", "FOBJECTID, FSOURCEENTRYID").Where(w => objects.Contains(Convert.ToString(w["FOBJECTID"])))
+            return GetWords(DbConst.ResXmlDataWordsTran, "FOBJECTID, FSOURCEENTRYID").Where(w => objects.Contains(Convert.ToString(w["FOBJECTID"])))
                 .Select(w => Item(w["FOBJECTID"], w["FSOURCEENTRYID"], w));
         }
     }
