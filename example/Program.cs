@@ -48,8 +48,7 @@ public static class Program
         }
         if (full)
         {
-            host.FormPlugIns["BOS_MainConsoleSutra"] = "Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage.HomePageSutraForML,Kingdee.BOS.Lang.PlugIn";
-            host.FormPlugIns["BOS_MainSystemMenu_MultiLang"] = "Kingdee.BOS.Lang.PlugIn.MainConsole.MainSystemMenuForML,Kingdee.BOS.Lang.PlugIn";
+            host.UseFullConsole();
         }
         Console.WriteLine("logged in: " + host.Context.UserName + " @ " + host.Context.DBId + " (" + string.Join(",", host.UserTypes) + "), org " + host.Context.CurrentOrganizationInfo.ID + ", locale " + host.Context.UserLocale.LCID);
         int seenMessages = 0, seenActions = 0, seenViews = 0;

@@ -36,8 +36,7 @@ public abstract class ConsoleTest : IDisposable
         HostSession host = HostSession.Login(Folder, user, "LANG");
         if (full)
         {
-            host.FormPlugIns["BOS_MainConsoleSutra"] = "Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage.HomePageSutraForML,Kingdee.BOS.Lang.PlugIn";
-            host.FormPlugIns["BOS_MainSystemMenu_MultiLang"] = "Kingdee.BOS.Lang.PlugIn.MainConsole.MainSystemMenuForML,Kingdee.BOS.Lang.PlugIn";
+            host.UseFullConsole();
         }
         host.OpenForm("BOS_MainConsoleSutra");
         return host;

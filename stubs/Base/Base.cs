@@ -159,14 +159,6 @@ namespace Kingdee.BOS
         public string Code { get; private set; }
     }
 
-    public class KDBusinessException : KDException
-    {
-        public KDBusinessException(string code, string message)
-            : base(code, message)
-        {
-        }
-    }
-
     public enum KDDbType
     {
         String,

@@ -17,18 +17,6 @@ namespace Kingdee.BOS.JSON
             object v;
             return this.TryGetValue(key, out v) ? v as JSONObject : null;
         }
-
-        public JSONArray GetJSONArray(string key)
-        {
-            object v;
-            return this.TryGetValue(key, out v) ? v as JSONArray : null;
-        }
-
-        public string GetString(string key)
-        {
-            object v;
-            return this.TryGetValue(key, out v) && v != null ? v.ToString() : null;
-        }
     }
 
     public class JSONArray : List<object>
@@ -68,11 +56,6 @@ namespace Kingdee.BOS.Log
         public static void Error(string source, string message, Exception ex)
         {
             Console.Error.WriteLine("{0} {1}: {2}", source, message, ex);
-        }
-
-        public static void Info(string source, string message)
-        {
-            Console.Error.WriteLine("{0} {1}", source, message);
         }
     }
 }
@@ -207,7 +190,6 @@ namespace Kingdee.BOS.Authentication
 
         public string ValidationCode { get; set; }
 
-        public int Lcid { get; set; }
     }
 
     public class LoginResult

@@ -32,27 +32,7 @@ namespace Kingdee.BOS.Business.PlugIn
         protected List<TreeNode> treeNodes;
         public SystemMenuProxy MenuProxy { get; set; }
 
-        public override void OnLoad(EventArgs e) { MenuProxy = new SystemMenuProxy(View); }
-
-        public override void AfterBindData(EventArgs e)
-        {
-            topClasses = new SystemTreeData().GetTopClasses(Context);
-            treeNodes = topClasses.Select(t => new TreeNode
-            {
-                id = t.Id, text = t.Name.ToString(), parentid = "0",
-                children = t.SubSystemList.OrderBy(s => s.Seq).Select(s => new TreeNode { id = s.Id, text = s.Name.ToString(), parentid = t.Id }).ToList()
-            }).ToList();
-        }
-
         public override List<TreeNode> GetTreeViewData(TreeNodeArgs e) { return treeNodes; }
-
-        public override void TreeNodeClick(TreeNodeArgs e) { View.GetControl("FListView").SetValue(GetMenuArray(e.NodeId)); }
-
-        public override void ListViewClick(ListViewClickArgs e)
-        {
-            string ssl = "";
-            View.ShowForm(MainConsoleHelper.GetDynamicFormShowParameter(e.SelectItemId, Context, Model, ref ssl));
-        }
 
         protected virtual JSONArray GetMenuArray(string subSystemId)
         {
@@ -162,12 +142,6 @@ namespace Kingdee.BOS.Business.PlugIn.MainConsole
         protected void LoadAllFeatureByCustomerEvent(CustomEventsArgs e, Action<FormResult> callBack, DynamicFormShowParameter param)
         {
             View.ShowForm(param, callBack);
-        }
-
-        public override void ListViewClick(ListViewClickArgs e)
-        {
-            string ssl = "";
-            View.ShowForm(Kingdee.BOS.Business.PlugIn.MainConsoleHelper.GetDynamicFormShowParameter(e.SelectItemId, Context, Model, ref ssl));
         }
     }
 }

@@ -95,13 +95,9 @@ namespace Kingdee.BOS.App.Data
             {
                 string name = p.Name.StartsWith("@") || p.Name.StartsWith(":") || p.Name.StartsWith("$") ? p.Name : "@" + p.Name;
                 object v = p.Value;
-                if (v is string[] && Regex.IsMatch(sql, @"fn_StrSplit\s*\(\s*" + Regex.Escape(name) + @"\b", RegexOptions.IgnoreCase))
+                if ((v is string || v is string[]) && Regex.IsMatch(sql, @"fn_StrSplit\s*\(\s*" + Regex.Escape(name) + @"\b", RegexOptions.IgnoreCase))
                 {
-                    v = new JavaScriptSerializer().Serialize(v);
-                }
-                else if (v is string && Regex.IsMatch(sql, @"fn_StrSplit\s*\(\s*" + Regex.Escape(name) + @"\b", RegexOptions.IgnoreCase))
-                {
-                    v = new JavaScriptSerializer().Serialize(((string)v).Split(','));
+                    v = new JavaScriptSerializer().Serialize(v as string[] ?? ((string)v).Split(','));
                 }
                 else if (v is string[])
                 {
@@ -199,6 +195,16 @@ namespace Kingdee.BOS.App.Data
             }
         }
 
+        /// <summary>Sets a text of a record in the locale, in the table's "_L" companion.</summary>
+        public static void SetLocaleText(Context ctx, string table, string pk, object id, int lcid, string column, string value)
+        {
+            var ps = new[] { new SqlParam("@ID", KDDbType.Object, id), new SqlParam("@L", KDDbType.Int32, lcid), new SqlParam("@V", KDDbType.String, value) };
+            if (Execute(ctx, string.Format("update {0}_L set {1} = @V where {2} = @ID and FLOCALEID = @L", table, column, pk), ps) == 0)
+            {
+                Execute(ctx, string.Format("insert into {0}_L ({2}, FLOCALEID, {1}) values (@ID, @L, @V)", table, column, pk), ps);
+            }
+        }
+
         public static bool IsExistTable(Context ctx, string table)
         {
             return Convert.ToInt64(ExecuteScalar(ctx, "select count(*) from sqlite_master where type in ('table', 'view') and name = @T collate nocase",
@@ -207,7 +213,7 @@ namespace Kingdee.BOS.App.Data
 
         public static bool IsExistTableField(Context ctx, string table, string field)
         {
-            return IsExistTable(ctx, table) && Convert.ToInt64(ExecuteScalar(ctx, "select count(*) from pragma_table_info(@T) where name = @F collate nocase",
+            return Convert.ToInt64(ExecuteScalar(ctx, "select count(*) from pragma_table_info(@T) where name = @F collate nocase",
                 new[] { new SqlParam("@T", KDDbType.String, table), new SqlParam("@F", KDDbType.String, field) })) > 0;
         }
 

@@ -83,6 +83,13 @@ namespace Kingdee.BOS.Host
             return new HostSession(ctx, new[] { type });
         }
 
+        /// <summary>Replaces the permission-filtered console's plug-ins with the full-function console's.</summary>
+        public void UseFullConsole()
+        {
+            FormPlugIns["BOS_MainConsoleSutra"] = "Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage.HomePageSutraForML,Kingdee.BOS.Lang.PlugIn";
+            FormPlugIns["BOS_MainSystemMenu_MultiLang"] = "Kingdee.BOS.Lang.PlugIn.MainConsole.MainSystemMenuForML,Kingdee.BOS.Lang.PlugIn";
+        }
+
         public HostView GetView(string pageId)
         {
             return views.LastOrDefault(v => string.Equals(v.PageId, pageId, StringComparison.OrdinalIgnoreCase));
@@ -199,10 +206,16 @@ namespace Kingdee.BOS.Host
         {
             return Act(() =>
             {
-                if (Current.IsList) return Current.ListRowClick(row, doubleClick);
-                Current.SetEntityFocusRow(entityKey, row);
+                HostView view = Current;
+                if (view.IsList) return view.ListRowClick(row, doubleClick);
                 var e = new EntityRowClickEventArgs { Key = entityKey, Row = row };
-                return Current.Fire(p => { if (doubleClick) p.EntityRowDoubleClick(e); else p.EntityRowClick(e); });
+                if (!doubleClick)
+                {
+                    view.EntityRowClick(e);
+                    return view;
+                }
+                view.SetEntityFocusRow(entityKey, row);
+                return view.Fire(p => p.EntityRowDoubleClick(e));
             });
         }
 
@@ -222,13 +235,7 @@ namespace Kingdee.BOS.Host
         {
             return Act(() =>
             {
-                var items = new Kingdee.BOS.JSON.JSONArray();
-                foreach (object o in datas == null ? new object[0] : (object[])new System.Web.Script.Serialization.JavaScriptSerializer().DeserializeObject(datas))
-                {
-                    var item = new Kingdee.BOS.JSON.JSONObject();
-                    foreach (var kv in (Dictionary<string, object>)o) item[kv.Key] = kv.Value;
-                    items.Add(item);
-                }
+                var items = datas == null ? new Kingdee.BOS.JSON.JSONArray() : Kingdee.BOS.Util.KDObjectConverter.DeserializeObject<Kingdee.BOS.JSON.JSONArray>(datas);
                 return Current.Fire(p => p.ContextMenuItemClick(new ContextMenuItemClickEventArgs { BarItemKey = barItemKey, Datas = items }));
             });
         }

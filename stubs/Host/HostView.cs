@@ -335,9 +335,11 @@ namespace Kingdee.BOS.Host
             if (IsList && string.Equals(key, "tbNew", StringComparison.OrdinalIgnoreCase)) return Host.Show(new BillShowParameter { FormId = Metadata.Id }, this, null);
             if (IsList && string.Equals(key, "tbReturnData", StringComparison.OrdinalIgnoreCase)) ReturnSelectedRows();
             if (IsBill && key.ToUpperInvariant() == "TBMODIFY") OpenParameter.Status = OperationStatus.EDIT;
-            string op = key.ToUpperInvariant() == "TBSAVE" && IsBill ? FormOperation.Operation_Save
-                : IsBill && BusinessInfo.GetForm().BarOperations.ContainsKey(key) ? key.ToUpperInvariant() : key.ToUpperInvariant() == "TBREFRESH" ? FormOperation.Operation_Refresh
-                : key.ToUpperInvariant() == "TBCLOSE" ? FormOperation.Operation_Close : null;
+            string k = key.ToUpperInvariant();
+            string op = IsBill && k == "TBSAVE" ? FormOperation.Operation_Save
+                : IsBill && BusinessInfo.GetForm().BarOperations.ContainsKey(key) ? k
+                : k == "TBREFRESH" ? FormOperation.Operation_Refresh
+                : k == "TBCLOSE" ? FormOperation.Operation_Close : null;
             if (op != null) DoOperation(op);
             if (!IsClosed) Fire(p => p.AfterBarItemClick(new AfterBarItemClickEventArgs { BarItemKey = key, ParentKey = parentKey }));
             return this;
@@ -358,8 +360,11 @@ namespace Kingdee.BOS.Host
             Dictionary<string, object> sets;
             if (BusinessInfo.GetForm().BarOperations.TryGetValue(operation, out sets))
             {
-                foreach (var kv in sets) Model.DataObject[BusinessInfo.GetField(kv.Key).PropertyName + (BusinessInfo.GetField(kv.Key) is BaseDataField ? "_Id" : "")]
-                    = "@User".Equals(kv.Value) ? Context.UserId : "@Now".Equals(kv.Value) ? (object)DateTime.Now : kv.Value;
+                foreach (var kv in sets)
+                {
+                    Field field = BusinessInfo.GetField(kv.Key);
+                    Model.DataObject[field.PropertyName + (field is BaseDataField ? "_Id" : "")] = "@User".Equals(kv.Value) ? Context.UserId : "@Now".Equals(kv.Value) ? (object)DateTime.Now : kv.Value;
+                }
                 r = BusinessDataServiceHelper.Save(Context, BusinessInfo, Model.DataObject);
             }
             if (operation == FormOperation.Operation_Save)
@@ -386,11 +391,12 @@ namespace Kingdee.BOS.Host
             Control c;
             lock (controls) if (controls.TryGetValue(key, out c)) return c;
             ControlAppearance a = LayoutInfo.GetControlAppearance(key);
-            string kind = a != null ? a.Kind : BusinessInfo.GetEntity(key) != null ? "EntryGrid" : BusinessInfo.GetField(key) != null ? BusinessInfo.GetField(key).Kind : null;
+            Field field = BusinessInfo.GetField(key);
+            string kind = a != null ? a.Kind : BusinessInfo.GetEntity(key) != null ? "EntryGrid" : field != null ? field.Kind : null;
             if (kind == null) return null;
             c = kind == "TreeView" ? new TreeView() : kind == "ListView" ? new ListView() : kind == "Button" ? new Button() : kind == "EntryGrid" || a is EntityAppearance ? new EntryGrid()
                 : kind == "Tab" || kind == "TabControl" ? new TabControl() : kind == "SplitContainer" ? new SplitContainer() : kind == "ProgressBar" ? new ProgressBar()
-                : kind == "Panel" ? new Panel() : kind == "Combo" ? new ComboFieldEditor() : BusinessInfo.GetField(key) != null ? new FieldEditor() : new Control();
+                : kind == "Panel" ? new Panel() : kind == "Combo" ? new ComboFieldEditor() : field != null ? new FieldEditor() : new Control();
             return Keep(key, a, c);
         }
 
@@ -471,7 +477,7 @@ namespace Kingdee.BOS.Host
                 c.CustomProperties.Remove("rowBackcolor");
             }
             Entity entity = key == null ? null : BusinessInfo.GetEntity(key);
-            if (entity == null || entity is HeadEntity || !RuleContainer.Rules.Any(r => (r.EventType & RaiseEventType.AfterRefreshEntry) != 0 && BusinessInfo.Same(r.EntityKey, key))) return;
+            if (entity == null || entity is HeadEntity || !RuleContainer.Rules.Any(r => (r.EventType & RaiseEventType.AfterRefreshEntry) != 0 && StringUtils.EqualsIgnoreCase(r.EntityKey, key))) return;
             lock (controls)
             {
                 foreach (string k in controls.Keys.Where(k => k.Contains("#") && entity.Fields.Any(f => k.StartsWith(f.Key + "#", StringComparison.OrdinalIgnoreCase))).ToList()) controls.Remove(k);

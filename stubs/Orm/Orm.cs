@@ -29,16 +29,6 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
         public Type PropertyType { get; set; }
 
         public object DefaultValue { get; set; }
-
-        public object GetValue(Kingdee.BOS.Orm.DataEntity.DynamicObject obj)
-        {
-            return obj[this.Name];
-        }
-
-        public void SetValue(Kingdee.BOS.Orm.DataEntity.DynamicObject obj, object value)
-        {
-            obj[this.Name] = value;
-        }
     }
 
     public class DynamicCollectionProperty : DynamicProperty
@@ -50,17 +40,6 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
         }
 
         public DynamicObjectType CollectionItemPropertyType { get; set; }
-    }
-
-    public class DynamicComplexProperty : DynamicProperty
-    {
-        public DynamicComplexProperty(string name, DynamicObjectType complexType)
-            : base(name, typeof(Kingdee.BOS.Orm.DataEntity.DynamicObject))
-        {
-            this.ComplexPropertyType = complexType;
-        }
-
-        public DynamicObjectType ComplexPropertyType { get; set; }
     }
 
     public class DynamicPropertyCollection : KeyedCollection<string, DynamicProperty>
@@ -96,8 +75,6 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
 
         public DynamicPropertyCollection Properties { get; private set; }
 
-        public DynamicProperty PrimaryKey { get; set; }
-
         public DynamicProperty RegisterProperty(DynamicProperty property)
         {
             this.Properties.Remove(property.Name);
@@ -113,11 +90,6 @@ namespace Kingdee.BOS.Orm.Metadata.DataEntity
         public DynamicProperty RegisterCollectionProperty(string name, DynamicObjectType itemType)
         {
             return this.RegisterProperty(new DynamicCollectionProperty(name, itemType));
-        }
-
-        public DynamicProperty RegisterComplexProperty(string name, DynamicObjectType complexType)
-        {
-            return this.RegisterProperty(new DynamicComplexProperty(name, complexType));
         }
     }
 }

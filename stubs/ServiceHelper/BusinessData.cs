@@ -10,6 +10,7 @@ using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
+using Kingdee.BOS.Util;
 
 namespace Kingdee.BOS.ServiceHelper
 {
@@ -111,7 +112,7 @@ namespace Kingdee.BOS.ServiceHelper
 
         private static IEnumerable<Entity> Children(BusinessInfo info, Entity parent)
         {
-            return info.Entrys.Where(e => e is SubEntryEntity ? BusinessInfo.Same(((SubEntryEntity)e).ParentEntityKey, parent.Key) : e is EntryEntity && parent is HeadEntity);
+            return info.Entrys.Where(e => e is SubEntryEntity ? StringUtils.EqualsIgnoreCase(((SubEntryEntity)e).ParentEntityKey, parent.Key) : e is EntryEntity && parent is HeadEntity);
         }
 
         public static void LoadReferences(Context ctx, IEnumerable<DynamicObject> objs)
@@ -190,7 +191,8 @@ namespace Kingdee.BOS.ServiceHelper
             {
                 columns["FMASTERID"] = id; // a new master record is its own master
             }
-            bool exists = Convert.ToInt64(DBUtils.ExecuteScalar(ctx, string.Format("select count(*) from {0} where {1} = @ID", entity.TableName, pk),
+            // An entry row is always new here: its parent's rows were deleted and a taken id cleared below.
+            bool exists = parentColumn == null && Convert.ToInt64(DBUtils.ExecuteScalar(ctx, string.Format("select count(*) from {0} where {1} = @ID", entity.TableName, pk),
                 new[] { new SqlParam("@ID", KDDbType.Object, id) })) > 0;
             columns[pk] = id;
             var ps = columns.Select((c, i) => new SqlParam("@P" + i, KDDbType.Object, c.Value)).ToList();
@@ -207,12 +209,7 @@ namespace Kingdee.BOS.ServiceHelper
             }
             foreach (var t in texts)
             {
-                var tp = new[] { new SqlParam("@ID", KDDbType.Object, id), new SqlParam("@L", KDDbType.Int32, ctx.UserLocale.LCID), new SqlParam("@V", KDDbType.String, t.Value) };
-                string l = entity.TableName + "_L";
-                if (DBUtils.Execute(ctx, string.Format("update {0} set {1} = @V where {2} = @ID and FLOCALEID = @L", l, t.Key, pk), tp) == 0)
-                {
-                    DBUtils.Execute(ctx, string.Format("insert into {0} ({2}, FLOCALEID, {1}) values (@ID, @L, @V)", l, t.Key, pk), tp);
-                }
+                DBUtils.SetLocaleText(ctx, entity.TableName, pk, id, ctx.UserLocale.LCID, t.Key, (string)t.Value);
             }
             foreach (Entity entry in Children(info, entity).Where(e => !string.IsNullOrEmpty(e.TableName)))
             {

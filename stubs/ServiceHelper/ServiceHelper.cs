@@ -115,15 +115,19 @@ namespace Kingdee.BOS.ServiceHelper
         public static PermissionAuthResult FuncPermissionAuth(Context ctx, BusinessObject businessObject, string permissionItemId)
         {
             var ps = new[] { new SqlParam("@U", KDDbType.Int64, ctx.UserId), new SqlParam("@O", KDDbType.String, businessObject.Id), new SqlParam("@P", KDDbType.String, permissionItemId) };
-            bool passed = Convert.ToString(DBUtils.ExecuteScalar(ctx, "select FUSERTYPE from T_SEC_USER where FUSERID = @U", ps)) == "Admin"
-                || Convert.ToInt64(DBUtils.ExecuteScalar(ctx, @"select count(*) from T_SEC_FUNCPERMISSION f inner join T_SEC_USERROLE r on r.FROLEID = f.FROLEID
+            bool passed = IsAdmin(ctx) || Convert.ToInt64(DBUtils.ExecuteScalar(ctx, @"select count(*) from T_SEC_FUNCPERMISSION f inner join T_SEC_USERROLE r on r.FROLEID = f.FROLEID
 where r.FUSERID = @U and f.FOBJECTTYPEID = @O and f.FPERMISSIONITEMID = @P", ps)) > 0;
             return new PermissionAuthResult { Passed = passed };
         }
 
+        private static bool IsAdmin(Context ctx)
+        {
+            return Convert.ToString(DBUtils.ExecuteScalar(ctx, "select FUSERTYPE from T_SEC_USER where FUSERID = @U", new[] { new SqlParam("@U", KDDbType.Int64, ctx.UserId) })) == "Admin";
+        }
+
         public static List<ObjectPermissionAction> GetAllowFuncList(Context ctx, List<ObjectPermissionAction> actions, int option)
         {
-            if (Convert.ToString(DBUtils.ExecuteScalar(ctx, "select FUSERTYPE from T_SEC_USER where FUSERID = @U", new[] { new SqlParam("@U", KDDbType.Int64, ctx.UserId) })) == "Admin")
+            if (IsAdmin(ctx))
             {
                 return actions;
             }
@@ -244,10 +248,6 @@ namespace Kingdee.BOS.ServiceFacade.KDServiceClient.User
             }
             ctx.UserId = Convert.ToInt64(user["FUSERID"]);
             ctx.UserName = Convert.ToString(user["FNAME"]);
-            if (info.Lcid != 0)
-            {
-                ctx.UserLocale = System.Globalization.CultureInfo.GetCultureInfo(info.Lcid);
-            }
             return new LoginResult { Context = ctx, LoginResultType = LoginResultType.Success };
         }
     }

@@ -76,13 +76,14 @@ namespace Kingdee.BOS.Core.CommonFilter.PlugIn
             if (string.Equals(e.Key, "FBtnOK", StringComparison.OrdinalIgnoreCase))
             {
                 var result = new FilterParameter { CustomFilter = View.Model.DataObject };
-                FilterField field = Fields.FirstOrDefault(f => string.Equals(f.Key, Convert.ToString(View.Model.GetValue("FFilterField")), StringComparison.OrdinalIgnoreCase));
+                Func<string, FilterField> chosen = key => Fields.FirstOrDefault(f => string.Equals(f.Key, Convert.ToString(View.Model.GetValue(key)), StringComparison.OrdinalIgnoreCase));
+                FilterField field = chosen("FFilterField");
                 string value = Convert.ToString(View.Model.GetValue("FFilterValue")).Replace("'", "''");
                 if (field != null && value.Length > 0)
                 {
                     result.FilterString = "=".Equals(View.Model.GetValue("FCompare")) ? field.FieldName + " = '" + value + "'" : field.FieldName + " like '%" + value + "%'";
                 }
-                FilterField sort = Fields.FirstOrDefault(f => string.Equals(f.Key, Convert.ToString(View.Model.GetValue("FSortField")), StringComparison.OrdinalIgnoreCase));
+                FilterField sort = chosen("FSortField");
                 if (sort != null) result.SortString = sort.FieldName + ("desc".Equals(View.Model.GetValue("FSortOrder")) ? " desc" : " asc");
                 var columns = Convert.ToString(View.Model.GetValue("FColumns")).Split(new[] { ',', ' ' }, StringSplitOptions.RemoveEmptyEntries);
                 result.ColumnInfo.AddRange(Fields.Where(f => columns.Length == 0 || columns.Contains(f.Key, StringComparer.OrdinalIgnoreCase)).Select(f => new FilterColumn { Key = f.Key }));

@@ -218,8 +218,7 @@ namespace Kingdee.BOS.Core.DynamicForm
     {
         public static DynamicObject GetActiveRow(IDynamicFormModel model, string entityKey, int row)
         {
-            Entity entity = model.BusinessInfo.GetEntity(entityKey);
-            return entity is HeadEntity ? model.DataObject : model.GetEntityDataObject(entity, row);
+            return model.GetEntityDataObject(model.BusinessInfo.GetEntity(entityKey), row);
         }
     }
 }

@@ -6,6 +6,7 @@ using Kingdee.BOS.Core.Metadata.BarElement;
 using Kingdee.BOS.Core.Metadata.ControlElement;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Orm.Metadata.DataEntity;
+using Kingdee.BOS.Util;
 
 namespace Kingdee.BOS.Core.Metadata.FormElement
 {
@@ -78,7 +79,7 @@ namespace Kingdee.BOS.Core.Metadata.EntityElement
             get
             {
                 return layoutinfo ?? (layoutinfo = new LayoutInfo(Owner == null ? Enumerable.Empty<Appearance>() : Owner.Appearances.OfType<ControlAppearance>()
-                    .Where(a => a != this && BusinessInfo.Same(a.EntityKey, Key)).ToList()));
+                    .Where(a => a != this && StringUtils.EqualsIgnoreCase(a.EntityKey, Key)).ToList()));
             }
         }
     }
@@ -185,7 +186,7 @@ namespace Kingdee.BOS.Core.Metadata.BarElement
     {
         public List<BarItem> BarItems { get; } = new List<BarItem>();
 
-        public BarItem GetBarItem(string key) { return BarItems.FirstOrDefault(b => BusinessInfo.Same(b.Key, key)); }
+        public BarItem GetBarItem(string key) { return BarItems.FirstOrDefault(b => StringUtils.EqualsIgnoreCase(b.Key, key)); }
     }
 }
 

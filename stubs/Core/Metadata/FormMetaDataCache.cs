@@ -13,12 +13,15 @@ using Kingdee.BOS.Core.Metadata.FieldElement;
 using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.ServiceHelper;
+using Kingdee.BOS.Util;
 
 namespace Kingdee.BOS.Core.Metadata
 {
     public static class FormMetaDataCache
     {
         private static readonly Dictionary<string, FormMetadata> Cache = new Dictionary<string, FormMetadata>(StringComparer.OrdinalIgnoreCase);
+        /// <summary>Form ids with no definition file (the files don't change while the program runs).</summary>
+        private static readonly HashSet<string> NoFile = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
 
         public static FormMetadata GetCachedFormMetaData(Context ctx, string formId)
         {
@@ -27,9 +30,10 @@ namespace Kingdee.BOS.Core.Metadata
                 FormMetadata meta;
                 if (!Cache.TryGetValue(formId, out meta))
                 {
-                    string file = DBUtils.FindFile(Path.Combine("forms", formId + ".json"));
+                    string file = NoFile.Contains(formId) ? null : DBUtils.FindFile(Path.Combine("forms", formId + ".json"));
                     if (file == null)
                     {
+                        NoFile.Add(formId);
                         // A business object lives in the data centre and is read afresh, so a save shows at once.
                         return Load(ctx, formId) ?? Throw(formId);
                     }
@@ -52,7 +56,9 @@ namespace Kingdee.BOS.Core.Metadata
         {
             table = null;
             if (ctx == null || string.IsNullOrEmpty(ctx.DBId) || id == null) return null;
-            foreach (string t in ObjectTables.Where(t => DBUtils.IsExistTable(ctx, t)))
+            var existing = new HashSet<string>(DBUtils.ExecuteDynamicObject(ctx, "select name from sqlite_master where type in ('table', 'view')").Select(r => r["name"].ToString()),
+                StringComparer.OrdinalIgnoreCase);
+            foreach (string t in ObjectTables.Where(existing.Contains))
             {
                 string sql = t == "T_META_OBJECTTYPEVIEW"
                     ? "select v.*, o.FMODELTYPEID, o.FMODELTYPESUBID, o.FSUBSYSID from T_META_OBJECTTYPEVIEW v left join T_META_OBJECTTYPE o on o.FID = v.FDEPENDENCYOBJECTID where v.FID = @ID"
@@ -73,13 +79,13 @@ namespace Kingdee.BOS.Core.Metadata
             DynamicObject row = FindObject(ctx, id, out table);
             if (row == null) return null;
             FormMetadata meta = Parse(row["FKERNELXML"].ToString());
-            Func<string, object> col = c => row.Contains(c) ? row[c] : null;
-            if (col("FMODELTYPEID") != null) meta.ModelTypeId = meta.ModelTypeSubId = Convert.ToInt32(col("FMODELTYPEID"));
-            if (col("FMODELTYPESUBID") != null) meta.ModelTypeSubId = Convert.ToInt32(col("FMODELTYPESUBID"));
-            if (col("FSUBSYSID") != null) meta.BusinessInfo.GetForm().SubsysId = col("FSUBSYSID").ToString();
-            meta.BaseObjectId = Convert.ToString(col("FBASEOBJECTID"));
+            object modelType = row["FMODELTYPEID"], modelSubType = row["FMODELTYPESUBID"], subSystem = row["FSUBSYSID"];
+            if (modelType != null) meta.ModelTypeId = meta.ModelTypeSubId = Convert.ToInt32(modelType);
+            if (modelSubType != null) meta.ModelTypeSubId = Convert.ToInt32(modelSubType);
+            if (subSystem != null) meta.BusinessInfo.GetForm().SubsysId = subSystem.ToString();
+            meta.BaseObjectId = Convert.ToString(row["FBASEOBJECTID"]);
             meta.IsInheritElement = !string.IsNullOrEmpty(meta.BaseObjectId);
-            meta.Version = Convert.ToString(col("FVERSION"));
+            meta.Version = Convert.ToString(row["FVERSION"]);
             return meta;
         }
 
@@ -110,7 +116,7 @@ namespace Kingdee.BOS.Core.Metadata
             var barItems = layout.Appearances.OfType<IMenuSurport>().SelectMany(m => m.Menu.BarItems).ToList();
             foreach (Dictionary<string, object> c in L(d, "Controls"))
             {
-                BarItem item = S(c, "Kind") == "BarItem" ? barItems.FirstOrDefault(b => BusinessInfo.Same(b.Key, S(c, "Key"))) : null;
+                BarItem item = S(c, "Kind") == "BarItem" ? barItems.FirstOrDefault(b => StringUtils.EqualsIgnoreCase(b.Key, S(c, "Key"))) : null;
                 ControlAppearance ca = item == null ? layout.GetControlAppearance(S(c, "Key")) : null;
                 if (c.ContainsKey("Name") && (item != null || ca != null)) c["Name"] = Loc(item != null ? item.Caption : ca.Caption);
                 WriteLayout(c, ca);
@@ -119,9 +125,7 @@ namespace Kingdee.BOS.Core.Metadata
             DBUtils.Execute(ctx, "update " + table + " set FKERNELXML = @X where FID = @ID", new[] { new SqlParam("@X", KDDbType.String, serializer.Serialize(d)), id });
             foreach (var name in meta.Name ?? new LocaleValue())
             {
-                var ps = new[] { id, new SqlParam("@L", KDDbType.Int32, name.Key), new SqlParam("@N", KDDbType.String, name.Value) };
-                if (DBUtils.Execute(ctx, "update " + table + "_L set FNAME = @N where FID = @ID and FLOCALEID = @L", ps) == 0)
-                    DBUtils.Execute(ctx, "insert into " + table + "_L (FID, FLOCALEID, FNAME) values (@ID, @L, @N)", ps);
+                DBUtils.SetLocaleText(ctx, table, "FID", meta.Id, name.Key, "FNAME", name.Value);
             }
             DBUtils.Execute(ctx, "delete from t_Meta_ObjectTypeCache where FID = @ID", new[] { id });
         }
@@ -129,10 +133,10 @@ namespace Kingdee.BOS.Core.Metadata
         private static void WriteLayout(Dictionary<string, object> d, ControlAppearance ca)
         {
             if (ca == null) return;
-            foreach (var p in new[] { "Left", "Top", "Width", "Height", "LabelWidth" })
+            foreach (var p in LayoutProperties)
             {
-                var v = (LocaleValue)typeof(ControlAppearance).GetProperty(p).GetValue(ca);
-                if (v != null && v.Keys.Any()) d[p] = Loc(v);
+                var v = (LocaleValue)p.GetValue(ca);
+                if (v != null && v.Keys.Any()) d[p.Name] = Loc(v);
             }
         }
 
@@ -153,11 +157,15 @@ namespace Kingdee.BOS.Core.Metadata
             return value;
         }
 
+        /// <summary>Position and size of a control, kept per locale.</summary>
+        private static readonly System.Reflection.PropertyInfo[] LayoutProperties =
+            new[] { "Left", "Top", "Width", "Height", "LabelWidth" }.Select(typeof(ControlAppearance).GetProperty).ToArray();
+
         private static void ReadLayout(Dictionary<string, object> d, ControlAppearance ca)
         {
-            foreach (var p in new[] { "Left", "Top", "Width", "Height", "LabelWidth" })
+            foreach (var p in LayoutProperties)
             {
-                typeof(ControlAppearance).GetProperty(p).SetValue(ca, T(d, p) ?? new LocaleValue());
+                p.SetValue(ca, T(d, p.Name) ?? new LocaleValue());
             }
         }
 

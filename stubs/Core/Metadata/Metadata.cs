@@ -58,13 +58,13 @@ namespace Kingdee.BOS.Core.Metadata
 
         public Entity GetEntity(int index) { return Entrys[index]; }
 
-        public Entity GetEntity(string key) { return Entrys.FirstOrDefault(e => Same(e.Key, key)); }
+        public Entity GetEntity(string key) { return Entrys.FirstOrDefault(e => StringUtils.EqualsIgnoreCase(e.Key, key)); }
 
         public EntryEntity GetEntryEntity(string key) { return GetEntity(key) as EntryEntity; }
 
         public List<Field> GetFieldList() { return Entrys.SelectMany(e => e.Fields).ToList(); }
 
-        public Field GetField(string key) { return GetFieldList().FirstOrDefault(f => Same(f.Key, key)); }
+        public Field GetField(string key) { return Entrys.SelectMany(e => e.Fields).FirstOrDefault(f => StringUtils.EqualsIgnoreCase(f.Key, key)); }
 
         public void Add(Field field)
         {
@@ -89,7 +89,7 @@ namespace Kingdee.BOS.Core.Metadata
         private void RegisterEntry(DynamicObjectType owner, Entity entity)
         {
             DynamicObjectType type = BuildType(entity.Key, entity);
-            foreach (SubEntryEntity sub in Entrys.OfType<SubEntryEntity>().Where(s => Same(s.ParentEntityKey, entity.Key)))
+            foreach (SubEntryEntity sub in Entrys.OfType<SubEntryEntity>().Where(s => StringUtils.EqualsIgnoreCase(s.ParentEntityKey, entity.Key)))
             {
                 RegisterEntry(type, sub);
             }
@@ -116,8 +116,6 @@ namespace Kingdee.BOS.Core.Metadata
             }
             return type;
         }
-
-        internal static bool Same(string a, string b) { return string.Equals(a, b, StringComparison.OrdinalIgnoreCase); }
     }
 
     public class LayoutInfo : MetadataObject
@@ -149,7 +147,7 @@ namespace Kingdee.BOS.Core.Metadata
 
         public ControlAppearance GetControlAppearance(string key)
         {
-            return Appearances.OfType<ControlAppearance>().FirstOrDefault(a => BusinessInfo.Same(a.Key, key));
+            return Appearances.OfType<ControlAppearance>().FirstOrDefault(a => StringUtils.EqualsIgnoreCase(a.Key, key));
         }
 
         public EntityAppearance GetEntityAppearance(string key) { return GetControlAppearance(key) as EntityAppearance; }
