@@ -62,7 +62,7 @@ insert into T_BD_UNIT_L(FPKID,FUNITID,FLOCALEID,FNAME,FDESCRIPTION) values(1,1,2
 
     static DynamicObjectCollection Words(HostView view)
     {
-        return view.Model.GetEntityDataObject(view.BusinessInfo.GetEntity("FWordList"));
+        return Rows(view, "FWordList");
     }
 
     /// <summary>The grid's words (new ones first, then the stored ones, as the container binds them).</summary>
@@ -79,11 +79,6 @@ insert into T_BD_UNIT_L(FPKID,FUNITID,FLOCALEID,FNAME,FDESCRIPTION) values(1,1,2
     string Messages()
     {
         return string.Join("\n", host.Messages.Select(m => m.Text));
-    }
-
-    static string Scalar(string db, string sql)
-    {
-        return System.Convert.ToString(DBUtils.ExecuteScalar(new Context { DBId = db }, sql));
     }
 
     [Fact]

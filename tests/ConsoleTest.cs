@@ -50,6 +50,18 @@ public abstract class ConsoleTest : IDisposable
         return host.Views.Last(v => v.Metadata.Id == "BOS_MainSystemMenu_MultiLang");
     }
 
+    /// <summary>A value that a query reads from a data centre's database, as text.</summary>
+    protected static string Scalar(string dbId, string sql)
+    {
+        return Convert.ToString(DBUtils.ExecuteScalar(new Context { DBId = dbId }, sql));
+    }
+
+    /// <summary>The rows of a grid (entity) of an open form.</summary>
+    protected static Kingdee.BOS.Orm.DataEntity.DynamicObjectCollection Rows(HostView view, string entityKey)
+    {
+        return view.Model.GetEntityDataObject(view.BusinessInfo.GetEntity(entityKey));
+    }
+
     protected static string Json(object value)
     {
         return Kingdee.BOS.Util.KDObjectConverter.SerializeObject(value);

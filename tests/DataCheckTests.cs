@@ -56,7 +56,7 @@ insert into t_bas_resinitdataitemtran(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEID
 
     static DynamicObjectCollection Words(HostView view)
     {
-        return view.Model.GetEntityDataObject(view.BusinessInfo.GetEntity("FEntity"));
+        return Rows(view, "FEntity");
     }
 
     static string Grid(HostView view)
@@ -66,7 +66,7 @@ insert into t_bas_resinitdataitemtran(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEID
 
     static string Scalar(string sql)
     {
-        return System.Convert.ToString(DBUtils.ExecuteScalar(new Context { DBId = "LANG" }, sql));
+        return Scalar("LANG", sql);
     }
 
     [Fact]

@@ -21,14 +21,9 @@ insert into T_META_SUBSYSTEM_L(FID,FLOCALEID,FNAME) values('PUR',2052,'采购管
 insert into T_META_OBJECTTYPE(FID,FMODELTYPEID,FSUBSYSID) values('PUR_PurchaseOrder',100,'PUR'),('STK_InStock',100,'STK');");
     }
 
-    static string Scalar(string db, string sql)
-    {
-        return Convert.ToString(DBUtils.ExecuteScalar(new Context { DBId = db }, sql));
-    }
-
     static DynamicObjectCollection Rows(HostView view)
     {
-        return view.Model.GetEntityDataObject(view.BusinessInfo.GetEntity("FEntity"));
+        return Rows(view, "FEntity");
     }
 
     static int RowOf(HostView view, string dc, string key)

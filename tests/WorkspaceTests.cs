@@ -37,12 +37,12 @@ insert into t_bas_resdomainwords(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEID,FDES
 
     static DynamicObjectCollection Rows(HostView view)
     {
-        return view.Model.GetEntityDataObject(view.BusinessInfo.GetEntity(Grid));
+        return Rows(view, Grid);
     }
 
     static string Word(long id, string columns = "FDESTVALUE || '|' || FDOCUMENTSTATUS || '|' || FINVALIDESTATUS")
     {
-        return System.Convert.ToString(DBUtils.ExecuteScalar(new Context { DBId = "LANG" }, "select " + columns + " from t_bas_rescommonwords where FID = " + id));
+        return Scalar("LANG", "select " + columns + " from t_bas_rescommonwords where FID = " + id);
     }
 
     string Messages(HostSession host)
