@@ -1,6 +1,7 @@
 // Stand-in for the host program: logs in, opens the translation tool's home page and replays a user's actions read from stdin.
 using System;
 using System.Linq;
+using System.Text.RegularExpressions;
 using Kingdee.BOS.Core.DynamicForm;
 using Kingdee.BOS.Host;
 
@@ -8,7 +9,7 @@ public static class Program
 {
     const string Help = @"commands (one a line):
   open <formId> [pk]                 open a form from the current one (with a key: that record's bill)
-  set <fieldKey> <value> [row]       set a field (in a grid row)
+  set <fieldKey> <value> [row]       set a field (in a grid row); a value with spaces in double quotes: set FDestValue ""Sales Order""
   click <buttonKey> [menuKey]        click a button or one of its menu items
   f7 <fieldKey> [row]                the look-up button of a field
   bar <barItemKey> [parentKey]       click a bar item
@@ -71,32 +72,41 @@ public static class Program
             string[] w = line.Trim().Split(new[] { ' ' }, 4, StringSplitOptions.RemoveEmptyEntries);
             if (w.Length == 0) continue;
             string a1 = w.Length > 1 ? w[1] : null, a2 = w.Length > 2 ? w[2] : null, a3 = w.Length > 3 ? w[3] : null;
-            switch (w[0])
+            var quoted = Regex.Match(line, "^\\s*set\\s+\\S+\\s+\"([^\"]*)\"\\s*(\\S*)");
+            if (quoted.Success) { a2 = quoted.Groups[1].Value; a3 = quoted.Groups[2].Value == "" ? null : quoted.Groups[2].Value; }
+            try
             {
-                case "help": Console.WriteLine(Help); break;
-                case "quit": return 0;
-                case "open": host.OpenForm(a1, null, a2); break;
-                case "set": host.SetValue(a1, a2, a3 == null ? -1 : int.Parse(a3)); break;
-                case "click": host.ClickButton(a1, a2); break;
-                case "f7": host.F7(a1, a2 == null ? -1 : int.Parse(a2)); break;
-                case "bar": host.ClickBarItem(a1, a2); break;
-                case "event": host.CustomEvent(a1, a2, a3); break;
-                case "menu": host.ClickContextMenu(a1, w.Length > 2 ? line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries)[2] : null); break;
-                case "node": host.ClickTreeNode(a1, a2); break;
-                case "item": host.ClickListItem(a1, a2); break;
-                case "select": host.SelectRows(a1, a2.Split(',').Select(int.Parse).ToArray()); break;
-                case "row": host.ClickRow(a1, int.Parse(a2), a3 == "double"); break;
-                case "answer":
-                    MessageBoxResult result;
-                    if (Enum.TryParse(a1, true, out result)) host.Answer(result); else Console.WriteLine("answer yes|no|ok|cancel");
-                    break;
-                case "progress": var e = host.QueryProgress(a1); Console.WriteLine("progress " + a1 + " " + e.Value + "% " + e.Caption); break;
-                case "wait": host.Wait(); break;
-                case "show": if (host.Current != null) Console.Write(HostRender.Render(host.Current)); break;
-                case "forms": foreach (var v in host.Views) Console.WriteLine((v == host.Current ? "* " : "  ") + v.Metadata.Id + " page " + v.PageId); break;
-                case "go": host.Activate(a1); break;
-                case "close": host.Close(); break;
-                default: Console.WriteLine("unknown command; type help"); break;
+                switch (w[0])
+                {
+                    case "help": Console.WriteLine(Help); break;
+                    case "quit": return 0;
+                    case "open": host.OpenForm(a1, null, a2); break;
+                    case "set": host.SetValue(a1, a2, a3 == null ? -1 : int.Parse(a3)); break;
+                    case "click": host.ClickButton(a1, a2); break;
+                    case "f7": host.F7(a1, a2 == null ? -1 : int.Parse(a2)); break;
+                    case "bar": host.ClickBarItem(a1, a2); break;
+                    case "event": host.CustomEvent(a1, a2, a3); break;
+                    case "menu": host.ClickContextMenu(a1, w.Length > 2 ? line.Trim().Split(new[] { ' ' }, 3, StringSplitOptions.RemoveEmptyEntries)[2] : null); break;
+                    case "node": host.ClickTreeNode(a1, a2); break;
+                    case "item": host.ClickListItem(a1, a2); break;
+                    case "select": host.SelectRows(a1, a2.Split(',').Select(int.Parse).ToArray()); break;
+                    case "row": host.ClickRow(a1, int.Parse(a2), a3 == "double"); break;
+                    case "answer":
+                        MessageBoxResult result;
+                        if (Enum.TryParse(a1, true, out result)) host.Answer(result); else Console.WriteLine("answer yes|no|ok|cancel");
+                        break;
+                    case "progress": var e = host.QueryProgress(a1); Console.WriteLine("progress " + a1 + " " + e.Value + "% " + e.Caption); break;
+                    case "wait": host.Wait(); break;
+                    case "show": if (host.Current != null) Console.Write(HostRender.Render(host.Current)); break;
+                    case "forms": foreach (var v in host.Views) Console.WriteLine((v == host.Current ? "* " : "  ") + v.Metadata.Id + " page " + v.PageId); break;
+                    case "go": host.Activate(a1); break;
+                    case "close": host.Close(); break;
+                    default: Console.WriteLine("unknown command; type help"); break;
+                }
+            }
+            catch (FormatException)
+            {
+                Console.WriteLine("a row must be a number; type help");
             }
             report();
         }
