@@ -147,7 +147,7 @@ namespace Kingdee.BOS.ServiceHelper
             {
                 return FormMetaDataCache.GetCachedFormMetaData(ctx, formId).BusinessInfo;
             }
-            catch (NotImplementedException)
+            catch (KDException ex) when (ex.Code == "META")
             {
                 return null;
             }

@@ -45,7 +45,7 @@ namespace Kingdee.BOS.Core.Metadata
 
         private static FormMetadata Throw(string formId)
         {
-            throw new NotImplementedException("Form " + formId + " has no definition file and no definition in the data centre.");
+            throw new KDException("META", "Form " + formId + " has no definition file and no definition in the data centre.");
         }
 
         /// <summary>Tables of a data centre's business objects (forms, views, then the XML objects of each model type), each with its definition in FKERNELXML.</summary>
@@ -208,7 +208,7 @@ namespace Kingdee.BOS.Core.Metadata
                 foreach (Dictionary<string, object> f in L(e, "Fields"))
                 {
                     string fieldKind = S(f, "Kind") ?? "Text";
-                    Field field = fieldKind == "BaseData" ? new BaseDataField { LookUpObjectId = S(f, "RefForm") } : fieldKind == "Integer" ? new IntegerField() : new Field();
+                    Field field = fieldKind == "BaseData" || fieldKind == "Modifier" ? new BaseDataField { LookUpObjectId = S(f, "RefForm") } : fieldKind == "Integer" ? new IntegerField() : new Field();
                     field.Key = S(f, "Key");
                     field.Kind = fieldKind;
                     field.EntityKey = entity.Key;
