@@ -1,0 +1,29 @@
+// Stand-in for the host platform's SDK: its namespaces that src imports and takes no type from. A namespace
+// reaches another assembly only through a type, so each holds an internal marker.
+namespace Kingdee.BOS.BusinessEntity.BusinessFlow { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Cloud.Migration { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Contracts { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.ControlExts { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.CommonOperations.Base { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.DataEntity.OrmUtils { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.DbEntity { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.DynamicForm.PlugIn.MobileModel { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Interaction { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Lang.ExportObject { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.List.PlugInProxy { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.BusinessRelation { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.ConvertElement.ServerModel { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.ConvertElement.ServiceArgs { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.ORMapping { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.QueryElement { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.RelationMapping { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.SchemaElement { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.TreeElement { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Metadata.XMLConfiguration { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.MultiLanguage { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Core.Validation { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.DataEntity { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.LogHelper { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Message.Operation { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.Orm.Metadata.DataAuth { internal static class NamespaceMarker { } }
+namespace Kingdee.BOS.ServiceHelper.BaseData { internal static class NamespaceMarker { } }
