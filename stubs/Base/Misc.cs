@@ -160,8 +160,6 @@ namespace Kingdee.BOS.DataCenterInfo
         public string Name { get; set; }
 
         public string AcctType { get; set; }
-
-        public Context.DataBaseCategory Category { get; set; }
     }
 }
 

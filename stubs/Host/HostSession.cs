@@ -21,7 +21,6 @@ namespace Kingdee.BOS.Host
         public string Kind { get; set; }
         public string Text { get; set; }
         public string Title { get; set; }
-        public MessageBoxOptions Options { get; set; }
         public MessageBoxType Type { get; set; }
         public Action<MessageBoxResult> Callback { get; set; }
         public bool IsQuestion { get { return Callback != null; } }

@@ -98,11 +98,8 @@ namespace Kingdee.BOS.Orm.DataEntity
 {
     public class DataEntityState
     {
-        public bool IsDirty { get; private set; }
-
         public void SetDirty(bool value)
         {
-            this.IsDirty = value;
         }
     }
 

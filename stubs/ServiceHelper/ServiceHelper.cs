@@ -71,8 +71,7 @@ namespace Kingdee.BOS.ServiceHelper
                     Id = Convert.ToString(r["FID"]),
                     Number = Convert.ToString(r["FNUMBER"]),
                     Name = Convert.ToString(r["FNAME"]),
-                    AcctType = Convert.ToString(r["FACCTTYPE"]),
-                    Category = category
+                    AcctType = Convert.ToString(r["FACCTTYPE"])
                 }).ToList();
         }
 

@@ -21,8 +21,7 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
         public Dictionary<string, object> CustomProperties { get; } = new Dictionary<string, object>(StringComparer.OrdinalIgnoreCase);
         public virtual void SetValue(object value) { Value = value; }
         public void SetCustomPropertyValue(string name, object value) { CustomProperties[name] = value; }
-        public List<KeyValuePair<string, object[]>> Invoked { get; } = new List<KeyValuePair<string, object[]>>();
-        public void InvokeControlMethod(string method, params object[] args) { Invoked.Add(new KeyValuePair<string, object[]>(method, args)); }
+        public void InvokeControlMethod(string method, params object[] args) { }
     }
 
     public class Button : Control { }
@@ -40,31 +39,25 @@ namespace Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel
     {
         public TreeNode RootNode { get; private set; }
         public string SelectedNodeId { get; private set; }
-        public bool AutoScroll { get; private set; }
-        public bool MenuRootVisible { get; private set; }
-        public bool RootVisible { get; private set; } = true;
-        public bool RequestLock { get; private set; }
         public void SetRootNode(TreeNode node) { RootNode = node; }
         public void Select(string nodeId) { SelectedNodeId = nodeId; }
-        public void SetAutoScroll(bool value) { AutoScroll = value; }
-        public void SetMenuRootVisible(bool value) { MenuRootVisible = value; }
-        public void SetRootVisible(bool value) { RootVisible = value; }
-        public void SetRequestLock(bool value) { RequestLock = value; }
+        public void SetAutoScroll(bool value) { }
+        public void SetMenuRootVisible(bool value) { }
+        public void SetRootVisible(bool value) { }
+        public void SetRequestLock(bool value) { }
     }
 
     public class EntryGrid : Control
     {
         public int FocusRow { get; set; } = -1;
         public int[] SelectedRows { get; set; } = new int[0];
-        public bool FireDoubleClickEvent { get; private set; }
         public EntityAppearance DynamicList { get; private set; }
-        public List<KeyValuePair<string, EntryGridFieldSortOrder>> Sort { get; private set; }
         public List<KeyValuePair<int, string>> RowBackcolors { get; } = new List<KeyValuePair<int, string>>();
         public int GetFocusRowIndex() { return FocusRow; }
         public int[] GetSelectedRows() { return SelectedRows.Length > 0 || FocusRow < 0 ? SelectedRows : new[] { FocusRow }; }
-        public void SetFireDoubleClickEvent(bool value) { FireDoubleClickEvent = value; }
+        public void SetFireDoubleClickEvent(bool value) { }
         public void CreateDyanmicList(EntityAppearance appearance) { DynamicList = appearance; }
-        public void SetSort(List<KeyValuePair<string, EntryGridFieldSortOrder>> sort) { Sort = sort; }
+        public void SetSort(List<KeyValuePair<string, EntryGridFieldSortOrder>> sort) { }
         /// <summary>A row keeps the last colour set on it.</summary>
         public void SetRowBackcolor(List<KeyValuePair<int, string>> colors)
         {
