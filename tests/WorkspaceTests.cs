@@ -208,6 +208,7 @@ insert into t_bas_resdomainwords(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEID,FDES
         host.ClickBarItem("tbSave");
         Assert.Equal("OK|B|A", Word(3));
         Assert.Equal("OK|B|A", Word(4));
+        Assert.Equal("2|1", Word(3, "FMODIFIERID || '|' || (FMODIFYDATE > '2000')"));
         Assert.Equal("关闭", editor.Model.GetValue("FSourceValue"));
 
         host.ClickBarItem("tbLast");
@@ -219,6 +220,9 @@ insert into t_bas_resdomainwords(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEID,FDES
         Assert.Equal("保存", host.Current.Model.GetValue("FSourceValue"));
         host.SetValue("FDestValue", "X");
         Assert.Contains("Locked: FDestValue", Messages(host));
+        host.ClickBarItem("tbSave");
+        Assert.Contains("Locked: tbSave", Messages(host));
+        Assert.Equal("Save|C|A", Word(1));
     }
 
     [Fact]
@@ -233,6 +237,8 @@ insert into t_bas_resdomainwords(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEID,FDES
         host.Answer(MessageBoxResult.Yes);
         Assert.Equal("|A|A", Word(3));
         Assert.Equal("|A|A", Word(4));
+        host.ClickBarItem("tbApprove");
+        Assert.Equal("|A|A", Word(3));
         host.Activate(bank.PageId);
         host.ClickRow(Grid, 4);
         host.Activate(editor.PageId);

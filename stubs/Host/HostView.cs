@@ -323,6 +323,14 @@ namespace Kingdee.BOS.Host
 
         internal HostView ClickBarItem(string key, string parentKey)
         {
+            // A user can click only a bar item that the form holds, enabled and shown.
+            BarItemControl item;
+            if (!LayoutInfo.Appearances.OfType<IMenuSurport>().Any(m => m.Menu.GetBarItem(key) != null)
+                || barItems.TryGetValue((parentKey ?? "") + "/" + key, out item) && (!item.Enabled || !item.Visible))
+            {
+                Host.Add(new HostMessage { PageId = PageId, Kind = "Locked", Text = key + " can't be clicked" });
+                return this;
+            }
             var e = new BarItemClickEventArgs { BarItemKey = key, ParentKey = parentKey };
             bool entry = parentKey != null && BusinessInfo.GetEntity(parentKey) != null;
             Fire(p =>
@@ -360,11 +368,14 @@ namespace Kingdee.BOS.Host
             Dictionary<string, object> sets;
             if (BusinessInfo.GetForm().BarOperations.TryGetValue(operation, out sets))
             {
-                foreach (var kv in sets)
+                // An operation runs only from the states its rule ("@When") names.
+                object rule;
+                if (sets.TryGetValue("@When", out rule) && ((Dictionary<string, object>)rule).Any(kv => !Equals(Convert.ToString(Model.DataObject[BusinessInfo.GetField(kv.Key).PropertyName]), kv.Value)))
                 {
-                    Field field = BusinessInfo.GetField(kv.Key);
-                    Model.DataObject[field.PropertyName + (field is BaseDataField ? "_Id" : "")] = "@User".Equals(kv.Value) ? Context.UserId : "@Now".Equals(kv.Value) ? (object)DateTime.Now : kv.Value;
+                    ShowErrMessage(operation + " can't run in this state");
+                    return false;
                 }
+                foreach (var kv in sets.Where(kv => kv.Key != "@When")) Fill(BusinessInfo.GetField(kv.Key), kv.Value);
                 r = BusinessDataServiceHelper.Save(Context, BusinessInfo, Model.DataObject);
             }
             if (operation == FormOperation.Operation_Save)
@@ -375,10 +386,17 @@ namespace Kingdee.BOS.Host
                 // Saving a temporarily saved bill (status Z) creates it (status A).
                 Field status = BusinessInfo.GetField("FDocumentStatus");
                 if (!save.Cancel && status != null && "Z".Equals(Model.DataObject[status.PropertyName])) Model.DataObject[status.PropertyName] = "A";
+                // The save records who modified the bill, and when.
+                foreach (Field f in BusinessInfo.GetFieldList().Where(f => !save.Cancel && (f.Kind == "Modifier" || f.Kind == "ModifyDate"))) Fill(f, f.Kind == "Modifier" ? "@User" : "@Now");
                 r = save.Cancel ? new OperationResult() : BusinessDataServiceHelper.Save(Context, BusinessInfo, Model.DataObject);
             }
             Fire(p => p.AfterDoOperation(new AfterDoOperationEventArgs { Operation = new FormOperation { Operation = operation }, ExecuteResult = r.IsSuccess, OperationResult = r }));
             return r.IsSuccess;
+        }
+
+        void Fill(Field field, object value)
+        {
+            Model.DataObject[field.PropertyName + (field is BaseDataField ? "_Id" : "")] = "@User".Equals(value) ? Context.UserId : "@Now".Equals(value) ? (object)DateTime.Now : value;
         }
 
         internal void UserClose() { DoOperation(FormOperation.Operation_Close); }
@@ -534,30 +552,30 @@ namespace Kingdee.BOS.Host
 
         public void ReturnToParentWindow(FormResult result) { this.result = result; }
 
-        void Message(string kind, string msg, string title, MessageBoxOptions options, Action<MessageBoxResult> callback, MessageBoxType type)
+        void Message(string kind, string msg, string title, Action<MessageBoxResult> callback, MessageBoxType type)
         {
-            Host.Add(new HostMessage { PageId = PageId, Kind = kind, Text = msg, Title = title, Options = options, Callback = callback, Type = type });
+            Host.Add(new HostMessage { PageId = PageId, Kind = kind, Text = msg, Title = title, Callback = callback, Type = type });
         }
 
         public void ShowMessage(string msg, MessageBoxOptions options = MessageBoxOptions.OK, Action<MessageBoxResult> callback = null, string title = "", MessageBoxType type = MessageBoxType.Notice)
         {
-            Message("Message", msg, title, options, callback, type);
+            Message("Message", msg, title, callback, type);
         }
 
-        public void ShowMessage(string msg, MessageBoxType type) { Message("Message", msg, "", MessageBoxOptions.OK, null, type); }
+        public void ShowMessage(string msg, MessageBoxType type) { Message("Message", msg, "", null, type); }
 
-        public void ShowErrMessage(string msg, string title = "", MessageBoxType type = MessageBoxType.Error) { Message("Error", msg, title, MessageBoxOptions.OK, null, type); }
+        public void ShowErrMessage(string msg, string title = "", MessageBoxType type = MessageBoxType.Error) { Message("Error", msg, title, null, type); }
 
         public void ShowWarnningMessage(string msg, string title = "", MessageBoxOptions options = MessageBoxOptions.OK, Action<MessageBoxResult> callback = null, MessageBoxType type = MessageBoxType.Advise)
         {
-            Message("Warning", msg, title, options, callback, type);
+            Message("Warning", msg, title, callback, type);
         }
 
-        public void ShowNotificationMessage(string msg) { Message("Notification", msg, "", MessageBoxOptions.OK, null, MessageBoxType.Notice); }
+        public void ShowNotificationMessage(string msg) { Message("Notification", msg, "", null, MessageBoxType.Notice); }
 
         public void ShowOperateResult(OperateResultCollection results, string formId = null)
         {
-            Message("OperateResult", string.Join(Environment.NewLine, results.Select(r => (r.SuccessStatus ? "OK " : "Fail ") + r.Name + " " + r.Message)), formId, MessageBoxOptions.OK, null, MessageBoxType.Notice);
+            Message("OperateResult", string.Join(Environment.NewLine, results.Select(r => (r.SuccessStatus ? "OK " : "Fail ") + r.Name + " " + r.Message)), formId, null, MessageBoxType.Notice);
         }
 
         public void SetFormTitle(LocaleValue title) { this.title = title; }

@@ -118,7 +118,7 @@ namespace Kingdee.BOS.Core.Metadata.FieldElement
                     case "Button": case "Label": return null;
                     case "Integer": return typeof(int);
                     case "Decimal": return typeof(decimal);
-                    case "Date": return typeof(DateTime?);
+                    case "Date": case "ModifyDate": return typeof(DateTime?);
                     case "Check": return typeof(bool);
                     default: return typeof(string);
                 }
