@@ -78,6 +78,12 @@ insert into T_META_OBJECTTYPE(FID,FMODELTYPEID,FSUBSYSID) values('PUR_PurchaseOr
         Assert.Equal("DC1 PUR_PurchaseOrder PUR,DC1 PUR_Requisition PUR,DC1 PUR_Secret PUR,DC2 STK_InStock STK",
             Scalar("LANG", "select group_concat(FDATACENTERID || ' ' || FOBJECTID || ' ' || FSUBSYSID) from (select * from T_LANG_FUNCPERMISSION where FUSERID = 2 order by FDATACENTERID, FOBJECTID)"));
         Assert.Contains("subsysDC1_PUR", Json(OpenMenu(Start("translator")).GetControl<TreeView>("FSYSTEMTREEVIEW").RootNode));
+        host.SetValue("FUserId", "3");
+        Assert.All(Rows(form), r => Assert.Equal("False", Convert.ToString(r["fisselect"])));
+        host.ClickBarItem("tbAuthorize");
+        Assert.Equal("Warning", host.Messages.Last().Kind);
+        host.Answer(MessageBoxResult.No);
+        host.SetValue("FUserId", "2");
 
         host.SetValue("FIsSelect", "false", RowOf(form, "DC1", "PUR"));
         host.SetValue("FIsSelect", "false", RowOf(form, "DC2", "STK"));

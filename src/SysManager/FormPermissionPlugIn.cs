@@ -70,7 +70,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                 List<string> iCurDbIds = this.GetDataCenterIds();
 
                 // Only data centers missing from the cache are loaded, so each data center's tree
-                // is fetched once and later reads reuse the same row objects, including any
+                // is fetched once per user and later reads reuse the same row objects, including any
                 // "fisselect" values already changed on them.
                 iKeys.AddRange(iCurDbIds.Where(k => !_iDbTreeDicCache.ContainsKey(k)));
                 if (!ListUtils.IsEmpty(iKeys))
@@ -212,6 +212,10 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
             base.DataChanged(e);
             switch (e.Field.Key.ToUpper())
             {
+                case "FUSERID":
+                    // The cached trees hold the previous user's ticks: they and the grid are reloaded for the new user.
+                    _iDbTreeDicCache = null;
+                    goto case "FEXPANDTO";
                 case "FEXPANDTO":
                 case "FDATACENTERIDS":
                     {
