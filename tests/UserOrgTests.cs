@@ -51,6 +51,7 @@ public class UserOrgTests : SchemeDataTest
         host.SetValue("FMulSolution", "简繁方案");
         host.ClickBarItem("tbSave");
         Assert.Equal("201,203", Convert(DbScalar("select FORGFUNCTIONS from T_ORG_ORGANIZATIONS where FORGID = 100")));
+        Assert.Equal("1001= 1004=测试公司;翻译公司", Convert(DbScalar("select group_concat(FID || '=' || FADMITORGS, ' ') from T_BAS_RESTEXTTRANFILTER where FID in (1001, 1004)")));
         host.Close();
         org = host.OpenForm("ORG_Organizations", null, 100);
         Assert.Equal("简繁方案", org.Model.GetValue("FMulSolution"));

@@ -178,6 +178,9 @@ namespace Kingdee.BOS.Lang.PlugIn.Organization
             // The cached picks that the save kept become the org's schemes (their org rows) and
             // users (their org), the links SetMulSolutionAndMulUser reads back.
             object orgId = this.View.Model.GetPKValue();
+            // Schemes the org leaves or joins; their admitted-organisations text is rebuilt below.
+            List<long> schemes = DBServiceHelper.ExecuteDynamicObject(this.Context, "select FID from t_bas_solutionorg where FORGID = @ORGID", null, null, CommandType.Text,
+                new SqlParam("@ORGID", DbType.Int64, orgId)).Select(s => Convert.ToInt64(s["FID"])).Union(companyManage[0].Select(s => s.Key)).ToList();
             string picks = "select cast(FID as integer) as FID from table(fn_StrSplit(@IDS, ',', 1))";
             string[] sqls = new string[]
             {
@@ -192,6 +195,17 @@ namespace Kingdee.BOS.Lang.PlugIn.Organization
                 {
                     new SqlParam("@ORGID", DbType.Int64, orgId),
                     new SqlParam("@IDS", DbType.String, companyManage[i / 2].Select(s => s.Key.ToString()).ToArray())
+                });
+            }
+            // As LangSolutionEdit forms it: the names of the scheme's orgs in row order, joined by ";".
+            foreach (long scheme in schemes)
+            {
+                DynamicObjectCollection names = DBServiceHelper.ExecuteDynamicObject(this.Context, "select l.FNAME from t_bas_solutionorg s inner join T_ORG_ORGANIZATIONS_L l on l.FORGID = s.FORGID and l.FLOCALEID = @LCID where s.FID = @FID order by s.FENTRYID",
+                    null, null, CommandType.Text, new SqlParam("@LCID", DbType.Int32, this.Context.UserLocale.LCID), new SqlParam("@FID", DbType.Int64, scheme));
+                DBServiceHelper.Execute(this.Context, "update T_BAS_RESTEXTTRANFILTER set FADMITORGS = @ORGS where FID = @FID", new List<SqlParam>
+                {
+                    new SqlParam("@ORGS", DbType.String, string.Join(";", names.Select(s => s["FNAME"]))),
+                    new SqlParam("@FID", DbType.Int64, scheme)
                 });
             }
         }
