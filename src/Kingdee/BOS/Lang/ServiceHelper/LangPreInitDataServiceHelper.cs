@@ -40,11 +40,12 @@ namespace Kingdee.BOS.Lang.ServiceHelper
         }
 
         /// <summary>
-        /// The script that writes the table's target-locale rows (see ExecuteInsertSqlList).
+        /// The script that writes the table's target-locale rows (see ExecuteInsertSqlList), with the values written as literals.
         /// </summary>
         public static string GetTableInsertSqlList(Context ctx, Context metaCtx, string tableName, int sourceLocaleId, int destLocaleId)
         {
-            return string.Concat(GetInsertSqls(ctx, metaCtx, tableName, sourceLocaleId, destLocaleId).Select(s => s + ";" + Environment.NewLine));
+            return string.Concat(GetInsertSqls(ctx, metaCtx, tableName, sourceLocaleId, destLocaleId)
+                .Select(s => Regex.Replace(s.Key, @"@P\d+\b", m => Literal(s.Value.First(p => p.Name == m.Value).Value)) + ";" + Environment.NewLine));
         }
 
         /// <summary>
@@ -55,17 +56,20 @@ namespace Kingdee.BOS.Lang.ServiceHelper
         public static int ExecuteInsertSqlList(Context ctx, Context metaCtx, string tableName, int sourceLocaleId, int destLocaleId)
         {
             int rows = 0;
-            foreach (string sql in GetInsertSqls(ctx, metaCtx, tableName, sourceLocaleId, destLocaleId))
+            foreach (KeyValuePair<string, List<SqlParam>> sql in GetInsertSqls(ctx, metaCtx, tableName, sourceLocaleId, destLocaleId))
             {
-                int n = DBServiceHelper.Execute(metaCtx, sql);
-                if (sql.StartsWith("insert")) rows += n;
+                int n = DBServiceHelper.Execute(metaCtx, sql.Key, sql.Value);
+                if (sql.Key.StartsWith("insert")) rows += n;
             }
             return rows;
         }
 
-        private static List<string> GetInsertSqls(Context ctx, Context metaCtx, string tableName, int sourceLocaleId, int destLocaleId)
+        /// <summary>
+        /// The statements, each with its values as parameters @P0, @P1, ...
+        /// </summary>
+        private static List<KeyValuePair<string, List<SqlParam>>> GetInsertSqls(Context ctx, Context metaCtx, string tableName, int sourceLocaleId, int destLocaleId)
         {
-            List<string> sqls = new List<string>();
+            List<KeyValuePair<string, List<SqlParam>>> sqls = new List<KeyValuePair<string, List<SqlParam>>>();
             DataTable columns = TableColumns(metaCtx, tableName);
             if (!columns.Rows.Cast<DataRow>().Any(c => IsLocale(c))) return sqls;
             Dictionary<string, Dictionary<string, string>> translations = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
@@ -85,22 +89,30 @@ and t.FDOCUMENTSTATUS in ('B', 'C') and t.FINVALIDESTATUS = 'A' and ifnull(t.FDE
                 new SqlParam("@SRC", KDDbType.Int32, sourceLocaleId)))
             {
                 bool translated = false;
+                List<SqlParam> ps = new List<SqlParam>();
+                Func<object, string> param = v =>
+                {
+                    ps.Add(new SqlParam("@P" + ps.Count, KDDbType.Object, v));
+                    return ps[ps.Count - 1].Name;
+                };
                 List<string> values = names.Select(n =>
                 {
                     string dest;
                     if (StringComparer.OrdinalIgnoreCase.Equals(n, pk)) return string.Format("isnull(max({0}), 0) + 1", pk);
-                    if (n.Equals("FLOCALEID", StringComparison.OrdinalIgnoreCase)) return destLocaleId.ToString();
+                    if (n.Equals("FLOCALEID", StringComparison.OrdinalIgnoreCase)) return param(destLocaleId);
                     if (translations.ContainsKey(n) && row[n] != null && translations[n].TryGetValue(row[n].ToString(), out dest))
                     {
                         translated = true;
-                        return Literal(dest);
+                        return param(dest);
                     }
-                    return Literal(row[n]);
+                    return param(row[n]);
                 }).ToList();
                 if (!translated) continue;
                 if (keys.Count > 0)
-                    sqls.Add(string.Format("delete from {0} where {1} and FLOCALEID = {2}", tableName, string.Join(" and ", keys.Select(k => k + (row[k] == null ? " is null" : " = " + Literal(row[k])))), destLocaleId));
-                sqls.Add(string.Format(pk == null ? "insert into {0} ({1}) values ({2})" : "insert into {0} ({1}) select {2} from {0}", tableName, string.Join(", ", names), string.Join(", ", values)));
+                    sqls.Add(new KeyValuePair<string, List<SqlParam>>(string.Format("delete from {0} where {1} and FLOCALEID = {2}", tableName,
+                        string.Join(" and ", keys.Select(k => k + (row[k] == null ? " is null" : " = " + param(row[k])))), param(destLocaleId)), ps));
+                sqls.Add(new KeyValuePair<string, List<SqlParam>>(string.Format(pk == null ? "insert into {0} ({1}) values ({2})" : "insert into {0} ({1}) select {2} from {0}",
+                    tableName, string.Join(", ", names), string.Join(", ", values)), ps));
             }
             return sqls;
         }
