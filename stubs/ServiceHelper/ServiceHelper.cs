@@ -49,6 +49,14 @@ namespace Kingdee.BOS.ServiceHelper
             return DBUtils.IsExistTableField(ctx, table, field);
         }
 
+        /// <summary>The columns of a table in order: tablename, name, type, pk (place in the primary key, 0 outside it);
+        /// a "%" in the name stands for any text, so the columns of every table whose name is like it are read.</summary>
+        public static DataTable GetTableColumns(Context ctx, string table)
+        {
+            return DBUtils.ExecuteDataSet(ctx, @"select t.name as tablename, c.name, c.type, c.pk from sqlite_master t, pragma_table_info(t.name) c
+where t.type = 'table' and t.name like @T escape '\' order by t.name, c.cid", new[] { new SqlParam("@T", KDDbType.String, table.Replace("\\", "\\\\").Replace("_", "\\_")) }).Tables[0];
+        }
+
         public static void LoadReferenceObject(Context ctx, DynamicObject[] objs, DynamicObjectType type, bool onlyDbProperty)
         {
             OrmStore.LoadReferences(ctx, objs);

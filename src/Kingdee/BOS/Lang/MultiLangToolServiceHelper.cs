@@ -65,9 +65,9 @@ namespace Kingdee.BOS.Lang
         /// </summary>
         public static DataTable GetCodeStringSubSystemData(Context ctx)
         {
-            DataTable dt = DBServiceHelper.ExecuteDataSet(ctx, @"select i.FSUBSYSID as FID, ifnull(l.FNAME, i.FSUBSYSID) as FNAME, s.FTOPCLASSID
+            DataTable dt = DBServiceHelper.ExecuteDataSet(ctx, @"select i.FSUBSYSID as FID, isnull(l.FNAME, i.FSUBSYSID) as FNAME, s.FTOPCLASSID
 from (select distinct FSUBSYSID from t_bas_restextitem) i left join T_META_SUBSYSTEM s on s.FID = i.FSUBSYSID
-left join T_META_SUBSYSTEM_L l on l.FID = i.FSUBSYSID and l.FLOCALEID = @L order by ifnull(s.FSEQ, 0), i.FSUBSYSID", new SqlParam("@L", KDDbType.Int32, ctx.UserLocale.LCID)).Tables[0];
+left join T_META_SUBSYSTEM_L l on l.FID = i.FSUBSYSID and l.FLOCALEID = @L order by isnull(s.FSEQ, 0), i.FSUBSYSID", new SqlParam("@L", KDDbType.Int32, ctx.UserLocale.LCID)).Tables[0];
             lock (DbConst.TopClassID)
             {
                 foreach (DataRow row in dt.Rows)
@@ -149,7 +149,7 @@ FINVALIDESTATUS, FSOURCEWORDCOUNT, FDESTWORDCOUNT, FCREATORID, FCREATEDATE, FMOD
 
         internal static int GetRegisteredTableID(Context ctx, string tableName)
         {
-            return Convert.ToInt32(DBServiceHelper.ExecuteDataSet(ctx, "select ifnull((select FTABLEID from t_bas_restable where FTABLENAME = @T collate nocase), (select ifnull(max(FTABLEID), 0) + 1 from t_bas_restable))",
+            return Convert.ToInt32(DBServiceHelper.ExecuteDataSet(ctx, "select isnull((select FTABLEID from t_bas_restable where FTABLENAME = @T collate nocase), (select isnull(max(FTABLEID), 0) + 1 from t_bas_restable))",
                 new SqlParam("@T", KDDbType.String, tableName)).Tables[0].Rows[0][0]);
         }
 
@@ -158,9 +158,7 @@ FINVALIDESTATUS, FSOURCEWORDCOUNT, FDESTWORDCOUNT, FCREATORID, FCREATEDATE, FMOD
         /// </summary>
         public static int GetFieldID(Context ctx, string fieldName, string tableName)
         {
-            DataTable dt = DBServiceHelper.ExecuteDataSet(ctx, "select cid + 1 from pragma_table_info(@T) where name = @F collate nocase",
-                new SqlParam("@T", KDDbType.String, tableName), new SqlParam("@F", KDDbType.String, fieldName)).Tables[0];
-            return dt.Rows.Count == 0 ? 0 : Convert.ToInt32(dt.Rows[0][0]);
+            return DBServiceHelper.GetTableColumns(ctx, tableName).Rows.Cast<DataRow>().ToList().FindIndex(c => StringComparer.OrdinalIgnoreCase.Equals(c["name"], fieldName)) + 1;
         }
 
         /// <summary>
@@ -216,7 +214,7 @@ left join {0}_L t2 on t1.FID = t2.FID and t2.FLOCALEID = @L where t1.FID = @ID",
                 new SqlParam("@NEW", KDDbType.String, Guid.NewGuid().ToString()) };
             foreach (string table in new[] { "T_META_OBJECTTYPE", "T_META_OBJECTTYPEVIEW" })
             {
-                DBServiceHelper.Execute(metaCtx, "update " + table + " set FVERSION = @NEW where FID = @ID and ifnull(FVERSION, '') = @OLD", ps);
+                DBServiceHelper.Execute(metaCtx, "update " + table + " set FVERSION = @NEW where FID = @ID and isnull(FVERSION, '') = @OLD", ps);
             }
             DBServiceHelper.Execute(metaCtx, "delete from t_Meta_ObjectTypeCache where FID = @ID", ps);
         }

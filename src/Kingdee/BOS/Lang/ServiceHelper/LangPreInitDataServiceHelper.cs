@@ -77,7 +77,7 @@ namespace Kingdee.BOS.Lang.ServiceHelper
             {
                 Dictionary<string, string> map = translations[column["FFIELDNAME"].ToString()] = new Dictionary<string, string>();
                 foreach (DynamicObject word in DBServiceHelper.ExecuteDynamicObject(ctx, MulLangGetDataServiceHelper.InitDataSql + @" and i.FTABLEID = @T and i.FFIELDID = @F
-and t.FDOCUMENTSTATUS in ('B', 'C') and t.FINVALIDESTATUS = 'A' and ifnull(t.FDESTVALUE, '') <> ''", null, null, CommandType.Text, ColumnParams(column, sourceLocaleId, destLocaleId)))
+and t.FDOCUMENTSTATUS in ('B', 'C') and t.FINVALIDESTATUS = 'A' and isnull(t.FDESTVALUE, '') <> ''", null, null, CommandType.Text, ColumnParams(column, sourceLocaleId, destLocaleId)))
                 {
                     map[word["FSOURCEVALUE"].ToString()] = word["FDESTVALUE"].ToString();
                 }
@@ -197,10 +197,8 @@ where not exists (select 1 from t_bas_resinitdataitem where FTABLEID = @T and FF
             List<DynamicObject> rows = new List<DynamicObject>();
             Dictionary<string, object> registered = DBServiceHelper.ExecuteDynamicObject(ctx, "select FTABLENAME, FSUBSYSID from t_bas_restable")
                 .ToDictionary(r => r["FTABLENAME"].ToString(), r => r["FSUBSYSID"], StringComparer.OrdinalIgnoreCase);
-            foreach (DynamicObject table in DBServiceHelper.ExecuteDynamicObject(metaCtx, "select name from sqlite_master where type = 'table' and name like @L order by name", null, null,
-                CommandType.Text, new SqlParam("@L", KDDbType.String, "%" + likeName + "%")))
+            foreach (string name in DBServiceHelper.GetTableColumns(metaCtx, "%" + likeName + "%").Rows.Cast<DataRow>().Select(c => c["tablename"].ToString()).Distinct())
             {
-                string name = table["name"].ToString();
                 List<string> columns = TranslatableColumns(metaCtx, name);
                 if (columns.Count == 0 || onlyNotRegistered && registered.ContainsKey(name)) continue;
                 DynamicObject row = new DynamicObject(rowType);
@@ -257,7 +255,7 @@ where not exists (select 1 from t_bas_resinitdataitem where FTABLEID = @T and FF
         /// </summary>
         private static DataTable TableColumns(Context metaCtx, string tableName)
         {
-            return DBServiceHelper.ExecuteDataSet(metaCtx, "select name, type, pk from pragma_table_info(@T)", new SqlParam("@T", KDDbType.String, tableName ?? "")).Tables[0];
+            return DBServiceHelper.GetTableColumns(metaCtx, tableName ?? "");
         }
 
         private static bool IsLocale(DataRow column)

@@ -42,7 +42,7 @@ namespace Kingdee.BOS.Lang.ServiceHelper
         private static DynamicObject[] GetSame(Context ctx, string formId, string table, string sourceSql, int sourceLocaleId, int destLocaleId, params SqlParam[] more)
         {
             string sql = string.Format(@"select FID from {0} where FSOURCELOCALEID = @SRC and FDESTLOCALEID = @DEST and FDOCUMENTSTATUS in ('B', 'C') and FINVALIDESTATUS = 'A'
-and ifnull(FDESTVALUE, '') <> '' and FSOURCEVALUE in ({1}) order by FDOCUMENTSTATUS desc, FMODIFYDATE desc", table, sourceSql);
+and isnull(FDESTVALUE, '') <> '' and FSOURCEVALUE in ({1}) order by FDOCUMENTSTATUS desc, FMODIFYDATE desc", table, sourceSql);
             List<object> ids = DBServiceHelper.ExecuteDataSet(ctx, sql, new[] { new SqlParam("@SRC", KDDbType.Int32, sourceLocaleId), new SqlParam("@DEST", KDDbType.Int32, destLocaleId) }
                 .Concat(more).ToArray()).Tables[0].Rows.Cast<DataRow>().Select(r => r[0]).ToList();
             return MultiLangWordProxyBase.LoadRows(ctx, formId, ids);
@@ -68,7 +68,7 @@ and ifnull(FDESTVALUE, '') <> '' and FSOURCEVALUE in ({1}) order by FDOCUMENTSTA
         private static DynamicObject[] GetSameData(Context ctx, string listFormId, string table, string modelType, string objectId, int modelTypeId, int sourceLocaleId, int destLocaleId, FilterParameter filter)
         {
             string sql = string.Format(@"select FID from {0} where FSOURCELOCALEID = @SRC and FDESTLOCALEID = @DEST and FDOCUMENTSTATUS in ('B', 'C') and FINVALIDESTATUS = 'A'
-and ifnull(FDESTVALUE, '') <> ''{1} and FSOURCEVALUE in (select FSOURCEVALUE from {0} where FOBJECTID = @OBJ{1}{2}) order by FID", table, modelType,
+and isnull(FDESTVALUE, '') <> ''{1} and FSOURCEVALUE in (select FSOURCEVALUE from {0} where FOBJECTID = @OBJ{1}{2}) order by FID", table, modelType,
                 filter == null || string.IsNullOrWhiteSpace(filter.FilterString) ? "" : " and (" + filter.FilterString + ")");
             return MultiLangWordProxyBase.LoadRows(ctx, listFormId, DBServiceHelper.ExecuteDataSet(ctx, sql, new SqlParam("@SRC", KDDbType.Int32, sourceLocaleId),
                 new SqlParam("@DEST", KDDbType.Int32, destLocaleId), new SqlParam("@OBJ", KDDbType.String, objectId), new SqlParam("@MT", KDDbType.Int32, modelTypeId)).Tables[0]

@@ -16,14 +16,14 @@ namespace Kingdee.BOS.Lang.ServiceHelper
         /// joined to its translation row "t"; a word without one reads as untranslated and valid.
         /// </summary>
         private const string TranColumns = @"t.FID as FTRANID, i.FVALUE as FSOURCEVALUE, t.FDESTVALUE, @SRC as FSOURCELOCALEID, @DEST as FDESTLOCALEID,
-ifnull(t.FDOCUMENTSTATUS, 'A') as FDOCUMENTSTATUS, ifnull(t.FINVALIDESTATUS, 'A') as FINVALIDESTATUS, ifnull(t.FINVALIDERID, 0) as FINVALIDERID, t.FINVALIDEDATE,
+isnull(t.FDOCUMENTSTATUS, 'A') as FDOCUMENTSTATUS, isnull(t.FINVALIDESTATUS, 'A') as FINVALIDESTATUS, isnull(t.FINVALIDERID, 0) as FINVALIDERID, t.FINVALIDEDATE,
 t.FSUBMITDATE, t.FDESCRIPTION, t.FMODIFIERID, t.FMODIFYDATE, t.FAPPROVERID, t.FAPPROVEDATE, t.FCREATORID, t.FCREATEDATE, t.FSOURCEWORDCOUNT, t.FDESTWORDCOUNT";
 
-        internal const string CodeTipSql = "select " + TranColumns + @", i.FRESFILEID as FSOURCEENTRYID, ifnull(t.FBILLNO, i.FRESFILEID) as FBILLNO, i.FSUBSYSID, i.FRESFILEID
+        internal const string CodeTipSql = "select " + TranColumns + @", i.FRESFILEID as FSOURCEENTRYID, isnull(t.FBILLNO, i.FRESFILEID) as FBILLNO, i.FSUBSYSID, i.FRESFILEID
 from t_bas_restextitem i left join t_bas_restexttran t on t.FSOURCEENTRYID = i.FRESFILEID and t.FSOURCELOCALEID = @SRC and t.FDESTLOCALEID = @DEST
 where i.FLOCALEID = @SRC";
 
-        internal const string InitDataSql = "select " + TranColumns + @", cast(i.FID as text) as FSOURCEENTRYID, ifnull(t.FBILLNO, printf('%06d', i.FID)) as FBILLNO, i.FTABLEID, i.FFIELDID
+        internal const string InitDataSql = "select " + TranColumns + @", cast(i.FID as text) as FSOURCEENTRYID, isnull(t.FBILLNO, printf('%06d', i.FID)) as FBILLNO, i.FTABLEID, i.FFIELDID
 from t_bas_resinitdataitem i left join t_bas_resinitdataitemtran t on t.FSOURCEENTRYID = cast(i.FID as text) and t.FSOURCELOCALEID = @SRC and t.FDESTLOCALEID = @DEST
 where i.FLOCALEID = @SRC";
 

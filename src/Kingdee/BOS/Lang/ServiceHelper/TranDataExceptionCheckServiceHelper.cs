@@ -83,7 +83,7 @@ namespace Kingdee.BOS.Lang.ServiceHelper
             if (resSourceType == LangEnums.ResSourceType.Metadata)
                 return FormSourceValueChange(ctx, table, sourceLocaleId, destLocaleId, maxRows);
             return Query(ctx, "select t.FID as ftranid, i.FVALUE as FSOURCEVALUE from " + table + " t join " + SourceItems[resSourceType]
-                + " where " + Valid("t.") + " and ifnull(i.FVALUE, '') <> ifnull(t.FSOURCEVALUE, '') order by t.FBILLNO",
+                + " where " + Valid("t.") + " and isnull(i.FVALUE, '') <> isnull(t.FSOURCEVALUE, '') order by t.FBILLNO",
                 sourceLocaleId, destLocaleId, maxRows);
         }
 
@@ -147,7 +147,7 @@ and o.FDESTVALUE <> t.FDESTVALUE{3}) order by FSOURCEVALUE, FSOURCEENTRYID, FBIL
         /// </summary>
         private static string Valid(string a)
         {
-            return string.Format("{0}FSOURCELOCALEID = @SRC and {0}FDESTLOCALEID = @DEST and {0}FINVALIDESTATUS = 'A' and ifnull({0}FDESTVALUE, '') <> ''", a);
+            return string.Format("{0}FSOURCELOCALEID = @SRC and {0}FDESTLOCALEID = @DEST and {0}FINVALIDESTATUS = 'A' and isnull({0}FDESTVALUE, '') <> ''", a);
         }
 
         private static string StoreTable(Context ctx, LangEnums.ResSourceType resSourceType, out string formId)

@@ -220,7 +220,7 @@ where T.FTRANSLATOR = @U and T.FENABLE = '1'", new SqlParam("@U", KDDbType.Int64
         /// </summary>
         internal static long NextId(Context ctx, string table)
         {
-            return Convert.ToInt64(DBServiceHelper.ExecuteDataSet(ctx, "select ifnull(max(FID), 0) + 1 from " + table).Tables[0].Rows[0][0]);
+            return Convert.ToInt64(DBServiceHelper.ExecuteDataSet(ctx, "select isnull(max(FID), 0) + 1 from " + table).Tables[0].Rows[0][0]);
         }
 
         /// <summary>

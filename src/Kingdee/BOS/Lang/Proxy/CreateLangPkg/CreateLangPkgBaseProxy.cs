@@ -89,7 +89,7 @@ namespace Kingdee.BOS.Lang.Proxy.CreateLangPkg
         protected DynamicObjectCollection GetWords(string table, string columns)
         {
             return DBServiceHelper.ExecuteDynamicObject(_ctx, string.Format(@"select {0}, FSOURCEVALUE, FDESTVALUE from {1} where FSOURCELOCALEID = @S and FDESTLOCALEID = @D
-                and FDOCUMENTSTATUS in ('B', 'C') and FINVALIDESTATUS = 'A' and ifnull(FDESTVALUE, '') <> '' order by {0}, FID", columns, table), null, null, CommandType.Text,
+                and FDOCUMENTSTATUS in ('B', 'C') and FINVALIDESTATUS = 'A' and isnull(FDESTVALUE, '') <> '' order by {0}, FID", columns, table), null, null, CommandType.Text,
                 new SqlParam("@S", KDDbType.Int32, _sourceLocaleId), new SqlParam("@D", KDDbType.Int32, _destLocaleId));
         }
 
