@@ -40,11 +40,12 @@ namespace Kingdee.BOS.Lang.ServiceHelper
         }
 
         /// <summary>
-        /// The script that writes the table's target-locale rows (see ExecuteInsertSqlList).
+        /// The script that writes the table's target-locale rows (see ExecuteInsertSqlList), with the values written as literals.
         /// </summary>
         public static string GetTableInsertSqlList(Context ctx, Context metaCtx, string tableName, int sourceLocaleId, int destLocaleId)
         {
-            return string.Concat(GetInsertSqls(ctx, metaCtx, tableName, sourceLocaleId, destLocaleId).Select(s => s + ";" + Environment.NewLine));
+            return string.Concat(GetInsertSqls(ctx, metaCtx, tableName, sourceLocaleId, destLocaleId)
+                .Select(s => Regex.Replace(s.Key, @"@P\d+\b", m => Literal(s.Value.First(p => p.Name == m.Value).Value)) + ";" + Environment.NewLine));
         }
 
         /// <summary>
@@ -55,17 +56,20 @@ namespace Kingdee.BOS.Lang.ServiceHelper
         public static int ExecuteInsertSqlList(Context ctx, Context metaCtx, string tableName, int sourceLocaleId, int destLocaleId)
         {
             int rows = 0;
-            foreach (string sql in GetInsertSqls(ctx, metaCtx, tableName, sourceLocaleId, destLocaleId))
+            foreach (KeyValuePair<string, List<SqlParam>> sql in GetInsertSqls(ctx, metaCtx, tableName, sourceLocaleId, destLocaleId))
             {
-                int n = DBServiceHelper.Execute(metaCtx, sql);
-                if (sql.StartsWith("insert")) rows += n;
+                int n = DBServiceHelper.Execute(metaCtx, sql.Key, sql.Value);
+                if (sql.Key.StartsWith("insert")) rows += n;
             }
             return rows;
         }
 
-        private static List<string> GetInsertSqls(Context ctx, Context metaCtx, string tableName, int sourceLocaleId, int destLocaleId)
+        /// <summary>
+        /// The statements, each with its values as parameters @P0, @P1, ...
+        /// </summary>
+        private static List<KeyValuePair<string, List<SqlParam>>> GetInsertSqls(Context ctx, Context metaCtx, string tableName, int sourceLocaleId, int destLocaleId)
         {
-            List<string> sqls = new List<string>();
+            List<KeyValuePair<string, List<SqlParam>>> sqls = new List<KeyValuePair<string, List<SqlParam>>>();
             DataTable columns = TableColumns(metaCtx, tableName);
             if (!columns.Rows.Cast<DataRow>().Any(c => IsLocale(c))) return sqls;
             Dictionary<string, Dictionary<string, string>> translations = new Dictionary<string, Dictionary<string, string>>(StringComparer.OrdinalIgnoreCase);
@@ -73,7 +77,7 @@ namespace Kingdee.BOS.Lang.ServiceHelper
             {
                 Dictionary<string, string> map = translations[column["FFIELDNAME"].ToString()] = new Dictionary<string, string>();
                 foreach (DynamicObject word in DBServiceHelper.ExecuteDynamicObject(ctx, MulLangGetDataServiceHelper.InitDataSql + @" and i.FTABLEID = @T and i.FFIELDID = @F
-and t.FDOCUMENTSTATUS in ('B', 'C') and t.FINVALIDESTATUS = 'A' and ifnull(t.FDESTVALUE, '') <> ''", null, null, CommandType.Text, ColumnParams(column, sourceLocaleId, destLocaleId)))
+and t.FDOCUMENTSTATUS in ('B', 'C') and t.FINVALIDESTATUS = 'A' and isnull(t.FDESTVALUE, '') <> ''", null, null, CommandType.Text, ColumnParams(column, sourceLocaleId, destLocaleId)))
                 {
                     map[word["FSOURCEVALUE"].ToString()] = word["FDESTVALUE"].ToString();
                 }
@@ -85,22 +89,30 @@ and t.FDOCUMENTSTATUS in ('B', 'C') and t.FINVALIDESTATUS = 'A' and ifnull(t.FDE
                 new SqlParam("@SRC", KDDbType.Int32, sourceLocaleId)))
             {
                 bool translated = false;
+                List<SqlParam> ps = new List<SqlParam>();
+                Func<object, string> param = v =>
+                {
+                    ps.Add(new SqlParam("@P" + ps.Count, KDDbType.Object, v));
+                    return ps[ps.Count - 1].Name;
+                };
                 List<string> values = names.Select(n =>
                 {
                     string dest;
                     if (StringComparer.OrdinalIgnoreCase.Equals(n, pk)) return string.Format("isnull(max({0}), 0) + 1", pk);
-                    if (n.Equals("FLOCALEID", StringComparison.OrdinalIgnoreCase)) return destLocaleId.ToString();
+                    if (n.Equals("FLOCALEID", StringComparison.OrdinalIgnoreCase)) return param(destLocaleId);
                     if (translations.ContainsKey(n) && row[n] != null && translations[n].TryGetValue(row[n].ToString(), out dest))
                     {
                         translated = true;
-                        return Literal(dest);
+                        return param(dest);
                     }
-                    return Literal(row[n]);
+                    return param(row[n]);
                 }).ToList();
                 if (!translated) continue;
                 if (keys.Count > 0)
-                    sqls.Add(string.Format("delete from {0} where {1} and FLOCALEID = {2}", tableName, string.Join(" and ", keys.Select(k => k + (row[k] == null ? " is null" : " = " + Literal(row[k])))), destLocaleId));
-                sqls.Add(string.Format(pk == null ? "insert into {0} ({1}) values ({2})" : "insert into {0} ({1}) select {2} from {0}", tableName, string.Join(", ", names), string.Join(", ", values)));
+                    sqls.Add(new KeyValuePair<string, List<SqlParam>>(string.Format("delete from {0} where {1} and FLOCALEID = {2}", tableName,
+                        string.Join(" and ", keys.Select(k => k + (row[k] == null ? " is null" : " = " + param(row[k])))), param(destLocaleId)), ps));
+                sqls.Add(new KeyValuePair<string, List<SqlParam>>(string.Format(pk == null ? "insert into {0} ({1}) values ({2})" : "insert into {0} ({1}) select {2} from {0}",
+                    tableName, string.Join(", ", names), string.Join(", ", values)), ps));
             }
             return sqls;
         }
@@ -185,10 +197,8 @@ where not exists (select 1 from t_bas_resinitdataitem where FTABLEID = @T and FF
             List<DynamicObject> rows = new List<DynamicObject>();
             Dictionary<string, object> registered = DBServiceHelper.ExecuteDynamicObject(ctx, "select FTABLENAME, FSUBSYSID from t_bas_restable")
                 .ToDictionary(r => r["FTABLENAME"].ToString(), r => r["FSUBSYSID"], StringComparer.OrdinalIgnoreCase);
-            foreach (DynamicObject table in DBServiceHelper.ExecuteDynamicObject(metaCtx, "select name from sqlite_master where type = 'table' and name like @L order by name", null, null,
-                CommandType.Text, new SqlParam("@L", KDDbType.String, "%" + likeName + "%")))
+            foreach (string name in DBServiceHelper.GetTableColumns(metaCtx, "%" + likeName + "%").Rows.Cast<DataRow>().Select(c => c["tablename"].ToString()).Distinct())
             {
-                string name = table["name"].ToString();
                 List<string> columns = TranslatableColumns(metaCtx, name);
                 if (columns.Count == 0 || onlyNotRegistered && registered.ContainsKey(name)) continue;
                 DynamicObject row = new DynamicObject(rowType);
@@ -245,7 +255,7 @@ where not exists (select 1 from t_bas_resinitdataitem where FTABLEID = @T and FF
         /// </summary>
         private static DataTable TableColumns(Context metaCtx, string tableName)
         {
-            return DBServiceHelper.ExecuteDataSet(metaCtx, "select name, type, pk from pragma_table_info(@T)", new SqlParam("@T", KDDbType.String, tableName ?? "")).Tables[0];
+            return DBServiceHelper.GetTableColumns(metaCtx, tableName ?? "");
         }
 
         private static bool IsLocale(DataRow column)
