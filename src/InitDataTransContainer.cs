@@ -239,6 +239,8 @@ namespace Kingdee.BOS.Lang.PlugIn
         protected override void CustomBindDataToGrid(DynamicObject dynamicObject, DynamicObject row)
         {
             dynamicObject["BillNo"] = row["FBillNo"].ToString();
+            dynamicObject["TableId"] = row["FTABLEID"];
+            dynamicObject["FieldId"] = row["FFIELDID"];
         }
         #endregion
 

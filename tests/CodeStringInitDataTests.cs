@@ -91,6 +91,8 @@ insert into T_BD_UNIT_L(FPKID,FUNITID,FLOCALEID,FNAME,FDESCRIPTION) values(1,1,2
         Assert.Equal("PUR_DELETE", Words(c)[0]["BillNo"]);
         Act(c, () => host.ClickTreeNode("FTreeViewSubSys", "BOS"));
         Assert.Equal("审核=:A;删除=Delete:B", Grid(c));
+        Act(c, () => host.ClickBarItem("tbStat"));
+        Assert.Equal("中英方案", host.Current.Model.GetValue("FSolutionName"));
     }
 
     [Fact]
@@ -175,7 +177,9 @@ insert into T_BD_UNIT_L(FPKID,FUNITID,FLOCALEID,FNAME,FDESCRIPTION) values(1,1,2
         Act(c, () => host.ClickTreeNode("FTreeViewIndex", "1-5"));
         Act(c, () => host.ClickBarItem("tbSyncFromTrans"));
         Assert.Equal("重量单位=:A;长度单位=Unit of length:B;计数单位=:A", Grid(c));
-        Assert.Equal("1|4", Scalar("LANG", "select FTABLEID || '|' || FFIELDID from t_bas_resinitdataitemtran where FDESTVALUE = 'Metre'"));
+        Act(c, () => host.SetValue("FDestValue", "Unit of weight", 0));
+        Act(c, () => host.ClickBarItem("tbSave"));
+        Assert.Equal("1|4,1|5,1|5", Scalar("LANG", "select group_concat(FTABLEID || '|' || FFIELDID) from t_bas_resinitdataitemtran where FDESTVALUE in ('Metre', 'Unit of length', 'Unit of weight') and FID > 2"));
     }
 
     [Fact]

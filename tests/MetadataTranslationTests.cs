@@ -103,6 +103,7 @@ update T_META_OBJECTTYPEVIEW set FKERNELXML = '{""Id"":""PUR_PurchaseOrder_V1"",
     [Fact]
     public void EditingATranslationFollowsSameTextRowsAndSavingWritesTheFormsMetadataAndStatus()
     {
+        Sql("LANG", "update t_bas_resmetadatawordstran set FDESTVALUE = 'Receipt', FINVALIDESTATUS = 'B' where FID = 1");
         HostSession host = Start("translator");
         HostView container = Open(host, "subsysDC1_PUR", "PUR_PurchaseOrder");
         host.SetValue("FDestValue", "Date", 3);
@@ -113,6 +114,7 @@ update T_META_OBJECTTYPEVIEW set FKERNELXML = '{""Id"":""PUR_PurchaseOrder_V1"",
         Assert.Equal("Date", meta.BusinessInfo.GetField("FEntryDate").Name[1033]);
         Assert.Equal("供應商", meta.BusinessInfo.GetField("FSupplierId").Name[3076]);
         Assert.Null(meta.BusinessInfo.GetField("FBillNo").Name[1033]);
+        Assert.Equal("Purchase Order", meta.Name[1033]);
         Assert.Equal(1L, Status("t_bas_resmetadataindex", "PUR_PurchaseOrder"));
         host.SetValue("FDestValue", "Bill No", 2);
         host.SetValue("FDestValue", "Supplier", 0);

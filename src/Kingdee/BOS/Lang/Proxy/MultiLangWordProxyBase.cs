@@ -4,6 +4,7 @@ using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.ControlElement;
 using Kingdee.BOS.Core.Metadata.EntityElement;
 using Kingdee.BOS.Core.Metadata.FieldElement;
+using Kingdee.BOS.Lang.Const;
 using Kingdee.BOS.Lang.LangEntity;
 using Kingdee.BOS.Lang.Util;
 using Kingdee.BOS.Orm.DataEntity;
@@ -297,7 +298,8 @@ namespace Kingdee.BOS.Lang.Proxy
 
         /// <summary>
         /// Writes the translations of the words last read into the metadata's texts of the
-        /// destination locale and saves the metadata in its data centre.
+        /// destination locale and saves the metadata in its data centre. As in the language
+        /// package, only valid words with a translation (translated or approved) are written.
         /// </summary>
         public virtual void SaveTranslatedMetaData()
         {
@@ -310,7 +312,7 @@ namespace Kingdee.BOS.Lang.Proxy
             foreach (var text in GetTexts(meta))
             {
                 MetaDataMultiLangTransItem item;
-                if (_items.TryGetValue(text.Key, out item) && (!string.IsNullOrEmpty(item.DestValue) || text.Value.Item2[Dest] != null))
+                if (_items.TryGetValue(text.Key, out item) && item.InValidStatus != BillStatus.Forbid && !string.IsNullOrEmpty(item.DestValue))
                 {
                     text.Value.Item2[Dest] = item.DestValue;
                 }
