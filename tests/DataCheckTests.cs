@@ -115,7 +115,7 @@ insert into t_bas_resinitdataitemtran(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEID
         Act(list, () => host.SetValue("FDestValue", "Save", 0));
         Act(list, () => host.ClickBarItem("tbSave", "FEntity"));
         Assert.Equal("Save|B|2", Scalar("select FDESTVALUE || '|' || FDOCUMENTSTATUS || '|' || FMODIFIERID from t_bas_restexttran where FID = 2"));
-        Assert.Equal(" --> Save", Scalar("select FMODTEXT from t_bas_restexttran_his where FID = 2"));
+        Assert.Equal("Save 保存 --> Save", Scalar("select FMODTEXT from t_bas_restexttran_his where FID = 2"));
 
         list = Check("0_TranSourceValueChange.ResSourceType");
         Act(list, () => host.SelectRows("FEntity", 0));
@@ -123,7 +123,7 @@ insert into t_bas_resinitdataitemtran(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEID
         Assert.Contains(host.Messages, m => m.Text == "成功翻译1条词条!");
         Assert.Equal("采购订单|Purchase Order|B", Scalar("select FSOURCEVALUE || '|' || FDESTVALUE || '|' || FDOCUMENTSTATUS from t_bas_restexttran where FID = 3"));
         Act(list, () => host.ClickBarItem("tbSaveSelect", "FEntity"));
-        Assert.Equal("自动翻译为：Purchase Order; --> Purchase Order", string.Join(";", DBUtils.ExecuteDynamicObject(new Context { DBId = "LANG" },
+        Assert.Equal("自动翻译为：Purchase Order;Purchase Order --> Purchase Order", string.Join(";", DBUtils.ExecuteDynamicObject(new Context { DBId = "LANG" },
             "select FMODTEXT from t_bas_restexttran_his where FID = 3 order by FENTRYID").Select(r => r["FMODTEXT"])));
 
         Act(list, () => host.ClickBarItem("tbTransSearch", "FEntity"));

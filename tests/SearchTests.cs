@@ -90,6 +90,12 @@ update t_bas_rescommonwords set FSOURCEENTRYID = 'S' || FID;");
         host.ClickButton("FBtnSearch");
         Assert.Equal("确定=;确定=;确定=Confirm;确定订单=Confirm order", Rows(search, "SearchList"));
         Assert.Equal("3", Colours(search));
+
+        host.SetValue("FSearchText", "");
+        host.SetValue("FCheckBoxTarget", "true");
+        host.SetValue("FSearchTextTarget", "Confirm");
+        host.ClickButton("FBtnSearch");
+        Assert.Equal("100%,53%", string.Join(",", ((DynamicObjectCollection)search.Model.DataObject["SearchList"]).Select(r => r["Match"])));
     }
 
     [Theory]

@@ -40,7 +40,7 @@ namespace Kingdee.BOS.Lang.ServiceHelper
                 result.Columns.Add(column, column == "FMATCHRATE" ? typeof(int) : typeof(object));
             }
             string sourcePattern = filter["FSOURCEVALUE"], destPattern = filter["FDESTVALUE"];
-            bool bySource = sourcePattern != "%";
+            bool bySource = sourcePattern.Trim('%') != "";
             foreach (string resType in resTypes.Where(SearchStores.ContainsKey))
             {
                 string[] store = SearchStores[resType];

@@ -2,6 +2,7 @@ using System;
 using Kingdee.BOS.Lang.Const;
 using Kingdee.BOS.Orm.DataEntity;
 using Kingdee.BOS.Resource;
+using Kingdee.BOS.ServiceHelper;
 
 namespace Kingdee.BOS.Lang.Command.StateConvertCommand
 {
@@ -41,7 +42,9 @@ namespace Kingdee.BOS.Lang.Command.StateConvertCommand
             obj["ModifyDate"] = blank ? null : (object)DateTime.Now;
             if (_writeHistory)
             {
-                AddHistory(ctx, obj, _historyEntityKey, " --> " + dest);
+                // "old --> new", the old being the translation stored before the edit.
+                DynamicObject stored = obj["Id"] == null ? null : BusinessDataServiceHelper.LoadSingle(ctx, obj["Id"], obj.DynamicObjectType);
+                AddHistory(ctx, obj, _historyEntityKey, (stored == null ? "" : Convert.ToString(stored["DestValue"])) + " --> " + dest);
             }
             return null;
         }
