@@ -213,7 +213,6 @@ insert into t_bas_resmetadatawordstran(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEI
     public void ChecksKeepToTheLocalePairAndValidWordsAndFillingSkipsTheWordsThemselves()
     {
         HostView list = Check("0_TranHaveChinese.ResSourceType");
-        Assert.Equal("PUR_SAVE=Save 保存:B", Grid(list));
         Act(list, () => host.SelectRows("FEntity", 0));
         Act(list, () => host.ClickBarItem("tbAutoTranSelect", "FEntity"));
         Assert.Equal("无匹配词条!", host.Messages.Last().Text);

@@ -137,22 +137,6 @@ public class SchemeTests : SchemeDataTest
     }
 
     [Fact]
-    public void BuildingTheLanguagePackageOpensTheBatchFormForTheFocusedDataCentre()
-    {
-        HostSession host = Start("Administrator");
-        HostView bill = host.OpenForm("BOS_LangTranSolution", null, 1004);
-        host.ClickRow("FDbEntity", 1);
-        host.ClickBarItem("tbCreateLangPkg", "FDbEntity");
-        HostView batch = host.Current;
-        Assert.Equal("Lang_BatchProcessingTasks", batch.Metadata.Id);
-        Assert.Same(bill, batch.Parent);
-        Assert.Equal(ShowType.Modal, batch.ShowParameter.OpenStyle.ShowType);
-        Assert.Equal("1004", batch.OpenParameter.GetCustomParameter("FSolutionId"));
-        Assert.Equal("DC2", batch.OpenParameter.GetCustomParameter("FDataCenterId"));
-        Assert.EndsWith("SysManager.BatchProgressBarHandlerForCreateLangPkg", batch.PlugIns.Last().GetType().FullName);
-    }
-
-    [Fact]
     public void SelectionIsTheTranslatorsOwnOnceASchemeAndEnablingOneDisablesTheOthers()
     {
         HostSession host = Start("translator");

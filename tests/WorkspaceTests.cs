@@ -209,6 +209,7 @@ insert into t_bas_resdomainwords(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEID,FDES
         Assert.Equal("OK|B|A", Word(3));
         Assert.Equal("OK|B|A", Word(4));
         Assert.Equal("2|1", Word(3, "FMODIFIERID || '|' || (FMODIFYDATE > '2000')"));
+        Assert.Equal("2|1", Word(4, "FSOURCEWORDCOUNT || '|' || FDESTWORDCOUNT"));
         Assert.Equal("关闭", editor.Model.GetValue("FSourceValue"));
 
         host.ClickBarItem("tbLast");

@@ -70,7 +70,13 @@ namespace Kingdee.BOS.Lang.Util
             {
                 string dest = saved["DestValue"].ToString();
                 List<DynamicObject> same = SameSourceRows(saved, gridRows, "A", "B").Where(r => Convert.ToString(r["DestValue"]) != dest).ToList();
-                same.ForEach(r => r["DestValue"] = dest);
+                // Counted as the grid counts an edited translation.
+                same.ForEach(r =>
+                {
+                    r["DestValue"] = dest;
+                    r["SourceWordCount"] = WordHelper.Instance.ComputeWordsCount(Convert.ToString(r["SourceValue"]), Convert.ToInt32(r["SourceLocaleId"]));
+                    r["DESTWORDCOUNT"] = WordHelper.Instance.ComputeWordsCount(dest, Convert.ToInt32(r["DestLocaleId"]));
+                });
                 new TranslateCommand(true, historyEntityKey).Execute(ctx, same, null);
                 indexes.AddRange(same.Select(r => gridRows.IndexOf(r)));
             }
