@@ -387,7 +387,10 @@ namespace Kingdee.BOS.Host
                 Field status = BusinessInfo.GetField("FDocumentStatus");
                 if (!save.Cancel && status != null && "Z".Equals(Model.DataObject[status.PropertyName])) Model.DataObject[status.PropertyName] = "A";
                 // The save records who modified the bill, and when.
-                foreach (Field f in BusinessInfo.GetFieldList().Where(f => !save.Cancel && (f.Kind == "Modifier" || f.Kind == "ModifyDate"))) Fill(f, f.Kind == "Modifier" ? "@User" : "@Now");
+                if (!save.Cancel)
+                {
+                    foreach (Field f in BusinessInfo.GetFieldList().Where(f => f.Kind == "Modifier" || f.Kind == "ModifyDate")) Fill(f, f.Kind == "Modifier" ? "@User" : "@Now");
+                }
                 r = save.Cancel ? new OperationResult() : BusinessDataServiceHelper.Save(Context, BusinessInfo, Model.DataObject);
             }
             Fire(p => p.AfterDoOperation(new AfterDoOperationEventArgs { Operation = new FormOperation { Operation = operation }, ExecuteResult = r.IsSuccess, OperationResult = r }));
