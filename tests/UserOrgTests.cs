@@ -49,13 +49,20 @@ public class UserOrgTests : SchemeDataTest
         host.ClickBarItem("tbReturnData");
         Assert.Equal("中英方案;简繁方案", org.Model.GetValue("FMulSolution"));
         host.SetValue("FMulSolution", "简繁方案");
+        host.F7("FMulUser");
+        Assert.Equal("SEC_User", host.Current.Metadata.Id);
+        host.ClickRow("FList", 0);
+        host.ClickRow("FList", 2);
+        host.ClickBarItem("tbReturnData");
+        Assert.Equal("Administrator;Developer", org.Model.GetValue("FMulUser"));
         host.ClickBarItem("tbSave");
         Assert.Equal("201,203", Convert(DbScalar("select FORGFUNCTIONS from T_ORG_ORGANIZATIONS where FORGID = 100")));
         Assert.Equal("1001= 1004=测试公司;翻译公司", Convert(DbScalar("select group_concat(FID || '=' || FADMITORGS, ' ') from T_BAS_RESTEXTTRANFILTER where FID in (1001, 1004)")));
+        Assert.Equal("1=100 2= 3=100", Convert(DbScalar("select group_concat(FUSERID || '=' || ifnull(FORGID, ''), ' ') from T_SEC_USER")));
         host.Close();
         org = host.OpenForm("ORG_Organizations", null, 100);
         Assert.Equal("简繁方案", org.Model.GetValue("FMulSolution"));
-        Assert.Equal("Administrator;translator;Developer", org.Model.GetValue("FMulUser"));
+        Assert.Equal("Administrator;Developer", org.Model.GetValue("FMulUser"));
         Assert.Equal(new object[] { true, false, true }, new[] { "FIsTranslateBox", "FIsAuditBox", "FIsTestBox" }.Select(k => org.Model.GetValue(k)));
     }
 }
