@@ -53,6 +53,9 @@ public class SchemeTests : SchemeDataTest
     public void SchemeFormsAreRefusedWithOneLanguage()
     {
         Sql("LANG", "update T_BAS_RESTEXTTRANFILTER set FFORBIDSTATUS = 'B'");
+        HostView list = OpenSchemeList(Start("Administrator"));
+        Assert.True(list.IsList && list.Metadata.Id == "BOS_LangTranSolution");
+        Sql("LANG", "delete from T_BD_LANGUAGE where FMSNUMBER = 1033");
         HostSession host = Start("Administrator");
         OpenSchemeList(host);
         host.OpenForm("BOS_LangTranSolution", null, 1001);

@@ -72,10 +72,14 @@ namespace Kingdee.BOS.Host
             ctx.SessionId = Guid.NewGuid().ToString("N");
             ctx.UserToken = Guid.NewGuid().ToString("N");
             ctx.UserLocale = ctx.LogLocale = CultureInfo.GetCultureInfo(lcid);
-            ctx.UseLanguageIds.Add(lcid);
-            ctx.UseLanguages.Add(new LanguageInfo { LocaleId = lcid, LocaleName = ctx.UserLocale.NativeName });
-            ctx.SysLanguageIds.Add(lcid);
-            ctx.SysLanguages.Add(new LanguageInfo { LocaleId = lcid, LocaleName = ctx.UserLocale.NativeName });
+            // The data centre's languages, the login locale first and once.
+            foreach (int id in new[] { lcid }.Concat(DBUtils.ExecuteDynamicObject(ctx, "select FMSNUMBER from T_BD_LANGUAGE order by FID").Select(r => Convert.ToInt32(r["FMSNUMBER"]))).Distinct())
+            {
+                ctx.UseLanguageIds.Add(id);
+                ctx.UseLanguages.Add(new LanguageInfo { LocaleId = id, LocaleName = CultureInfo.GetCultureInfo(id).NativeName });
+                ctx.SysLanguageIds.Add(id);
+                ctx.SysLanguages.Add(new LanguageInfo { LocaleId = id, LocaleName = CultureInfo.GetCultureInfo(id).NativeName });
+            }
             if (user["FORGID"] != null) ctx.CurrentOrganizationInfo.ID = Convert.ToInt64(user["FORGID"]);
             UserType type;
             if (!Enum.TryParse(Convert.ToString(user["FUSERTYPE"]), true, out type)) type = UserType.Org;
