@@ -74,10 +74,8 @@ namespace Kingdee.BOS.Lang.PlugIn
 
         protected override int DoAutoTranFromDomainWordBank()
         {
-            // The indexer throws KeyNotFoundException when the selected node has no top-class
-            // entry, unlike GetTopClassID, which falls back to "OTHER".
             return MultiLangToolServiceHelper.TranCodeStringFromDomainWordBank(View.Context, LangContext.SourceLocaleID, LangContext.DestLocaleID, SelectedNodeID,
-                DbConst.TopClassID[SelectedNodeID]);
+                this.GetTopClassID());
         }
 
         protected override DynamicObject[] GetAutoTranTranWords()
@@ -101,10 +99,6 @@ namespace Kingdee.BOS.Lang.PlugIn
             };
             TreeInstance = View.GetControl<TreeView>("FTreeViewSubSys");
             TreeInstance.SetRootNode(root);
-            // Selection is applied before SelectedNodeID defaults to the first subsystem, so on
-            // first load the tree has no visible selection even though the grid uses that
-            // subsystem.
-            TreeInstance.Select(this.SelectedNodeID);
             this.curRootNode = root;
             if (sysList.Count > 0)
             {
@@ -113,6 +107,7 @@ namespace Kingdee.BOS.Lang.PlugIn
                     SelectedNodeID = sysList[0].id;
                 }
             }
+            TreeInstance.Select(this.SelectedNodeID);
             View.UpdateView("FTreeViewSubSys");
 
         }

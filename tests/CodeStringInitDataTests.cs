@@ -98,6 +98,9 @@ insert into T_BD_UNIT_L(FPKID,FUNITID,FLOCALEID,FNAME,FDESCRIPTION) values(1,1,2
     [Fact]
     public void CodeStringsTranslateFromTheCommonAndDomainBanksAndFromIdenticalTexts()
     {
+        Sql("LANG", @"insert into T_META_SUBSYSTEM(FID,FNUMBER,FSEQ) values('XSYS','XSYS',20);
+insert into t_bas_restextitem(FRESFILEID,FSUBSYSID,FLOCALEID,FVALUE) values('XS_OK','XSYS',2052,'确定');
+insert into t_bas_resdomainwords(FID,FSOURCELOCALEID,FDESTLOCALEID,FSOURCEVALUE,FDESTVALUE,FDOCUMENTSTATUS,FSUBSYSID,FTOPCLASSID) values(3,2052,1033,'确定','OK','C','XSYS','OTHER')");
         HostView c = Open(CodeNode, "DF5");
         Act(c, () => host.ClickBarItem("tbFromCWB"));
         Act(c, () => host.ClickBarItem("tbFromDWB"));
@@ -105,6 +108,9 @@ insert into T_BD_UNIT_L(FPKID,FUNITID,FLOCALEID,FNAME,FDESCRIPTION) values(1,1,2
         Assert.Equal("删除=Delete:B;供应商=:A;保存=Save:B;采购订单=Purchase Order:B", Grid(c));
         Assert.Equal("PUR|PUR_SAVE|B", Scalar("LANG", "select FSUBSYSID || '|' || FRESFILEID || '|' || FDOCUMENTSTATUS from t_bas_restexttran where FSOURCEENTRYID = 'PUR_SAVE'"));
         Assert.Equal("自动翻译为：Save", Scalar("LANG", "select h.FMODTEXT from t_bas_restexttran_his h join t_bas_restexttran t on t.FID = h.FID where t.FSOURCEENTRYID = 'PUR_SAVE'"));
+        Act(c, () => host.ClickTreeNode("FTreeViewSubSys", "XSYS"));
+        Act(c, () => host.ClickBarItem("tbFromDWB"));
+        Assert.Equal("确定=OK:B", Grid(c));
         Assert.Empty(host.Errors);
     }
 

@@ -201,10 +201,11 @@ insert into t_bas_resdomainwords(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEID,FDES
         host.ClickBarItem("tbNext");
         Assert.Equal("CW4", editor.Model.GetValue("FBillNo"));
         host.ClickBarItem("tbPrevious");
+        host.SetValue("FDestValue", null);
         host.SetValue("FDestValue", "OK");
         Assert.Equal("B", editor.Model.GetValue("FDocumentStatus"));
         Assert.Equal("OK", Rows(bank)[2]["DestValue"]);
-        Assert.Equal(" --> OK", ((DynamicObjectCollection)editor.Model.DataObject["History"]).Last()["ModText"]);
+        Assert.Equal(new object[] { " --> ", " --> OK" }, ((DynamicObjectCollection)editor.Model.DataObject["History"]).Select(h => h["ModText"]));
         host.ClickBarItem("tbSave");
         Assert.Equal("OK|B|A", Word(3));
         Assert.Equal("OK|B|A", Word(4));

@@ -349,11 +349,10 @@ namespace Kingdee.BOS.Lang.BasePlugIn
                 // Editing the translation always moves the entry to "B", whatever status it had
                 // before.
                 model["DocumentStatus"] = "B";
-                // Both counts are recomputed on every edit, each with the locale of its own text.
-                // A null SourceValue or DestValue would throw at ToString here, and so would a
-                // non-numeric locale id at int.Parse.
+                // Both counts are recomputed on every edit, each with the locale of its own text; a
+                // cleared translation counts 0.
                 model["SourceWordCount"] = WordHelper.Instance.ComputeWordsCount(model["SourceValue"].ToString(), int.Parse(this.Model.DataObject["SourceLocaleId"].ToString()));
-                model["DESTWORDCOUNT"] = WordHelper.Instance.ComputeWordsCount(model["DestValue"].ToString(), int.Parse(this.Model.DataObject["DestLocaleId"].ToString()));
+                model["DESTWORDCOUNT"] = WordHelper.Instance.ComputeWordsCount(Convert.ToString(model["DestValue"]), int.Parse(this.Model.DataObject["DestLocaleId"].ToString()));
                 // The history row is built from the item type of the collection loaded in
                 // AfterBindData. This handler therefore relies on AfterBindData having run first.
                 DynamicObject history = new DynamicObject(tranHistoryCollection.DynamicCollectionItemPropertyType);
