@@ -590,7 +590,7 @@ namespace Kingdee.BOS.Lang.PlugIn
                     if (NeedSaveData[type].ContainsKey(unionKey) && history.Count > 0)
                     {
                         string modifyText = history[history.Count - 1]["ModText"].ToString();
-                        newRow["ModText"] = modifyText.Replace(oldValue, newValue);
+                        newRow["ModText"] = modifyText.Substring(0, modifyText.LastIndexOf(" --> ")) + " --> " + newValue;
                         history[history.Count - 1] = newRow;
                     }
                     else
