@@ -24,8 +24,8 @@ namespace Kingdee.BOS.Lang.PlugIn
             else
             {
                 // The user condition is always added, so the list shows only the current user's
-                // selections whatever filter was chosen.
-                filterString = e.FilterString + " AND " + string.Format(" FTRANSLATOR = {0}", this.Context.UserId);
+                // selections whatever filter was chosen; the chosen filter is kept whole in brackets.
+                filterString = "(" + e.FilterString + ") AND " + string.Format(" FTRANSLATOR = {0}", this.Context.UserId);
             }
             e.AppendQueryFilter(filterString.ToString());
         }
