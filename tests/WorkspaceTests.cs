@@ -83,6 +83,9 @@ insert into t_bas_resdomainwords(FID,FBILLNO,FSOURCEENTRYID,FSOURCELOCALEID,FDES
         Assert.Equal(2L, Rows(bank)[1]["ModifierId_Id"]);
         host.ClickBarItem("tbSaveSelect");
         Assert.Contains("请先将修改的词条保存后再进行操作", Messages(host));
+        Sql("LANG", "alter table t_bas_rescommonwords rename to t_hold");
+        host.ClickBarItem("tbSave");
+        Sql("LANG", "alter table t_hold rename to t_bas_rescommonwords");
         host.ClickBarItem("tbSave");
         Assert.Equal("Remove it|B|A", Word(2));
         Assert.Equal(" --> Remove it", DBUtils.ExecuteScalar(new Context { DBId = "LANG" }, "select FMODTEXT from t_bas_rescommonwords_his where FID = 2"));

@@ -266,9 +266,8 @@ namespace Kingdee.BOS.Lang.BasePlugIn
                 case BarItemKey.TBSAVE:
                     // The save button sends only the rows that were edited. An empty NeedSaveData
                     // makes ExecuteStateCommand show "no data changed" and return. The buffer is
-                    // cleared right after, no matter what happens.
+                    // cleared by the command's success callback, so a failed save keeps the edits.
                     ExecuteStateCommand(new TranslateCommand(true, HistroyEntityKey), NeedSaveData.Values.ToList());
-                    NeedSaveData.Clear();
                     break;
                 case BarItemKey.TBDELETE:
                     DeleteWord();
