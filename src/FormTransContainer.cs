@@ -334,6 +334,10 @@ namespace Kingdee.BOS.Lang.PlugIn
                         this.UpdateMetaDataAndStatus();
                     }, (result) =>
                     {
+                        if (!result.Success && result.Exception != null)
+                        {
+                            Logger.Error("LangPlugIn", "FormTransContainer", result.Exception);
+                        }
                     });
                     break;
 

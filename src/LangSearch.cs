@@ -425,6 +425,10 @@ namespace Kingdee.BOS.Lang.PlugIn
                     UpdateMetaData(savedData);
                 }, result =>
                 {
+                    if (!result.Success && result.Exception != null)
+                    {
+                        Kingdee.BOS.Log.Logger.Error("LangPlugIn", "LangSearch", result.Exception);
+                    }
                 });
 
                 isChanged = true;

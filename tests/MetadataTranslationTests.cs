@@ -121,6 +121,14 @@ update T_META_OBJECTTYPEVIEW set FKERNELXML = '{""Id"":""PUR_PurchaseOrder_V1"",
         host.ClickBarItem("tbSave");
         Assert.Equal(2L, Status("t_bas_resmetadataindex", "PUR_PurchaseOrder"));
         Assert.Equal("Supplier", Meta("PUR_PurchaseOrder").BusinessInfo.GetField("FSupplierId").Name[1033]);
+
+        var log = new StringWriter();
+        Console.SetError(log);
+        host.SetValue("FDestValue", "Order No", 2);
+        Sql("DC1", "create trigger t_lock before update on T_META_OBJECTTYPE begin select raise(fail, 'locked'); end");
+        host.ClickBarItem("tbSave");
+        Console.SetError(new StreamWriter(Console.OpenStandardError()) { AutoFlush = true });
+        Assert.Contains("AfterBarItemClick", log.ToString());
     }
 
     [Fact]
