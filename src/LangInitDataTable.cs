@@ -52,12 +52,12 @@ namespace Kingdee.BOS.Lang.PlugIn
                                 // field is checked.
                                 col["TABLEID"] = row["Id"];
 
-                                int fieldID = MultiLangToolServiceHelper.GetFieldID(Context, col["FIELDNAME"].ToString(), row["TableName"].ToString());
+                                int fieldID = MultiLangToolServiceHelper.GetFieldID(Context, System.Convert.ToString(col["FIELDNAME"]), row["TableName"].ToString());
 
                                 //验证字段
                                 if (fieldID == 0)
                                 {
-                                    View.ShowErrMessage(string.Format(ResManager.LoadKDString("字段名{0}不存在，请确认!", "002073030013120", SubSystemType.BOS), col["FIELDNAME"].ToString()),
+                                    View.ShowErrMessage(string.Format(ResManager.LoadKDString("字段名{0}不存在，请确认!", "002073030013120", SubSystemType.BOS), System.Convert.ToString(col["FIELDNAME"])),
                                         ResManager.LoadKDString("保存失败", "002073030013114", SubSystemType.BOS), MessageBoxType.Notice);
                                     e.Cancel = true;
                                     // Stops at the first unknown field; later rows keep their old

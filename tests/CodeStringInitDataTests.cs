@@ -254,6 +254,9 @@ insert into t_bas_resdomainwords(FID,FSOURCELOCALEID,FDESTLOCALEID,FSOURCEVALUE,
         host.SetValue("FFIELDNAME", "FNOPE", 0);
         host.ClickBarItem("tbSave");
         Assert.Equal("字段名FNOPE不存在，请确认!", host.Messages.Last().Text);
+        host.SetValue("FFIELDNAME", null, 0);
+        host.ClickBarItem("tbSave");
+        Assert.Equal("字段名不存在，请确认!", host.Messages.Last().Text);
         Assert.Equal("0", Scalar("LANG", "select count(*) from t_bas_restable where FTABLENAME = 'T_BD_COLOR_L'"));
         host.SetValue("FFIELDNAME", "FNAME", 0);
         host.ClickBarItem("tbSave");
