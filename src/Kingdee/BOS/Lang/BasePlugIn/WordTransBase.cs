@@ -50,11 +50,11 @@ namespace Kingdee.BOS.Lang.BasePlugIn
                 // Rows with a nonzero FTRANID already exist as saved entries and are loaded whole
                 // below; the rest become new unsaved rows built here.
                 if (item["FTRANID"] != null && item["FTRANID"].ToString() != "0") {
-                    tranIds.Add(item["FTRANID"].ToString());
                     try {
                         // A duplicate FTRANID makes Add throw; the exception is swallowed, so the
-                        // first row wins in the map but the ID is still listed twice in tranIds.
+                        // first row wins in the map and the ID is listed once in tranIds.
                         trandatas.Add(item["FTRANID"].ToString(), item);
+                        tranIds.Add(item["FTRANID"].ToString());
                     } catch (Exception) {
                     }
                 } else {
@@ -79,8 +79,7 @@ namespace Kingdee.BOS.Lang.BasePlugIn
             var objs = BusinessDataServiceHelper.Load(View.Context, tranIds.ToArray(), this.FormMetaData.BusinessInfo.GetDynamicObjectType());
 
             // When a sort is set, rows are added in the order of tranIds, that is, the order
-            // GetData returned, since Load may not keep that order. A duplicated ID then adds the
-            // same row twice.
+            // GetData returned, since Load may not keep that order.
             if (FilterParam != null && !string.IsNullOrWhiteSpace(FilterParam.SortString)) {
                 foreach (var pk in tranIds) {
                     var obj = objs.FirstOrDefault(f => f["Id"] != null && f["Id"].ToString() == pk);
