@@ -178,6 +178,10 @@ namespace Kingdee.BOS.Lang.PlugIn
             {
                 _replaceObject.ReplaceText = View.Model.GetValue("FReplaceText").ToString();
             }
+            else
+            {
+                _replaceObject.ReplaceText = null;
+            }
             if (View.Model.GetValue("FIsMatchCase") != null && !String.IsNullOrWhiteSpace(View.Model.GetValue("FIsMatchCase").ToString()))
             {
                 _replaceObject.IsMatchCase = Convert.ToBoolean(View.Model.GetValue("FIsMatchCase").ToString());
