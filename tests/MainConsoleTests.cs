@@ -43,6 +43,8 @@ public class MainConsoleTests : ConsoleTest
         HostSession host = Start("translator");
         Assert.Equal("无翻译方案", host.GetView("MainPage").GetControl("FBtnOrg").Text);
         Assert.Null(host.GetView("MainPage").OpenParameter.GetCustomParameter("TranSolutionID"));
+        host.ClickButton("FBtnOrg");
+        Assert.Empty(host.Errors);
     }
 
     [Fact]

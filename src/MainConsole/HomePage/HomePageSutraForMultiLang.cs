@@ -127,7 +127,8 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
             if (StringUtils.EqualsIgnoreCase(e.Key, "FBtnOrg"))
             {
                 //按钮切换翻译方案
-                TranSolutionItem tranSolutionItem = tranSolutionList[e.MenuKey];
+                TranSolutionItem tranSolutionItem;
+                if (!tranSolutionList.TryGetValue(e.MenuKey ?? "", out tranSolutionItem)) return;
                 var control = View.GetControl("FBtnOrg");
                 if (null != control)
                     control.Text = tranSolutionItem.Name;
