@@ -328,7 +328,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                 case "FBTNUPDATETRANVIEW":
                     this.ShowBatchProcessingForm("更新翻译方案目标View", "ProgressBarHandlerForUpdateView");
                     break;
-                case "FBTNUPDATEVIEWINDEXSTATUS":
+                case "FBTNCREATELANGPKG":
                     //语言包处理
                     this.ShowBatchProcessingForm("构建语言包", "ProgressBarHandlerForCreateLangPkg");
                     break;
