@@ -170,7 +170,8 @@ namespace Kingdee.BOS
         Boolean,
         DateTime,
         Binary,
-        Object
+        Object,
+        udt_varchartable
     }
 
     public class SqlParam
