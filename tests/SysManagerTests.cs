@@ -143,6 +143,10 @@ insert into t_bas_resmetadatawordstran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEENTR
         Assert.Equal("K1\t保存成功\tSaved", File.ReadAllText(Path.Combine(package, "DC2", "1033", "ResourceFile", "BOS.txt")).Trim());
         Assert.True(File.Exists(Path.Combine(package, "LANG", "1033", "ResourceFile", "BOS.txt")));
         Assert.Equal("FDate\t日期\tDate", File.ReadAllText(Path.Combine(package, "DC2", "1033", "MetaData", "STK_InStock.txt")).Trim());
+        Sql("mc", "alter table T_MC_DATACENTER rename to T_MC_GONE");
+        host.ClickButton("FStart");
+        host.Wait();
+        Sql("mc", "alter table T_MC_GONE rename to T_MC_DATACENTER");
         host.Close();
         Assert.True(job.IsClosed);
         Assert.Empty(host.Errors);

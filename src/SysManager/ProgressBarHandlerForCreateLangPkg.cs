@@ -62,14 +62,14 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                         SetProgressBarVisable(true);
                         View.SendAynDynamicFormAction(View);
 
-                        // The job runs on a worker thread. Only a success or a failure without an
-                        // exception clears the busy flag, so after a failure that has an
-                        // exception, Start keeps reporting that a run is in progress.
+                        // The job runs on a worker thread. Its end clears the busy flag; a
+                        // failure with an exception is logged too.
                         MainWorker.QuequeTask(base.Context, CreateLangPkg, result =>
                         {
                             if (!result.Success && result.Exception != null)
                             {
                                 Logger.Error("LangPlugIn", "ProgressBarHandlerForCreateLangPkg", result.Exception);
+                                CancelTask = true;
                             }
                             else
                             {
