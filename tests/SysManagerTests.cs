@@ -274,7 +274,15 @@ insert into T_BAS_CHARLIB(FDESTLOCALEID,FSOURCEVALUE,FDESTVALUE) values(3076,'�
         Sql("LANG", @"insert into t_bas_resmetadatawordstran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEENTRYID,FSOURCEVALUE,FDESTVALUE,FINVALIDESTATUS,FOBJECTID,FTYPENAME,FELEMENTKEY,FPROPERTYNAME) values
  (2052,1033,'1','采购订单','Purchase Order','B','PUR_PurchaseOrder','Form','PUR_PurchaseOrder','Name'),(2052,1033,'2','单据编号','','A','PUR_PurchaseOrder','Field','FBillNo','Name'),
  (2052,1033,'3','旧单','Old','A','OLD_Form','Form','OLD_Form','Name');");
-        Run(Start("Administrator"), "FBtnUpdateIndexStatus");
+        HostSession host = Start("Administrator");
+        HostView failed = OpenJob(host, "FBtnUpdateIndexStatus", "1001", "DC1");
+        Sql("mc", "alter table T_MC_DATACENTER rename to T_MC_GONE");
+        host.ClickButton("FStart");
+        host.Wait();
+        Sql("mc", "alter table T_MC_GONE rename to T_MC_DATACENTER");
+        Assert.False(failed.GetControl("FCancel").Enabled);
+        host.Close();
+        Run(host, "FBtnUpdateIndexStatus");
         Assert.Equal("OLD_Form:旧单:B,PUR_PurchaseOrder:采购订单:A,PUR_PurchaseOrder:单据编号:A", Words("t_bas_resmetadatawordstran", "%"));
         Assert.Equal("1", Scalar("LANG", "select FSTATUS from t_bas_resmetadataindex where FOBJECTID = 'PUR_PurchaseOrder'"));
     }

@@ -47,11 +47,12 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                     MainWorker.QuequeTask(this.Context, InvalidateWordsAndUpdateTranslateStatus,
                          result =>
                          {
-                             // A failure with an exception is only logged and leaves CancelTask
-                             // false; the job body calls DoCancel itself.
+                             // A failure with an exception is logged and cancelled here, as the
+                             // job body's own DoCancel call was skipped.
                              if (!result.Success && result.Exception != null)
                              {
                                  Logger.Error("LangPlugIn", "ProgressBarHandlerForStatus", result.Exception);
+                                 DoCancel();
                              }
                              else
                              {
