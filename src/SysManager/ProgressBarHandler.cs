@@ -704,12 +704,12 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                     // and CancelTask from there.
                     MainWorker.QuequeTask(ctx, new Action(TaskProcessFuncStart), asyResult =>
                     {
-                        // CancelTask is reset to true only when the worker did not fail with an
-                        // exception. After such a failure, the flag stays false until the user
-                        // cancels, and the form stays blocked from closing until then.
+                        // CancelTask is reset to true when the worker ends; a failure with an
+                        // exception is logged too.
                         if (!asyResult.Success && asyResult.Exception != null)
                         {
                             Logger.Error("LangPlugIn", "BatchProgressBarHandler", asyResult.Exception);
+                            this.CancelTask = true;
                         }
                         else
                         {
