@@ -388,8 +388,8 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
             string sqlstr = string.Format(@"
 select t1.FMSNUMBER,t2.FNAME from T_BD_Language t1
 left join T_BD_Language_L t2
-on t1.FID=t2.FID and t2.FLOCALEID=2052
-where t1.FMSNUMBER={0}", item.DestLocaleID);
+on t1.FID=t2.FID and t2.FLOCALEID={1}
+where t1.FMSNUMBER={0}", item.DestLocaleID, Context.UserLocale.LCID);
             DataTable dataTableNumber = DBServiceHelper.ExecuteDataSet(Context, sqlstr).Tables[0];
             if (dataTableNumber.Rows.Count > 0)
             {
