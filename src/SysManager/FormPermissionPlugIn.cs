@@ -253,6 +253,10 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                                 }
                             }
                         }
+                        else
+                        {
+                            this.Model.GetEntityDataObject(entity).Clear();
+                        }
                         //写入参数集
                         this.Model.EndIniti();
                         this.View.UpdateView(entity.Key);
