@@ -30,7 +30,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                     {
                         if (!CancelTask)
                         {
-                            View.ShowMessage(ResManager.LoadKDString("正在处理....", "002073030013180", SubSystemType.GL));
+                            View.ShowMessage(ResManager.LoadKDString("正在处理....", "002073030013180", SubSystemType.LANG));
                             return;
                         }
 
@@ -97,7 +97,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
             // "2052" and "1033".
             if (solution == null || solution["SourceLocaleId"].ToString()!= "2052" || solution["DestLocaleId"].ToString() != "1033")
             {
-                View.ShowMessage(ResManager.LoadKDString("同步新增词条功能仅对中译英方案有效!", "002073030013246", SubSystemType.GL));
+                View.ShowMessage(ResManager.LoadKDString("同步新增词条功能仅对中译英方案有效!", "002073030013246", SubSystemType.LANG));
                 return false;
             }
 
