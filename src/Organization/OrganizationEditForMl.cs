@@ -194,7 +194,7 @@ namespace Kingdee.BOS.Lang.PlugIn.Organization
                 DBServiceHelper.Execute(this.Context, sqls[i], new List<SqlParam>
                 {
                     new SqlParam("@ORGID", DbType.Int64, orgId),
-                    new SqlParam("@IDS", KDDbType.udt_varchartable, companyManage[i / 2].Select(s => s.Key.ToString()).ToArray())
+                    new SqlParam("@IDS", DbType.String, companyManage[i / 2].Select(s => s.Key.ToString()).ToArray())
                 });
             }
             // As LangSolutionEdit forms it: the names of the scheme's orgs in row order, joined by ";".

@@ -170,8 +170,7 @@ namespace Kingdee.BOS
         Boolean,
         DateTime,
         Binary,
-        Object,
-        udt_varchartable
+        Object
     }
 
     public class SqlParam

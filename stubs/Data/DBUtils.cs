@@ -95,10 +95,6 @@ namespace Kingdee.BOS.App.Data
             {
                 string name = p.Name.StartsWith("@") || p.Name.StartsWith(":") || p.Name.StartsWith("$") ? p.Name : "@" + p.Name;
                 object v = p.Value;
-                if (v is string[] && p.KDDbType != KDDbType.udt_varchartable)
-                {
-                    throw new InvalidCastException("Failed to convert parameter value from a String[] to a " + p.KDDbType + ".");
-                }
                 if ((v is string || v is string[]) && Regex.IsMatch(sql, @"fn_StrSplit\s*\(\s*" + Regex.Escape(name) + @"\b", RegexOptions.IgnoreCase))
                 {
                     v = new JavaScriptSerializer().Serialize(v as string[] ?? ((string)v).Split(','));

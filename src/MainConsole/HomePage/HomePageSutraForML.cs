@@ -252,10 +252,10 @@ where FUSERID = {this.Context.UserId} and FDATACENTERID = @FDATACENTERID";
                         continue;
                     }
 
-                    // Distinct object ids are passed as one varchar-table parameter that
-                    // fn_StrSplit reads. For example, ids "A","B" match FIDs A and B.
+                    // Distinct object ids are passed as a single parameter and split by
+                    // fn_StrSplit on ','. For example, ids "A","B" match FIDs A and B.
                     string[] ids = dycs1.Select(s => s["FOBJECTID"] as string).Distinct().ToArray();
-                    SqlParam param = new SqlParam("@FID", KDDbType.udt_varchartable, ids);
+                    SqlParam param = new SqlParam("@FID", KDDbType.String, ids);
 
                     sql = $@"select tm.FID, tmlsrc.FNAME FSRCNAME, tmldest.FNAME FDESTNAME
 from T_META_OBJECTTYPE tm 

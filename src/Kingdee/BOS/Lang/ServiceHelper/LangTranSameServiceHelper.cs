@@ -85,7 +85,7 @@ and isnull(FDESTVALUE, '') <> ''{1} and FSOURCEVALUE in (select FSOURCEVALUE fro
             if (sourceValues.Count == 0 || !LangToolUtil.GetResSourceTypeFormIdDictionary().TryGetValue(resSourceType, out formId))
                 return new DynamicObject[0];
             return GetSame(ctx, formId, CacheManagerHelper.GetFormMetaData(ctx, formId).BusinessInfo.Entrys[0].TableName, "select FID from table(fn_StrSplit(@V, ',', 1))",
-                sourceLocaleId, destLocaleId, new SqlParam("@V", KDDbType.udt_varchartable, sourceValues.Values.Distinct().ToArray()))
+                sourceLocaleId, destLocaleId, new SqlParam("@V", KDDbType.String, sourceValues.Values.Distinct().ToArray()))
                 .Where(w => !sourceValues.ContainsKey(Convert.ToInt32(w["Id"]))).ToArray();
         }
     }
