@@ -118,7 +118,7 @@ insert into T_META_OBJECTTYPE(FID,FMODELTYPEID,FSUBSYSID) values('PUR_PurchaseOr
  (2052,1033,'保存成功','Saved','C','BOS','K1'),(2052,1033,'未译','','A','BOS','K2');
 insert into t_bas_resmetadatawordstran(FSOURCELOCALEID,FDESTLOCALEID,FSOURCEENTRYID,FSOURCEVALUE,FDESTVALUE,FDOCUMENTSTATUS,FOBJECTID) values (2052,1033,'FDate','日期','Date','B','STK_InStock');");
         HostSession host = Start("Administrator");
-        HostView job = OpenJob(host, "FBtnCreateLangPkg", "1002", "DC2,LANG");
+        HostView job = OpenJob(host, "FBtnUpdateViewIndexStatus", "1002", "DC2,LANG");
         string package = Path.Combine(Folder, "LangPackage");
         using (Lock("LANG"))
         {

@@ -332,7 +332,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                 case "FBTNUPDATETRANVIEW":
                     this.ShowBatchProcessingForm("更新翻译方案目标View", "ProgressBarHandlerForUpdateView");
                     break;
-                case "FBTNCREATELANGPKG":
+                case "FBTNUPDATEVIEWINDEXSTATUS":
                     //语言包处理
                     this.ShowBatchProcessingForm("构建语言包", "ProgressBarHandlerForCreateLangPkg");
                     break;
