@@ -121,7 +121,7 @@ namespace Kingdee.BOS.Lang.PlugIn
             {
                 case "FBILLNO":
                     // Width is given as a locale value under LCID 2052.
-                    ap.Width = new LocaleValue("100", 2052);
+                    ap.Width = new LocaleValue("100", (int)Enum.LangEnums.LocalLngEnum.ZH_CN);
                     break;
                 default:
                     base.SetGridColAppearance(ap, visible);

@@ -47,7 +47,7 @@ namespace Kingdee.BOS.Lang.PlugIn
                 case "FTopClassName":
                     ap.Visible = 0;
                     ap.Locked = -1;
-                    ap.Width = new LocaleValue("120", 2052);
+                    ap.Width = new LocaleValue("120", (int)Enum.LangEnums.LocalLngEnum.ZH_CN);
                     break;
             }
         }

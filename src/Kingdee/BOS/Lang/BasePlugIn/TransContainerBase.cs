@@ -378,9 +378,9 @@ namespace Kingdee.BOS.Lang.BasePlugIn
             int SrcLCID = int.Parse(LangContext.SourceLocaleID);
             int DesLCID = int.Parse(LangContext.DestLocaleID);
             //导出简体中文译成繁体中文的多语言翻译数据
-            if (DesLCID == 1033 && SrcLCID == 2052)
+            if (DesLCID == 1033 && SrcLCID == (int)LangEnums.LocalLngEnum.ZH_CN)
             {
-                DesLCID = 3076;
+                DesLCID = (int)LangEnums.LocalLngEnum.ZH_TW;
                 string filePath = ExportMultiDataFile(SrcLCID, DesLCID);
                 if (!ObjectUtils.IsNullOrEmpty(filePath))
                 {
