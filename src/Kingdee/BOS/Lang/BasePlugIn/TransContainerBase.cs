@@ -711,11 +711,11 @@ namespace Kingdee.BOS.Lang.BasePlugIn
                 {
                     foreach (var baseDataField in baseDataFields)
                     {
-                        String index = ((DynamicMetadata)baseDataField.DynamicProperty).Name;
-                        String index1 = index + "_Id";
-                        if (saveData[index1] != null && saveData[index1].ToString() != "0" && saveData[index] == null)
+                        String propertyName = ((DynamicMetadata)baseDataField.DynamicProperty).Name;
+                        String idPropertyName = propertyName + "_Id";
+                        if (saveData[idPropertyName] != null && saveData[idPropertyName].ToString() != "0" && saveData[propertyName] == null)
                         {
-                            saveData[index] = View.Model.LoadFieldDataWithCoreFilter(baseDataField, saveData[index1], saveData);
+                            saveData[propertyName] = View.Model.LoadFieldDataWithCoreFilter(baseDataField, saveData[idPropertyName], saveData);
                         }
                     }
                 }
@@ -1165,13 +1165,13 @@ namespace Kingdee.BOS.Lang.BasePlugIn
             string sqlStrUser = string.Format(
                 @"select FUSERID from T_SEC_USER where FNAME = @FNAME");
 
-            SqlParam[] userIDs =
+            SqlParam[] userNameParams =
             {
                 new SqlParam("@FNAME", KDDbType.String, Context.UserName)
             };
             DynamicObjectCollection objs =
             DBServiceHelper.ExecuteDynamicObject(Context, sqlStrUser, null, null,
-                CommandType.Text, userIDs);
+                CommandType.Text, userNameParams);
             if (objs != null && objs.Count > 0)
                 userId = Convert.ToInt64(objs[0]["FUSERID"]);
             return userId;
