@@ -177,21 +177,21 @@ namespace Kingdee.BOS.Lang.BasePlugIn
             tranHistoryCollection = (DynamicObjectCollection)this.View.Model.DataObject[HistroyEntityKey];
 
             //设置透明字数统计
-            object value = this.Model.GetValue("FDESTVALUE");
-            object value2 = this.Model.GetValue("FSOURCEVALUE");
+            object destValue = this.Model.GetValue("FDESTVALUE");
+            object sourceValue = this.Model.GetValue("FSOURCEVALUE");
             string count = string.Empty;
             // The target count is the character length, while the source count below is a word
             // count for the source locale. A blank translation shows 0.
-            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(value))
+            if (ObjectUtils.IsNullOrEmptyOrWhiteSpace(destValue))
             {
                 count = "0";
             }
             else
             {
-                count = StringUtils.LengthOfChar(value.ToString()).ToString();
+                count = StringUtils.LengthOfChar(destValue.ToString()).ToString();
             }
             this.View.GetControl("FDestNum").Text = ResManager.LoadKDString("字数：", "002073030013072",SubSystemType.GM) +count;
-            count = value2 == null ? "0" : WordHelper.Instance.ComputeWordsCount(value2.ToString(),int.Parse(this.Model.GetValue("FSourceLocaleId").ToString())).ToString();
+            count = sourceValue == null ? "0" : WordHelper.Instance.ComputeWordsCount(sourceValue.ToString(),int.Parse(this.Model.GetValue("FSourceLocaleId").ToString())).ToString();
             this.View.GetControl("FSourceNum").Text = ResManager.LoadKDString("字数：", "002073030013072", SubSystemType.GM) + count;
         }
 
@@ -366,11 +366,11 @@ namespace Kingdee.BOS.Lang.BasePlugIn
             }
 
             //设置透明字数统计
-            object value = this.Model.GetValue("FDESTVALUE");
-            object value2 = this.Model.GetValue("FSOURCEVALUE");
+            object destValue = this.Model.GetValue("FDESTVALUE");
+            object sourceValue = this.Model.GetValue("FSOURCEVALUE");
             // The displayed count is the character length from LengthOfChar. The word counts
             // computed above are stored on the entity but not shown here.
-            string count = value != null ? StringUtils.LengthOfChar(value.ToString()).ToString() : "0";
+            string count = destValue != null ? StringUtils.LengthOfChar(destValue.ToString()).ToString() : "0";
             this.View.GetControl("FDestNum").Text = ResManager.LoadKDString("字数：", "002073030013072", SubSystemType.GM) + count;
             // Pushes the changed field to the same row of the parent grid, so the list and the
             // editor stay in step while typing.
