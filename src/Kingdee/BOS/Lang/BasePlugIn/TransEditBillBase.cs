@@ -203,11 +203,11 @@ namespace Kingdee.BOS.Lang.BasePlugIn
         {
             // 按当前用户名重新获取用户内码
             this.Context.UserId = GetCorrectUserId();
-            // pageId is worked out here but not read afterwards in this method.
-            string pageId = this.View.ParentFormView.BusinessInfo.GetForm().Id;
-            if (StringUtils.EqualsIgnoreCase(pageId, "Lang_TranWordList"))
+            // formId is worked out here but not read afterwards in this method.
+            string formId = this.View.ParentFormView.BusinessInfo.GetForm().Id;
+            if (StringUtils.EqualsIgnoreCase(formId, "Lang_TranWordList"))
             {
-                pageId = FormIdConst.BOS_LangFormTransContainer;
+                formId = FormIdConst.BOS_LangFormTransContainer;
             }
             base.BarItemClick(e);
             switch (e.BarItemKey.ToUpper())
