@@ -132,20 +132,20 @@ namespace Kingdee.BOS.Lang.BasePlugIn
 
                 List<DynamicObject> invalidStatuRowList = new List<DynamicObject>();
                 DynamicObject[] updatedRows = BusinessDataServiceHelper.Load(View.Context, queryUpdatedList.Keys.ToArray(), FormMetaData.BusinessInfo.GetDynamicObjectType());
-                DynamicObject currentEntity;
+                DynamicObject queryRow;
                 foreach (DynamicObject tempUpdatedRow in updatedRows)
                 {
                     // Lookup by the loaded row's Id assumes every loaded row was requested; rows
                     // absent from storage are simply not returned and so never shown.
-                    currentEntity = queryUpdatedList[tempUpdatedRow["Id"].ToString()];
-                    UpdateInvalidStatusFromQueryObj(tempUpdatedRow, currentEntity);
+                    queryRow = queryUpdatedList[tempUpdatedRow["Id"].ToString()];
+                    UpdateInvalidStatusFromQueryObj(tempUpdatedRow, queryRow);
 
                     // A stored source text that differs from the current query text means the
                     // source changed since translation; the stored row takes the new text and is
                     // flagged.
-                    if (tempUpdatedRow["SourceValue"].ToString() != currentEntity["FSOURCEVALUE"].ToString())
+                    if (tempUpdatedRow["SourceValue"].ToString() != queryRow["FSOURCEVALUE"].ToString())
                     {
-                        tempUpdatedRow["SourceValue"] = currentEntity["FSOURCEVALUE"].ToString();
+                        tempUpdatedRow["SourceValue"] = queryRow["FSOURCEVALUE"].ToString();
                         invalidStatuRowList.Add(tempUpdatedRow);
                     }
                     wordsCollection.Add(tempUpdatedRow);
