@@ -32,9 +32,9 @@ namespace Kingdee.BOS.Lang.BasePlugIn
             // Entries are grouped by source type because the proxy takes one source type per
             // commit; a key that isn't an integer string makes Convert.ToInt32 throw.
             var group_Words = words.GroupBy(g => g["sourcetype"]);
-            foreach (var row in group_Words) {
-                var sourcetype = Convert.ToInt32(row.Key.ToString());
-                wordBankProxy.CommitToCommonWordBank(row.ToList<DynamicObject>(), sourcetype);
+            foreach (var wordGroup in group_Words) {
+                var sourcetype = Convert.ToInt32(wordGroup.Key.ToString());
+                wordBankProxy.CommitToCommonWordBank(wordGroup.ToList<DynamicObject>(), sourcetype);
             }
         }
 
@@ -76,19 +76,19 @@ namespace Kingdee.BOS.Lang.BasePlugIn
             // Reference fields are loaded only for the newly built rows; rows from Load below come
             // back already loaded.
             Kingdee.BOS.ServiceHelper.DBServiceHelper.LoadReferenceObject(this.View.Context, entityRows.ToArray(), this.FormMetaData.BusinessInfo.GetDynamicObjectType(), true);
-            var objs = BusinessDataServiceHelper.Load(View.Context, tranIds.ToArray(), this.FormMetaData.BusinessInfo.GetDynamicObjectType());
+            var savedRows = BusinessDataServiceHelper.Load(View.Context, tranIds.ToArray(), this.FormMetaData.BusinessInfo.GetDynamicObjectType());
 
             // When a sort is set, rows are added in the order of tranIds, that is, the order
             // GetData returned, since Load may not keep that order.
             if (FilterParam != null && !string.IsNullOrWhiteSpace(FilterParam.SortString)) {
                 foreach (var pk in tranIds) {
-                    var obj = objs.FirstOrDefault(f => f["Id"] != null && f["Id"].ToString() == pk);
+                    var obj = savedRows.FirstOrDefault(f => f["Id"] != null && f["Id"].ToString() == pk);
                     if (obj != null) {
                         entityRows.Add(obj);
                     }
                 }
             } else {
-                foreach (var obj in objs) {
+                foreach (var obj in savedRows) {
                     entityRows.Add(obj);
                 }
             }
