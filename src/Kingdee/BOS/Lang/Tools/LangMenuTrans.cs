@@ -59,17 +59,17 @@ namespace Kingdee.BOS.Lang.Tools
                 var entryObjs = (DynamicObjectCollection)parentView.Model.DataObject[entryKey];
                 // The match ignores case, so every row with the same source text gets the new
                 // translation, not only the row that opened this form.
-                var entryObj = entryObjs.Where(entry => StringUtils.EqualsIgnoreCase(entry["SourceValue"].ToString(), Model.GetValue("FSourceValue").ToString())).ToList();
-                if (entryObj.Count > 0)
+                var matchedRows = entryObjs.Where(entry => StringUtils.EqualsIgnoreCase(entry["SourceValue"].ToString(), Model.GetValue("FSourceValue").ToString())).ToList();
+                if (matchedRows.Count > 0)
                 {
-                    foreach (var obj in entryObj)
+                    foreach (var obj in matchedRows)
                     {
                         parentView.Model.SetValue("FDestValue", Model.GetValue("FDestValue").ToString(), entryObjs.IndexOf(obj));
                     }
                     EntryGrid grid = parentView.GetControl<EntryGrid>(entryKey);
                     // Focus moves to the last matching row, and the action is pushed to the parent
                     // so that client shows the changes.
-                    int lastRow = entryObjs.IndexOf(entryObj[entryObj.Count - 1]);
+                    int lastRow = entryObjs.IndexOf(matchedRows[matchedRows.Count - 1]);
                     GridHelper.GotoRow(grid, lastRow, parentView, entryKey);
                     View.SendDynamicFormAction(parentView);
                 }
