@@ -957,9 +957,9 @@ namespace Kingdee.BOS.Lang.BasePlugIn
             int count = 0;
             if (autoTranWords != null && !ListUtils.IsEmpty(autoTranWords))
             {
-                DynamicObjectCollection objs = (DynamicObjectCollection)this.View.Model.DataObject[WordListEntityKey];
+                DynamicObjectCollection gridRows = (DynamicObjectCollection)this.View.Model.DataObject[WordListEntityKey];
 
-                foreach (var obj in objs)
+                foreach (var obj in gridRows)
                 {
                     //已审核的词条不做处理
                     if (StringUtils.EqualsIgnoreCase(obj["DocumentStatus"].ToString(), "C")
@@ -1169,11 +1169,11 @@ namespace Kingdee.BOS.Lang.BasePlugIn
             {
                 new SqlParam("@FNAME", KDDbType.String, Context.UserName)
             };
-            DynamicObjectCollection objs =
+            DynamicObjectCollection users =
             DBServiceHelper.ExecuteDynamicObject(Context, sqlStrUser, null, null,
                 CommandType.Text, userNameParams);
-            if (objs != null && objs.Count > 0)
-                userId = Convert.ToInt64(objs[0]["FUSERID"]);
+            if (users != null && users.Count > 0)
+                userId = Convert.ToInt64(users[0]["FUSERID"]);
             return userId;
         }
 
