@@ -217,7 +217,7 @@ namespace Kingdee.BOS.Lang.PlugIn
             // Returns 0 when no row changed, when nothing is pending in NeedSaveData, or when the
             // save fails. Otherwise it returns the full pending count, which can include rows
             // queued before this call.
-            bool needTranslate = false;
+            bool anyRowTranslated = false;
             foreach (var entryWord in entryData)
             {
                 // Rows with DocumentStatus "C" or InvalideStatus "B" are skipped, so the word bank
@@ -264,14 +264,14 @@ namespace Kingdee.BOS.Lang.PlugIn
                         this.NeedSaveData.Add(entryWord["SourceEntryId"].ToString(), entryWord);
                     }
 
-                    needTranslate = true;
+                    anyRowTranslated = true;
                 }
             }
 
             // The checks run left to right, so AutoSaveData only runs when NeedSaveData is
             // non-empty. Its save runs even when this pass changed no row, as long as rows are
             // already pending.
-            return (this.NeedSaveData.Count > 0 && this.AutoSaveData() && needTranslate) ? this.NeedSaveData.Count : 0;
+            return (this.NeedSaveData.Count > 0 && this.AutoSaveData() && anyRowTranslated) ? this.NeedSaveData.Count : 0;
         }
 
         protected override int DoAutoTranFromTranWords()
