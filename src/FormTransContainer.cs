@@ -608,7 +608,7 @@ namespace Kingdee.BOS.Lang.PlugIn
                 var wordItem = item.Value;
                 // Rows are matched by string comparison of SourceEntryId against WordPK, so the
                 // two must format the same way.
-                var word = translatedWords.FirstOrDefault(f => ((object)f["SourceEntryId"]).ToString() == wordItem.WordPK.ToString());
+                var word = translatedWords.FirstOrDefault(f => f["SourceEntryId"].ToString() == wordItem.WordPK.ToString());
                 if (word != null)
                 {
                     if (word["DestValue"] != null)
@@ -694,7 +694,7 @@ namespace Kingdee.BOS.Lang.PlugIn
                     // Keeps the cached metadata items in step with a translate command so the
                     // later save writes the new text. One unknown key means the cache is stale, so
                     // the whole list is reloaded and the loop stops.
-                    MetaDataMultiLangTransItem wordItem = this.MultiLangWordTransList.Values.FirstOrDefault(w => ((object)item["SourceEntryId"]).ToString() == w.WordPK.ToString());
+                    MetaDataMultiLangTransItem wordItem = this.MultiLangWordTransList.Values.FirstOrDefault(w => item["SourceEntryId"].ToString() == w.WordPK.ToString());
                     if (wordItem != null)
                     {
                         wordItem.DestValue = destValue == null ? "" : destValue.ToString();
@@ -902,7 +902,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 
         private DynamicFormShowParameter GetDynamicFormShowParameter(FormMetadata meta, out string customlayoutpluginname)
         {
-            var param = default(DynamicFormShowParameter);
+            DynamicFormShowParameter param = null;
             customlayoutpluginname = null;
             // ModelTypeSubId picks both the show parameter type and the custom layout plugin class
             // name used by the preview. Unknown ids fall back to a plain dynamic form.
