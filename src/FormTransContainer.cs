@@ -766,9 +766,9 @@ namespace Kingdee.BOS.Lang.PlugIn
                 this.multiLangMetaDataProxy.SaveTranslatedMetaData();
 
                 // 如果翻译为英文且源语言为简体中文时，将多语包资料更新到繁体中文中
-                if (int.Parse(LangContext.DestLocaleID) == 1033 && int.Parse(LangContext.SourceLocaleID) == 2052)
+                if (int.Parse(LangContext.DestLocaleID) == 1033 && int.Parse(LangContext.SourceLocaleID) == (int)LangEnums.LocalLngEnum.ZH_CN)
                 {
-                    this.UpdateMetaData(2052, 3076);
+                    this.UpdateMetaData((int)LangEnums.LocalLngEnum.ZH_CN, (int)LangEnums.LocalLngEnum.ZH_TW);
                 }
             }
             finally

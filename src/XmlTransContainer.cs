@@ -271,9 +271,9 @@ namespace Kingdee.BOS.Lang.PlugIn
             switch (key)
             {
                 case "FSOURCEVALUE":
-                    ap.Visible = -1; ap.Width = new LocaleValue("150", 2052); break;
+                    ap.Visible = -1; ap.Width = new LocaleValue("150", (int)Enum.LangEnums.LocalLngEnum.ZH_CN); break;
                 case "FDESTVALUE":
-                    ap.Visible = -1; ap.Width = new LocaleValue("150", 2052); break;
+                    ap.Visible = -1; ap.Width = new LocaleValue("150", (int)Enum.LangEnums.LocalLngEnum.ZH_CN); break;
             }
         }
 
