@@ -145,24 +145,24 @@ namespace Kingdee.BOS.Lang.PlugIn
                 // holding one of the bank's targets for that source are skipped, so rerunning adds
                 // no history or save entries.
                 var bankWords = wordData.Where(p => StringUtils.EqualsIgnoreCase(p.SourceValue.ToString(), entryWord["SourceValue"].ToString()));
-                var newDestValue = bankWords.Any(p => StringUtils.EqualsIgnoreCase(p.DestValue.ToString(), Convert.ToString(entryWord["DestValue"]))) ? null : bankWords.FirstOrDefault();
-                if (newDestValue != null)
+                var bankWord = bankWords.Any(p => StringUtils.EqualsIgnoreCase(p.DestValue.ToString(), Convert.ToString(entryWord["DestValue"]))) ? null : bankWords.FirstOrDefault();
+                if (bankWord != null)
                 {
                     entryWord["DocumentStatus"] = "B";
-                    entryWord["DestValue"] = newDestValue.DestValue;
-                    entryWord["ModifierId_Id"] = newDestValue.Translator;
-                    entryWord["ModifyDate"] = newDestValue.TranslateDate;
+                    entryWord["DestValue"] = bankWord.DestValue;
+                    entryWord["ModifierId_Id"] = bankWord.Translator;
+                    entryWord["ModifyDate"] = bankWord.TranslateDate;
 
                     var histroyList = entryWord[this.HistroyEntityKey] as DynamicObjectCollection;
                     var histroy = new DynamicObject(histroyList.DynamicCollectionItemPropertyType);
                     histroy["ModDate"] = DateTime.Now;
                     histroy["ModUserId_Id"] = this.View.Context.UserId;
-                    histroy["ModText"] = $"{ResManager.LoadKDString("自动翻译为：", "002073030013141", SubSystemType.BOS)}" + newDestValue.DestValue.ToString();
+                    histroy["ModText"] = $"{ResManager.LoadKDString("自动翻译为：", "002073030013141", SubSystemType.BOS)}" + bankWord.DestValue.ToString();
                     histroyList.Add(histroy);
 
                     // Passes false so the change is not spread to other rows through SetValue;
                     // every matching row is handled by this loop itself.
-                    this.UpdateTransItemDestValue(allWordList.IndexOf(entryWord), newDestValue.DestValue.ToString(), false);
+                    this.UpdateTransItemDestValue(allWordList.IndexOf(entryWord), bankWord.DestValue.ToString(), false);
                     // NeedSaveData is keyed by SourceEntryId, so a row changed twice is saved once
                     // with its latest state.
                     if (this.NeedSaveData.ContainsKey(entryWord["SourceEntryId"].ToString()))
