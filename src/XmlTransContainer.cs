@@ -182,8 +182,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 
         protected override void OnBarItemClick(BarItemClickEventArgs e)
         {
-            string barKey = e.BarItemKey.ToUpper();
-            switch (barKey)
+            switch (e.BarItemKey.ToUpper())
             {
                 case "TBTRANSBASEOBJ":
                     this.TranslateBaseObject();
@@ -207,8 +206,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 
         public override void AfterBarItemClick(AfterBarItemClickEventArgs e)
         {
-            string barKey = e.BarItemKey.ToUpper();
-            switch (barKey)
+            switch (e.BarItemKey.ToUpper())
             {
                 case "TBSAVE":
                 case "TBSAVESELECT":
@@ -236,8 +234,7 @@ namespace Kingdee.BOS.Lang.PlugIn
         public override void CustomEvents(CustomEventsArgs e)
         {
             base.CustomEvents(e);
-            string eventName = e.EventName;
-            switch (eventName)
+            switch (e.EventName)
             {
                 case "EditSave":
                     try
@@ -267,8 +264,7 @@ namespace Kingdee.BOS.Lang.PlugIn
         {
             base.SetGridColAppearance(ap, visible);
 
-            string key = ap.OriginKey.ToUpper();
-            switch (key)
+            switch (ap.OriginKey.ToUpper())
             {
                 case "FSOURCEVALUE":
                     ap.Visible = -1; ap.Width = new LocaleValue("150", (int)Enum.LangEnums.LocalLngEnum.ZH_CN); break;
