@@ -288,15 +288,15 @@ namespace Kingdee.BOS.Lang.PlugIn
             var tablename = nodetext;
             if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(tablename))
             {
-                int index1 = tablename.IndexOf('(');
-                int index2 = tablename.IndexOf(')');
+                int openIndex = tablename.IndexOf('(');
+                int closeIndex = tablename.IndexOf(')');
                 // The name must have at least one character before "(" and one inside the
                 // brackets. "T_X(FNAME)" gives table "T_X" and field "FNAME"; "T_X()" or "(FNAME)"
                 // leave the whole text as the table name and an empty field name.
-                if (index1 > 0 && index2 > index1 + 1)
+                if (openIndex > 0 && closeIndex > openIndex + 1)
                 {
-                    fieldname = tablename.Substring(index1 + 1, index2 - index1 - 1);
-                    tablename = tablename.Substring(0, index1);
+                    fieldname = tablename.Substring(openIndex + 1, closeIndex - openIndex - 1);
+                    tablename = tablename.Substring(0, openIndex);
                 }
             }
 
