@@ -429,10 +429,10 @@ namespace Kingdee.BOS.Lang.PlugIn
                 // captured when the prompt was shown.
                 if (result == MessageBoxResult.Yes)
                 {
-                    var row = LangPreInitDataServiceHelper.ExecuteInsertSqlList(this.Context, MetaContext, tablename, SrcLCID, DestLCID);
+                    var insertedRows = LangPreInitDataServiceHelper.ExecuteInsertSqlList(this.Context, MetaContext, tablename, SrcLCID, DestLCID);
 
                     // A count of zero or less is reported as failure.
-                    this.View.ShowMessage(row > 0 ? "执行成功" : "执行失败, 可能的原因：1.当前库中不存在表数据或未翻译 2.存在xml列");
+                    this.View.ShowMessage(insertedRows > 0 ? "执行成功" : "执行失败, 可能的原因：1.当前库中不存在表数据或未翻译 2.存在xml列");
                 }
             });
         }
