@@ -291,8 +291,7 @@ namespace Kingdee.BOS.Lang.PlugIn
             NetWorkCtrlUtils networkCtrlWorkUtil = new NetWorkCtrlUtils(this.View);
             // The form opens only when network control grants access; otherwise the click does
             // nothing.
-            bool flag = networkCtrlWorkUtil.NetWorkCtrl(e.SelectItemId, ref networkCtrlResult);
-            if (flag)
+            if (networkCtrlWorkUtil.NetWorkCtrl(e.SelectItemId, ref networkCtrlResult))
             {
                 DynamicFormShowParameter showParameter = GetDynamicFormShowParameter(e.SelectItemId);
                 //权限控制

@@ -15,8 +15,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 		/// </summary>
 		public override void CreateControl(CreateControlEventArgs e)
 		{
-			bool flag = e.ControlAppearance.Key.EqualsIgnoreCase("FSearchList");
-			if (flag)
+			if (e.ControlAppearance.Key.EqualsIgnoreCase("FSearchList"))
 			{
 				e.Control["showFilterRow"] = true;
                 var item = new JSONArray();

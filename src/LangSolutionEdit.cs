@@ -80,7 +80,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 			string key = e.Key;
 			if (key != null)
 			{
-				if (!(key == "FAdmitOrgs"))
+				if (key != "FAdmitOrgs")
 				{
 					return;
 				}
@@ -96,13 +96,11 @@ namespace Kingdee.BOS.Lang.PlugIn
 					for (int i = entityDataObject.Count - 1; i >= 0; i--)
 					{
 						DynamicObject dynamicObject = entityDataObject.ElementAt(i);
-						bool flag2 = dynamicObject["OrgId"] == null || !(dynamicObject["OrgId"] is DynamicObject);
-						if (!flag2)
+						if (!(dynamicObject["OrgId"] == null || !(dynamicObject["OrgId"] is DynamicObject)))
 						{
 							// A row stays only if its org name is one of the semicolon-separated
 							// names; a null value removes every row that has an org.
-							bool flag3 = e.Value == null || !e.Value.ToString().Split(';').Contains((dynamicObject["OrgId"] as DynamicObject)["Name"].ToString());
-							if (flag3)
+							if (e.Value == null || !e.Value.ToString().Split(';').Contains((dynamicObject["OrgId"] as DynamicObject)["Name"].ToString()))
 							{
 								this.View.Model.DeleteEntryRow(entryEntity.Key, i);
 							}
@@ -115,8 +113,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 		{
 			base.PreOpenForm(e);
 			// With one language or fewer nothing can be translated, so the form is not opened.
-			bool flag = e.Context.UseLanguages.Count <= 1;
-			if (flag)
+			if (e.Context.UseLanguages.Count <= 1)
 			{
 				e.CancelMessage = ResManager.LoadKDString("当前数据中心未启用多语言！", "002014030024516", SubSystemType.BOS, new object[0]);
 				e.Cancel = true;
@@ -126,8 +123,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 		public override void AfterDeleteRow(AfterDeleteRowEventArgs e)
 		{
 			base.AfterDeleteRow(e);
-			bool flag = e.EntityKey.Equals(FOrgEntityKey, StringComparison.OrdinalIgnoreCase);
-			if (flag)
+			if (e.EntityKey.Equals(FOrgEntityKey, StringComparison.OrdinalIgnoreCase))
 			{
 				this.ResetFAdmitOrgs(null, null);
 			}
@@ -202,7 +198,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 			string fieldKey = e.FieldKey;
 			if (fieldKey != null)
 			{
-				if (!(fieldKey == "FAdmitOrgs"))
+				if (fieldKey != "FAdmitOrgs")
 				{
 					return;
 				}

@@ -84,8 +84,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 		{
 			base.PreOpenForm(e);
 			// The list is closed when one language or fewer is in use, the same as the edit form.
-			bool flag = e.Context.UseLanguages.Count <= 1;
-			if (flag)
+			if (e.Context.UseLanguages.Count <= 1)
 			{
 				e.CancelMessage = ResManager.LoadKDString("当前数据中心未启用多语言！", "002014030024516", SubSystemType.BOS, new object[0]);
 				e.Cancel = true;
