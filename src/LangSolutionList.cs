@@ -77,7 +77,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 						str = e.FilterString + " AND " + string.Format(" FID = {0}", nodeId);
 				}
 
-				e.AppendQueryFilter(str.ToString());
+				e.AppendQueryFilter(str);
 			}
 		}
 		public override void PreOpenForm(PreOpenFormEventArgs e)
@@ -97,8 +97,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 		public DynamicObject GetSolutionData(string pkValue)
 		{
 			FormMetadata metaData = CacheManagerHelper.GetFormMetaData(this.Context, FormIdConst.BOS_LangTranSolution);
-			DynamicObject dy = BusinessDataServiceHelper.LoadSingle(this.View.Context, (object)pkValue, metaData.BusinessInfo.GetDynamicObjectType(), null);
-			return dy;
+			return BusinessDataServiceHelper.LoadSingle(this.View.Context, pkValue, metaData.BusinessInfo.GetDynamicObjectType(), null);
 		}
 
 	}

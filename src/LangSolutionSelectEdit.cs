@@ -42,7 +42,7 @@ namespace Kingdee.BOS.Lang.PlugIn
             // matching itself; single quotes are doubled because the number is placed inside a
             // quoted literal.
             string filterString = string.Format("FTRANSOLUTION = {0} AND FTRANSLATOR = {1} AND FBILLNO != '{2}'",
-            ((DynamicObject)this.Model.GetValue("FTranSolution"))["Id"].ToString(), Context.UserId, ((object)this.Model.GetValue("FBillNo")).ToString().Replace("'", "''")
+            ((DynamicObject)this.Model.GetValue("FTranSolution"))["Id"].ToString(), Context.UserId, this.Model.GetValue("FBillNo").ToString().Replace("'", "''")
             );
             DynamicObject[] obj = BusinessDataServiceHelper.Load(this.View.Context, "BOS_SolutionSelect", null, OQLFilter.CreateHeadEntityFilter(filterString));
             if (obj.Length > 0)
@@ -54,7 +54,7 @@ namespace Kingdee.BOS.Lang.PlugIn
             {
                 //启用是否勾选 只能勾选一条记录
                 string fillterstring1 = string.Format("FENABLE = '1' AND FTRANSLATOR = {0} AND FBILLNO != '{1}'",
-                Context.UserId, ((object)this.Model.GetValue("FBillNo")).ToString().Replace("'", "''"));
+                Context.UserId, this.Model.GetValue("FBillNo").ToString().Replace("'", "''"));
                 DynamicObject[] objs1 = BusinessDataServiceHelper.Load(this.View.Context, "BOS_SolutionSelect", null, OQLFilter.CreateHeadEntityFilter(fillterstring1));
                 if (objs1.Length > 0)
                 {

@@ -27,7 +27,7 @@ namespace Kingdee.BOS.Lang.PlugIn
                 // selections whatever filter was chosen; the chosen filter is kept whole in brackets.
                 filterString = "(" + e.FilterString + ") AND " + string.Format(" FTRANSLATOR = {0}", this.Context.UserId);
             }
-            e.AppendQueryFilter(filterString.ToString());
+            e.AppendQueryFilter(filterString);
         }
 
         public override void PreOpenForm(PreOpenFormEventArgs e)
