@@ -252,8 +252,7 @@ namespace Kingdee.BOS.Lang.PlugIn
             }
             ResetContext();
             List<DynamicObject> result = new List<DynamicObject>();
-            IEnumerable<DynamicObject> enumerable = ParentList.Where(data => Replacer.IsMatch(Convert.ToString(data["DestValue"]), searchText, !_replaceObject.IsMatchCase));
-            result = enumerable.ToList();
+            result = ParentList.Where(data => Replacer.IsMatch(Convert.ToString(data["DestValue"]), searchText, !_replaceObject.IsMatchCase)).ToList();
             return result;
         }
 

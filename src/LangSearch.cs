@@ -420,7 +420,7 @@ namespace Kingdee.BOS.Lang.PlugIn
                 // queue.
                 var savedData = NeedSaveData;
                 NeedSaveData = null;
-                var rtn = MainWorker.QuequeTask(this.Context, () =>
+                MainWorker.QuequeTask(this.Context, () =>
                 {
                     UpdateMetaData(savedData);
                 }, result =>
