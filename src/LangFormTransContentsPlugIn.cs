@@ -209,7 +209,7 @@ namespace Kingdee.BOS.Lang.PlugIn
             try
             {
                 Dictionary<string, JSONObject> itemsDict = new Dictionary<string, JSONObject>();
-                JSONObject dicD = new JSONObject();
+                JSONObject menuGroup = new JSONObject();
                 List<string> metaList = new List<string>();
                 foreach (DataRow row in dtSource.Rows)
                 {
@@ -221,29 +221,29 @@ namespace Kingdee.BOS.Lang.PlugIn
                 {
                     if (!itemsDict.ContainsKey(row["FModelTypeID"].ToString()))
                     {
-                        dicD = new JSONObject();
-                        dicD.Put("id", row["FModelTypeID"].ToString());
-                        dicD.Put("icon", "ListItems.png");
-                        dicD.Put("text", row["FModelName"].ToString());
-                        dicD.Put("items", new JSONArray());
-                        itemsDict.Add(row["FModelTypeID"].ToString(), dicD);
+                        menuGroup = new JSONObject();
+                        menuGroup.Put("id", row["FModelTypeID"].ToString());
+                        menuGroup.Put("icon", "ListItems.png");
+                        menuGroup.Put("text", row["FModelName"].ToString());
+                        menuGroup.Put("items", new JSONArray());
+                        itemsDict.Add(row["FModelTypeID"].ToString(), menuGroup);
                     }
-                    JSONObject dicI = new JSONObject();
-                    dicI.Put("id", row["fid"].ToString());
-                    dicI.Put("icon", "ListItem.png");
+                    JSONObject menuItem = new JSONObject();
+                    menuItem.Put("id", row["fid"].ToString());
+                    menuItem.Put("icon", "ListItem.png");
                     // Showing the form id next to its name tells apart forms that share the same
                     // display name.
-                    dicI.Put("text", $"{row["FName"]}-[{row["fid"]}]");
-                    dicI.Put("tooltip", $"{row["FName"]}-[{row["fid"]}]");
-                    ((JSONArray)dicD["items"]).Add(dicI);//把菜单加到添加到菜单分组的节点中
+                    menuItem.Put("text", $"{row["FName"]}-[{row["fid"]}]");
+                    menuItem.Put("tooltip", $"{row["FName"]}-[{row["fid"]}]");
+                    ((JSONArray)menuGroup["items"]).Add(menuItem);//把菜单加到添加到菜单分组的节点中
                 }
                 JSONArray retItems = new JSONArray();
                 foreach (JSONObject dic in itemsDict.Values)
                 {
-                    dicD = dic;
-                    JSONArray Jitems = ((JSONArray)dicD["items"]);
+                    menuGroup = dic;
+                    JSONArray Jitems = ((JSONArray)menuGroup["items"]);
                     if (Jitems.Count > 0)
-                        retItems.Add(dicD);
+                        retItems.Add(menuGroup);
                 }
                 return retItems;
             }
@@ -314,8 +314,8 @@ namespace Kingdee.BOS.Lang.PlugIn
 
                 // When this tool was not opened in the main tab, it closes itself once the target
                 // form is open.
-                object customParam2 = View.OpenParameter.GetCustomParameter("IsOpenedInMainTab");
-                if (customParam2 != null && StringUtils.EqualsIgnoreCase(customParam2.ToString(), "false"))
+                object openedInMainTab = View.OpenParameter.GetCustomParameter("IsOpenedInMainTab");
+                if (openedInMainTab != null && StringUtils.EqualsIgnoreCase(openedInMainTab.ToString(), "false"))
                 {
                     View.Close();
                 }
