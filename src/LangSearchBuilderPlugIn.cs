@@ -18,17 +18,17 @@ namespace Kingdee.BOS.Lang.PlugIn
 			if (e.ControlAppearance.Key.EqualsIgnoreCase("FSearchList"))
 			{
 				e.Control["showFilterRow"] = true;
-                var item = new JSONArray();
-				item.Add(new JSONObject{ {"fieldKey","FDestValue"},
+                var sumColumns = new JSONArray();
+				sumColumns.Add(new JSONObject{ {"fieldKey","FDestValue"},
 				{"sumType",2} 
 				});
-				var FunctionList = new JSONArray();
-				FunctionList.Add(new JSONObject {
-					{ "groupSumColums",item }
+				var groupColumnsInfo = new JSONArray();
+				groupColumnsInfo.Add(new JSONObject {
+					{ "groupSumColums",sumColumns }
 				});
 				// The group settings are a list holding one object whose groupSumColums list names
 				// each summed field.
-				e.Control["groupColumnsInfo"] = FunctionList;
+				e.Control["groupColumnsInfo"] = groupColumnsInfo;
 			}
 			base.CreateControl(e);
 		}
