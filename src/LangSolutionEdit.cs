@@ -133,31 +133,31 @@ namespace Kingdee.BOS.Lang.PlugIn
 		{
 			base.AfterBindData(e);
 
-			bool flag_status = false;
+			bool showAutoTrans = false;
 			// The auto-translate button shows only when the solution is past status Z, the source
 			// is 2052 and the target is in s2Tdestlocaleid.
 			if (this.View.Model.GetValue("fdocumentstatus").ToString() !="Z"
 				&& this.View.Model.GetValue("fsourcelocaleid").ToString()=="2052" //当来源语言为简体中文时
 				&& s2Tdestlocaleid.Contains(this.View.Model.GetValue("fdestlocaleid").ToString()))//当目标语言包含简体，繁体，自助语言繁体时
 			{
-				flag_status = true;
+				showAutoTrans = true;
 			}
 
 			var mainBarItem = this.View.GetMainBarItem("tbAutoTrans");
 			if (mainBarItem != null)
 			{
-				mainBarItem.Visible = flag_status;
-				mainBarItem.Enabled = flag_status;
+				mainBarItem.Visible = showAutoTrans;
+				mainBarItem.Enabled = showAutoTrans;
 			}
 		}
 		
 		public override void BarItemClick(BarItemClickEventArgs e)
 		{
 			base.BarItemClick(e);
-			string toUpper = e.BarItemKey.ToUpper();
-			if (toUpper!=null)
+			string barItemKey = e.BarItemKey.ToUpper();
+			if (barItemKey!=null)
 			{
-				if (toUpper == "TBAUTOTRANS")
+				if (barItemKey == "TBAUTOTRANS")
 				{
 				
 					// The button rule is checked again here, because the model may have changed
@@ -168,8 +168,8 @@ namespace Kingdee.BOS.Lang.PlugIn
 					{
 						// The return value is the number of entries translated, and the message
 						// shows it.
-						int num = MulLangTranServiceHelper.AutoTransToCHT(this.Context, false, Int32.Parse(this.View.Model.GetValue("fdestlocaleid").ToString()));
-						this.View.ShowMessage(string.Format(ResManager.LoadKDString("自动翻译完成！ (此次共翻译词条数为 {0} )", "002073030013129", SubSystemType.BOS, new object[0]), num), MessageBoxType.Notice);
+						int translatedCount = MulLangTranServiceHelper.AutoTransToCHT(this.Context, false, Int32.Parse(this.View.Model.GetValue("fdestlocaleid").ToString()));
+						this.View.ShowMessage(string.Format(ResManager.LoadKDString("自动翻译完成！ (此次共翻译词条数为 {0} )", "002073030013129", SubSystemType.BOS, new object[0]), translatedCount), MessageBoxType.Notice);
 						return;
 					}
 				}
@@ -179,10 +179,10 @@ namespace Kingdee.BOS.Lang.PlugIn
 		public override void EntryBarItemClick(BarItemClickEventArgs e)
 		{
 			base.EntryBarItemClick(e);
-			string toUpper = e.BarItemKey.ToUpper();
-			if (toUpper != null)
+			string barItemKey = e.BarItemKey.ToUpper();
+			if (barItemKey != null)
 			{
-				if (!(toUpper == "TBCREATELANGPKG"))
+				if (barItemKey != "TBCREATELANGPKG")
 				{
 					return;
 				}
@@ -210,15 +210,15 @@ namespace Kingdee.BOS.Lang.PlugIn
 					object returnData = result.ReturnData;
 					if (returnData is ListSelectedRowCollection)
 					{
-						ListSelectedRowCollection row = returnData as ListSelectedRowCollection;
-						if (row.Count > 0)
+						ListSelectedRowCollection selectedRows = returnData as ListSelectedRowCollection;
+						if (selectedRows.Count > 0)
 						{
 							var entryEntity = View.BusinessInfo.GetEntryEntity(FOrgEntityKey);
 							// Rows are rebuilt inside BeginIniti/EndIniti, which fires no rule, so the
 							// FAdmitOrgs text is rebuilt and the grid refreshed once afterwards.
 							this.View.Model.BeginIniti();
 							this.View.Model.DeleteEntryData(entryEntity.Key);
-							foreach (ListSelectedRow data in row)
+							foreach (ListSelectedRow data in selectedRows)
 							{
 								// Each new row goes in at index 0, so the rows end up in reverse
 								// order of selection, and the value is set on row 0.
