@@ -44,8 +44,8 @@ namespace Kingdee.BOS.Lang.PlugIn
             string filterString = string.Format("FTRANSOLUTION = {0} AND FTRANSLATOR = {1} AND FBILLNO != '{2}'",
             ((DynamicObject)this.Model.GetValue("FTranSolution"))["Id"].ToString(), Context.UserId, this.Model.GetValue("FBillNo").ToString().Replace("'", "''")
             );
-            DynamicObject[] obj = BusinessDataServiceHelper.Load(this.View.Context, "BOS_SolutionSelect", null, OQLFilter.CreateHeadEntityFilter(filterString));
-            if (obj.Length > 0)
+            DynamicObject[] sameSolutionSelections = BusinessDataServiceHelper.Load(this.View.Context, "BOS_SolutionSelect", null, OQLFilter.CreateHeadEntityFilter(filterString));
+            if (sameSolutionSelections.Length > 0)
             {
                 this.View.ShowErrMessage(ResManager.LoadKDString("翻译方案已经被选用过了，不允许重复选用!", "002073000004097", SubSystemType.BOS));
                 e.Cancel = true;
@@ -53,10 +53,10 @@ namespace Kingdee.BOS.Lang.PlugIn
             else
             {
                 //启用是否勾选 只能勾选一条记录
-                string fillterstring1 = string.Format("FENABLE = '1' AND FTRANSLATOR = {0} AND FBILLNO != '{1}'",
+                string enabledFilterString = string.Format("FENABLE = '1' AND FTRANSLATOR = {0} AND FBILLNO != '{1}'",
                 Context.UserId, this.Model.GetValue("FBillNo").ToString().Replace("'", "''"));
-                DynamicObject[] objs1 = BusinessDataServiceHelper.Load(this.View.Context, "BOS_SolutionSelect", null, OQLFilter.CreateHeadEntityFilter(fillterstring1));
-                if (objs1.Length > 0)
+                DynamicObject[] enabledSelections = BusinessDataServiceHelper.Load(this.View.Context, "BOS_SolutionSelect", null, OQLFilter.CreateHeadEntityFilter(enabledFilterString));
+                if (enabledSelections.Length > 0)
                 {
                     // When this record is enabled, every record of this translator is cleared
                     // first so that only one stays enabled; the current record's own value is then
