@@ -667,12 +667,12 @@ namespace Kingdee.BOS.Lang.PlugIn
 
             //资源类型
             List<string> listTypeStr = new List<string>();
-            var userBizObjCheckBox = bool.Parse(this.View.Model.GetValue("FCheckBoxRESCOMMONWORDS").ToString());
-            if (userBizObjCheckBox)
+            var commonWordsCheckBox = bool.Parse(this.View.Model.GetValue("FCheckBoxRESCOMMONWORDS").ToString());
+            if (commonWordsCheckBox)
                 listTypeStr.Add("RESCOMMONWORDS");
 
-            var piObjCheckBox = bool.Parse(this.View.Model.GetValue("FCheckBoxRESDOMAINWORDS").ToString());
-            if (piObjCheckBox)
+            var domainWordsCheckBox = bool.Parse(this.View.Model.GetValue("FCheckBoxRESDOMAINWORDS").ToString());
+            if (domainWordsCheckBox)
                 listTypeStr.Add("RESDOMAINWORDS");
 
             var textCheckBox = bool.Parse(this.View.Model.GetValue("FCheckBoxRESTEXTTRAN").ToString());
