@@ -355,11 +355,11 @@ namespace Kingdee.BOS.Lang.PlugIn
                     View.SendDynamicFormAction(view);
 
                     //修改源语言值
-                    var sourceValue1 = view.Model.GetValue("FSourceValue", currow) as string;
-                    var sourceValue2 = view.Model.GetValue("FSourceValue", control.GetFocusRowIndex()) as string;
+                    var filledSourceValue = view.Model.GetValue("FSourceValue", currow) as string;
+                    var nextSourceValue = view.Model.GetValue("FSourceValue", control.GetFocusRowIndex()) as string;
                     // If the new row has the same source text as the row just filled, it is
                     // skipped too, because the same translation would apply to it.
-                    if (sourceValue1 != null && sourceValue2 != null && sourceValue1 == sourceValue2)
+                    if (filledSourceValue != null && nextSourceValue != null && filledSourceValue == nextSourceValue)
                     {
                         // 行数据源值相同则跳过本条记录
                         GotoNextRow(view, entitykey, currow + 1);
@@ -368,7 +368,7 @@ namespace Kingdee.BOS.Lang.PlugIn
                     {
                         // The search text is set to the new row's source text and the old results
                         // are cleared, so the user can search again for that row.
-                        this.View.Model.SetValue("FSearchText", sourceValue2);
+                        this.View.Model.SetValue("FSearchText", nextSourceValue);
                         this.View.Model.DeleteEntryData(listEntryFKey);
                         this.View.UpdateView(listEntryFKey);
                     }
