@@ -360,8 +360,8 @@ namespace Kingdee.BOS.Lang.PlugIn
 			// strings, or null when there is no value.
 			dynamicFormShowParameter.CustomParams.Add("FSolutionId", (pkvalue != null) ? pkvalue.ToString() : null);
 			EntryGrid control = this.View.GetControl<EntryGrid>(FDbEntityKey);
-			object value = this.Model.GetValue(FDataCenterIDKey, control.GetFocusRowIndex());
-			dynamicFormShowParameter.CustomParams.Add("FDataCenterId", (value != null) ? value.ToString() : null);
+			object dataCenterId = this.Model.GetValue(FDataCenterIDKey, control.GetFocusRowIndex());
+			dynamicFormShowParameter.CustomParams.Add("FDataCenterId", (dataCenterId != null) ? dataCenterId.ToString() : null);
 			this.View.ShowForm(dynamicFormShowParameter);
 		}
 	}
