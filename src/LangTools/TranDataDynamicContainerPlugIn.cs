@@ -203,7 +203,7 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
             {
                 SetGridColAppearance(appearance, appearance.Visible);
                 // Row height and widths are LocaleValues for locale 2052 only.
-                appearance.Height = new LocaleValue("21", 2052);
+                appearance.Height = new LocaleValue("21", (int)LangEnums.LocalLngEnum.ZH_CN);
                 appearance.EntityKey = _wordListEntityKey;
                 layoutinfo.Add(appearance);
             }
@@ -538,32 +538,32 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
             {
                 case "FBILLNO":
                     // Widths are strings in locale 2052. Anything not listed here gets 100.
-                    ap.Width = new LocaleValue("40", 2052);
+                    ap.Width = new LocaleValue("40", (int)LangEnums.LocalLngEnum.ZH_CN);
                     break;
                 case "FDOCUMENTSTATUS":
                 case "FINVALIDESTATUS":
-                    ap.Width = new LocaleValue("70", 2052);
+                    ap.Width = new LocaleValue("70", (int)LangEnums.LocalLngEnum.ZH_CN);
                     break;
                 case "FSOURCEENTRYID":
                 case "FMODIFIERID":
                 case "FAPPROVERID":
                 case "FINVALIDERID":
-                    ap.Width = new LocaleValue("60", 2052);
+                    ap.Width = new LocaleValue("60", (int)LangEnums.LocalLngEnum.ZH_CN);
                     break;
                 case "FSOURCEVALUE":
                 case "FDESTVALUE":
-                    ap.Width = new LocaleValue("120", 2052);
+                    ap.Width = new LocaleValue("120", (int)LangEnums.LocalLngEnum.ZH_CN);
                     break;
 
                 case "FMODIFYDATE":
                 case "FAPPROVEDATE":
                 case "FINVALIDEDATE":
                 case "FDESCRIPTION":
-                    ap.Width = new LocaleValue("70", 2052);
+                    ap.Width = new LocaleValue("70", (int)LangEnums.LocalLngEnum.ZH_CN);
                     break;
 
                 default:
-                    ap.Width = new LocaleValue("100", 2052);
+                    ap.Width = new LocaleValue("100", (int)LangEnums.LocalLngEnum.ZH_CN);
                     break;
 
 

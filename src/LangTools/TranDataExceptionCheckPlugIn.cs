@@ -48,7 +48,7 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
         /// <summary>
         /// 源语种ID
         /// </summary>
-        int _sourcelocaleid = 2052;
+        int _sourcelocaleid = (int)LocalLngEnum.ZH_CN;
 
         /// <summary>
         /// 目标语种ID
