@@ -459,7 +459,7 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
             // A base data field is reloaded only when its "_Id" value is set, is not "0", and the
             // object itself is still null; rows with an object already loaded are left as they
             // are.
-            var fields = View.BusinessInfo.GetFieldList().Where(w => ((object)(w)) is BaseDataField).Select(s => ((object)(s)) as BaseDataField).ToList();
+            var fields = View.BusinessInfo.GetFieldList().Where(w => w is BaseDataField).Select(s => s as BaseDataField).ToList();
             if (!fields.IsEmpty() && !ListUtils.IsEmpty(curSaveDatas))
             {
                 //set field value,but no noticy client field data changed
