@@ -439,8 +439,8 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
             var entry = this.View.BusinessInfo.GetEntity(EntityKey);
             var curEntryData = this.View.Model.GetEntityDataObject(entry);
             if (curEntryData.Count <= 0) return needOperateData;
-            var gridrow = View.GetControl<EntryGrid>(WordListEntityKey);
-            foreach (var i in gridrow.GetSelectedRows())
+            var entryGrid = View.GetControl<EntryGrid>(WordListEntityKey);
+            foreach (var i in entryGrid.GetSelectedRows())
             {
                 // Selected indices index the entry collection directly, so grid order and data
                 // order must match.
@@ -628,12 +628,12 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
                         sw["ModifierId_Id"] = findSameOne["ModifierId_Id"];
                         sw["ModifierId"] = findSameOne["ModifierId"];
                         sw["ModifyDate"] = findSameOne["ModifyDate"];
-                        var dyo = (DynamicObjectCollection)sw[HistroyEntityKey];
-                        var newRow = new DynamicObject(dyo.DynamicCollectionItemPropertyType);
+                        var histories = (DynamicObjectCollection)sw[HistroyEntityKey];
+                        var newRow = new DynamicObject(histories.DynamicCollectionItemPropertyType);
                         newRow["ModDate"] = DateTime.Now;
                         newRow["ModUserId_Id"] = this.View.Context.UserId;
                         newRow["ModText"] = ResManager.LoadKDString("自动翻译为：", "002073030013141", SubSystemType.BOS) + findSameOne["DestValue"].ToString();
-                        dyo.Add(newRow);
+                        histories.Add(newRow);
                         NeedSaveData[sw["SourceEntryId"].ToString()] = sw;
                     }
                 }
