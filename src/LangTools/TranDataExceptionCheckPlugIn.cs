@@ -386,15 +386,15 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
                     wordList = GetTranSourceValueChange(View.Context, type, tranSourceValueChangeStatus.Select(s => s["ftranid"]).ToArray());
 
                     //查询相关原文
-                    foreach (var obj in wordList)
+                    foreach (var word in wordList)
                     {
                         // Matches by string form, because "ftranid" and the loaded "id" may come
                         // back as different CLR types. A record with no match keeps its own
                         // sourcevalue.
-                        DynamicObject resDynamic = tranSourceValueChangeStatus.FirstOrDefault(f => f["ftranid"].ToString() == obj["id"].ToString());
+                        DynamicObject resDynamic = tranSourceValueChangeStatus.FirstOrDefault(f => f["ftranid"].ToString() == word["id"].ToString());
                         if (resDynamic != null)
                         {
-                            obj["sourcevalue"] = resDynamic["FSOURCEVALUE"];
+                            word["sourcevalue"] = resDynamic["FSOURCEVALUE"];
                         }
                     }
                 }
