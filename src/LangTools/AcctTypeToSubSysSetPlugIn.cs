@@ -84,12 +84,12 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
             base.OnInitialize(e);
             // Runs when the view is created and again whenever FDataCenter changes, rebuilding the
             // subsystem tree for the chosen data center.
-            View.RuleContainer.AddPluginRule("FBillHead", BOS.Core.DependencyRules.RaiseEventType.ViewCreate | BOS.Core.DependencyRules.RaiseEventType.ValueChanged, (DynamicObject obj, object dym)=> {
-                if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(obj[FDataCenterKey])) 
+            View.RuleContainer.AddPluginRule("FBillHead", BOS.Core.DependencyRules.RaiseEventType.ViewCreate | BOS.Core.DependencyRules.RaiseEventType.ValueChanged, (DynamicObject dataEntity, object dym)=> {
+                if (!ObjectUtils.IsNullOrEmptyOrWhiteSpace(dataEntity[FDataCenterKey])) 
                 {
                     // If the id matches no data center, the account type is left unchanged and no
                     // subsystem is marked as selected, but the tree is still rebuilt.
-                    DataCenter curdc = AllDataCenters.FirstOrDefault(w=>w.Id == obj[FDataCenterKey].ToString());
+                    DataCenter curdc = AllDataCenters.FirstOrDefault(w=>w.Id == dataEntity[FDataCenterKey].ToString());
                     DynamicObject acc2sys = null;
                     if (curdc != null)
                     {
@@ -103,47 +103,47 @@ namespace Kingdee.BOS.Lang.PlugIn.LangTools
                     // Changes made between BeginIniti and EndIniti are treated as initialization
                     // rather than user edits; the view is refreshed only after EndIniti.
                     Model.BeginIniti();
-                    DynamicObjectCollection dbs = AcctTypeToSubSysSetServiceHelper.GetDbObjTree(this.Context, obj[FDataCenterKey].ToString());
-                    DynamicObjectCollection tg = View.Model.GetEntityDataObject(entryEntity);
+                    DynamicObjectCollection dbs = AcctTypeToSubSysSetServiceHelper.GetDbObjTree(this.Context, dataEntity[FDataCenterKey].ToString());
+                    DynamicObjectCollection treeRows = View.Model.GetEntityDataObject(entryEntity);
                     // Old rows are cleared first so that switching data centers never mixes
                     // subsystems from two data centers.
-                    tg.Clear();
+                    treeRows.Clear();
                     if (ListUtils.IsEmpty(dbs) == false)
                     {
                         foreach (DynamicObject item in dbs)
                         {
-                            var tmp = new DynamicObject(entryEntity.DynamicObjectType);
-                            foreach (var pix in entryEntity.DynamicObjectType.Properties)
+                            var treeRow = new DynamicObject(entryEntity.DynamicObjectType);
+                            foreach (var property in entryEntity.DynamicObjectType.Properties)
                             {
                                 // Only properties that exist on both types are copied, so extra
                                 // columns in the tree data are ignored instead of failing.
-                                if (item.DynamicObjectType.Properties.ContainsKey(pix.Name))
+                                if (item.DynamicObjectType.Properties.ContainsKey(property.Name))
                                 {
-                                    tmp[pix.Name]=item[pix.Name];
+                                    treeRow[property.Name]=item[property.Name];
                                 }
                             }
 
                             // A subsystem is marked selected only when it appears in the entries
                             // configured for this data center's account type.
                             if (acc2sys != null 
-                                && (acc2sys["FEntity"] as DynamicObjectCollection)?.FirstOrDefault(w => w["FSubSys_Id"].ToString() == tmp["fkeyid"].ToString()) != null)
+                                && (acc2sys["FEntity"] as DynamicObjectCollection)?.FirstOrDefault(w => w["FSubSys_Id"].ToString() == treeRow["fkeyid"].ToString()) != null)
                             {
-                                tmp["fisselect"] = true;
+                                treeRow["fisselect"] = true;
                             }
 
                             if (Sys2Fds != null)
                             {
-                                var sys2fd = Sys2Fds.FirstOrDefault(w => w["FSubSys_Id"].ToString() == tmp["fkeyid"].ToString());
+                                var sys2fd = Sys2Fds.FirstOrDefault(w => w["FSubSys_Id"].ToString() == treeRow["fkeyid"].ToString());
                                 if (sys2fd != null)
                                 {
                                     // Fills the output folder configured for the subsystem;
                                     // subsystems without a mapping keep an empty folder.
-                                    tmp["FFolderName_Id"] = sys2fd["FFolder_Id"];
-                                    tmp["FFolderName"] = sys2fd["FFolder"];
+                                    treeRow["FFolderName_Id"] = sys2fd["FFolder_Id"];
+                                    treeRow["FFolderName"] = sys2fd["FFolder"];
 
                                 }
                             }
-                            tg.Add(tmp);
+                            treeRows.Add(treeRow);
                         }
                     }
 
