@@ -87,12 +87,12 @@ namespace Kingdee.BOS.Lang.PlugIn
             // Rows match when SourceValue equals the edited control's current text at row 0
             // (case-insensitive); that text is still the old value here, so every row sharing it
             // gets the new translation.
-            List<DynamicObject> row = (from entry in dyc
+            List<DynamicObject> matchedRows = (from entry in dyc
                                        where StringUtils.EqualsIgnoreCase(entry["SourceValue"].ToString(), this.View.GetFieldEditor(e.Key, 0).Text)
                                           select entry).ToList();
-            if (row.Count > 0)
+            if (matchedRows.Count > 0)
             {
-                foreach (DynamicObject item in row)
+                foreach (DynamicObject item in matchedRows)
                 {
                     this.View.ParentFormView.Model.SetValue("FDestValue", e.Value, dyc.IndexOf(item));
                 }
@@ -100,7 +100,7 @@ namespace Kingdee.BOS.Lang.PlugIn
                 var grid = this.View.ParentFormView.GetControl<Kingdee.BOS.Core.DynamicForm.PlugIn.ControlModel.EntryGrid>(entryKey);
                 // Focus moves to the last matching row, and the action is sent so the parent view
                 // refreshes.
-                int gotoIndex = dyc.IndexOf(row[row.Count - 1]);
+                int gotoIndex = dyc.IndexOf(matchedRows[matchedRows.Count - 1]);
                 GridHelper.GotoRow(grid, gotoIndex, this.View.ParentFormView, entryKey);
                 this.View.SendDynamicFormAction(this.View.ParentFormView);
             }
@@ -123,16 +123,16 @@ namespace Kingdee.BOS.Lang.PlugIn
                     // An existing grid row is reused only when it already has a non-blank
                     // DestValue; otherwise the item's own captions for the source and destination
                     // locales are passed.
-                    var row = (from entry in dyc where StringUtils.EqualsIgnoreCase(entry["SourceValue"].ToString(), strBarCaption) && !String.IsNullOrWhiteSpace(entry["DestValue"].ToString()) select entry).ToList();
+                    var matchedRows = (from entry in dyc where StringUtils.EqualsIgnoreCase(entry["SourceValue"].ToString(), strBarCaption) && !String.IsNullOrWhiteSpace(entry["DestValue"].ToString()) select entry).ToList();
                     BillShowParameter para = new BillShowParameter();
                     para.FormId = FormIdConst.BOS_LangFormMenuTran;
                     para.OpenStyle.ShowType = ShowType.MainNewTabPage;
                     // TargetKey lets the opened form identify the bar item that was clicked.
                     para.CustomParams.Add("TargetKey", e.BarItemKey);
-                    if (row.Count > 0)
+                    if (matchedRows.Count > 0)
                     {
-                        para.CustomParams.Add("SourceValue", row[0]["SourceValue"].ToString());
-                        para.CustomParams.Add("DestValue", row[0]["DestValue"].ToString());
+                        para.CustomParams.Add("SourceValue", matchedRows[0]["SourceValue"].ToString());
+                        para.CustomParams.Add("DestValue", matchedRows[0]["DestValue"].ToString());
                     }
                     else
                     {
