@@ -137,10 +137,10 @@ namespace Kingdee.BOS.Lang.PlugIn
             WordBankProxy.CommitToDomainWordBank(words, (int)LangContext.ResSourceType, this.GetTopClassID(), SelectedNodeID);
         }
 
-        protected override void CustomBindDataToGrid(DynamicObject dynamicObject, DynamicObject row)
+        protected override void CustomBindDataToGrid(DynamicObject gridRow, DynamicObject sourceRow)
         {
-            dynamicObject["BillNo"] = row["FBILLNO"].ToString();
-            dynamicObject["SubSysId"] = row["FSUBSYSID"].ToString();
+            gridRow["BillNo"] = sourceRow["FBILLNO"].ToString();
+            gridRow["SubSysId"] = sourceRow["FSUBSYSID"].ToString();
         }
 
         protected override void OnBindDataToGrid()

@@ -57,10 +57,8 @@ namespace Kingdee.BOS.Lang.PlugIn
             return MulLangGetWordsServiceHelper.GetWordsItemData_ForCommond(this.View.Context, int.Parse(this.LangContext.SourceLocaleID), int.Parse(this.LangContext.DestLocaleID), FilterParam);
         }
 
-        protected override void CustomBindDataToGrid(DynamicObject data, DynamicObject row) {
-            // Here data is the grid row and row is the source record; the base class passes them
-            // in the reverse order of the parameter names.
-            data["BillNo"] = row["FBillNo"];
+        protected override void CustomBindDataToGrid(DynamicObject gridRow, DynamicObject sourceRow) {
+            gridRow["BillNo"] = sourceRow["FBillNo"];
         }
     }
 }

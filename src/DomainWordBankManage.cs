@@ -29,11 +29,11 @@ namespace Kingdee.BOS.Lang.PlugIn
             return MulLangGetWordsServiceHelper.GetWordsItemData_ForDommain(View.Context, int.Parse(LangContext.SourceLocaleID), int.Parse(LangContext.DestLocaleID), FilterParam);
         }
 
-        protected override void CustomBindDataToGrid(DynamicObject data, DynamicObject row)
+        protected override void CustomBindDataToGrid(DynamicObject gridRow, DynamicObject sourceRow)
         {
-            data["BillNo"] = row["FBillNo"];
-            data["subsysid_id"] = row["fsubsysid"];
-            data["topclassid_id"] = row["ftopclassid"];
+            gridRow["BillNo"] = sourceRow["FBillNo"];
+            gridRow["subsysid_id"] = sourceRow["fsubsysid"];
+            gridRow["topclassid_id"] = sourceRow["ftopclassid"];
         }
 
         protected override bool DoDeleteWord(DynamicObject data)

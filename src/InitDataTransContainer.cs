@@ -236,11 +236,11 @@ namespace Kingdee.BOS.Lang.PlugIn
             colorRows = GetColorRows();
         }
 
-        protected override void CustomBindDataToGrid(DynamicObject dynamicObject, DynamicObject row)
+        protected override void CustomBindDataToGrid(DynamicObject gridRow, DynamicObject sourceRow)
         {
-            dynamicObject["BillNo"] = row["FBillNo"].ToString();
-            dynamicObject["TableId"] = row["FTABLEID"];
-            dynamicObject["FieldId"] = row["FFIELDID"];
+            gridRow["BillNo"] = sourceRow["FBillNo"].ToString();
+            gridRow["TableId"] = sourceRow["FTABLEID"];
+            gridRow["FieldId"] = sourceRow["FFIELDID"];
         }
         #endregion
 

@@ -258,7 +258,7 @@ namespace Kingdee.BOS.Lang.BasePlugIn
             return InteractionHelper.GetFatalErrorResult(o["SourceValue"].ToString(), ResManager.LoadKDString("词条:", "002439030013936", SubSystemType.LANG) + o["SourceValue"].ToString(), ResManager.LoadKDString("提交失败,可能词库已经存在相同词条!", "002439030013939", SubSystemType.LANG));
         }
 
-        protected virtual void CustomBindDataToGrid(DynamicObject dynamicObject, DynamicObject row)
+        protected virtual void CustomBindDataToGrid(DynamicObject gridRow, DynamicObject sourceRow)
         {
 
         }

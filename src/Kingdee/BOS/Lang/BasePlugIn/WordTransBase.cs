@@ -98,9 +98,9 @@ namespace Kingdee.BOS.Lang.BasePlugIn
         /// <summary>
         /// 自定义绑定词条至表格
         /// </summary>
-        /// <param name="data"></param>
-        /// <param name="row"></param>
-        protected virtual void CustomBindDataToGrid(DynamicObject data, DynamicObject row) { }
+        /// <param name="gridRow"></param>
+        /// <param name="sourceRow"></param>
+        protected virtual void CustomBindDataToGrid(DynamicObject gridRow, DynamicObject sourceRow) { }
 
         /// <summary>
         /// 删除词条
