@@ -96,7 +96,7 @@ namespace Kingdee.BOS.Lang.PlugIn
 					for (int i = entityDataObject.Count - 1; i >= 0; i--)
 					{
 						DynamicObject dynamicObject = entityDataObject.ElementAt(i);
-						if (!(dynamicObject["OrgId"] == null || !(dynamicObject["OrgId"] is DynamicObject)))
+						if (dynamicObject["OrgId"] is DynamicObject)
 						{
 							// A row stays only if its org name is one of the semicolon-separated
 							// names; a null value removes every row that has an org.
