@@ -248,10 +248,10 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole
                 parentView.ShowForm(param, (result) => { parentView.Session["MetaContext"] = null; });
                 // 把显示的窗体提交给Portal
                 this.View.SendDynamicFormAction(parentView);
-                var param1 = this.View.OpenParameter.GetCustomParameter("IsOpenedInMainTab");
+                var openedInMainTab = this.View.OpenParameter.GetCustomParameter("IsOpenedInMainTab");
                 // The view closes only if it was opened with IsOpenedInMainTab explicitly "false".
                 // A missing parameter keeps it open.
-                if (param1 != null && param1.ToString().EqualsIgnoreCase("false"))
+                if (openedInMainTab != null && openedInMainTab.ToString().EqualsIgnoreCase("false"))
                 {
                     this.View.Close();
                 }
@@ -387,7 +387,7 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole
                 {
                     Dictionary<string, JSONObject> dic = new Dictionary<string, JSONObject>();
                     JSONObject menuGroup = new JSONObject();
-                    DynamicObjectCollection dbModfics = null;
+                    DynamicObjectCollection statusRows = null;
                     List<string> LstFID = new List<string>();
                     foreach (DataRow dr in tbGroupMetas.Rows)
                     {
@@ -398,7 +398,7 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole
                     string strSql = string.Format(@"select t0.fobjectid, isnull(t1.fstatus, 0) fstatus
 from T_LANG_FUNCPERMISSION t0 left join t_bas_resmetadataindex t1 
 on t0.fobjectid = t1.fobjectid where t0.fuserid = {0} and t0.fdatacenterid = '{1}' and t0.fobjectid in ('{2}')", this.Context.UserId, CurrentNodeContext.DBId, string.Join("','", LstFID));
-                    dbModfics = DBServiceHelper.ExecuteDynamicObject(this.Context, strSql);
+                    statusRows = DBServiceHelper.ExecuteDynamicObject(this.Context, strSql);
                     foreach (DataRow dr in tbGroupMetas.Rows)
                     {
                         if (!dic.ContainsKey(dr["FModelTypeID"].ToString()))
@@ -414,7 +414,7 @@ on t0.fobjectid = t1.fobjectid where t0.fuserid = {0} and t0.fdatacenterid = '{1
                         item.Put("id", dr["fid"].ToString());
                         item.Put("icon", "ListItem.png");
 
-                        DynamicObject t = dbModfics.FirstOrDefault(f => Convert.ToString(f["fobjectid"]) == dr["fid"].ToString());
+                        DynamicObject t = statusRows.FirstOrDefault(f => Convert.ToString(f["fobjectid"]) == dr["fid"].ToString());
                         // An object appears only if the user has a function-permission row for it
                         // in this data centre. A status other than "2" adds the "new" tip icon.
                         if (t != null)
@@ -716,7 +716,7 @@ order by tml.FID, tvl.FNAME",
             {
                 Dictionary<string, JSONObject> dic = new Dictionary<string, JSONObject>();
                 JSONObject menuGroup = new JSONObject();
-                DynamicObjectCollection dbModfics = null;
+                DynamicObjectCollection statusRows = null;
                 List<string> LstFID = new List<string>();
                 foreach (DataRow dr in tbGroupMetas.Rows)
                 {
@@ -845,7 +845,7 @@ order by tml.FID, tvl.FNAME",
             {
                 Dictionary<string, JSONObject> dicm = new Dictionary<string, JSONObject>();
                 JSONObject menuGroup = new JSONObject();
-                DynamicObjectCollection dbModfics = null;
+                DynamicObjectCollection statusRows = null;
                 List<string> LstFID = new List<string>();
                 foreach (DataRow dr in tbGroupMetas.Rows)
                 {
@@ -859,7 +859,7 @@ t_bas_resxmldataindex t1
 --on t0.fobjectid = t1.fobjectid 
 where t1.FMODELTYPEID = {0}
 --where t0.fuserid = {1} and t0.fdatacenterid = '{2}' and t0.fobjectid in ('{3}')", idNum, this.Context.UserId, this.CurrentNodeContext.DBId, string.Join("','", LstFID));
-                dbModfics = DBServiceHelper.ExecuteDynamicObject(this.Context, strSql);
+                statusRows = DBServiceHelper.ExecuteDynamicObject(this.Context, strSql);
                 foreach (DataRow dr in tbGroupMetas.Rows)
                 {
                     if (!dicm.ContainsKey(dr["FModelTypeID"].ToString()))
@@ -875,7 +875,7 @@ where t1.FMODELTYPEID = {0}
                     item.Put("id", dr["fid"].ToString());
                     item.Put("icon", "ListItem.png");
 
-                    DynamicObject t = dbModfics.FirstOrDefault(f => Convert.ToString(f["fobjectid"]) == dr["fid"].ToString());
+                    DynamicObject t = statusRows.FirstOrDefault(f => Convert.ToString(f["fobjectid"]) == dr["fid"].ToString());
                     if (t == null || !Convert.ToString(t["fstatus"]).EqualsIgnoreCase("2"))
                     {
                         item.Put("tipicon", "new.png");
@@ -928,7 +928,7 @@ where t1.FMODELTYPEID = {0}
             // Only the translation-centre, report and word-bank classes become top-level nodes
             // here. The data-centre classes are built per data centre below.
             List<TopClass> langTopClasses = this.topClasses.Where(p => this.IsLangTopClassID(p.Id)).ToList();
-            var tpNds1 = langTopClasses.Select(p =>
+            var langTopNodes = langTopClasses.Select(p =>
             {
                 TreeNode t = new TreeNode();
                 t.id = string.Format("{0}", p.Id);
@@ -945,18 +945,18 @@ where t1.FMODELTYPEID = {0}
                 }).ToList();
                 return t;
             });
-            result.AddRange(tpNds1.ToList());
+            result.AddRange(langTopNodes.ToList());
             // The online-build node and the per-data-centre nodes are built for non-admins only.
             // The online-build node is inserted at position 0, so it comes first.
             if (lstUserType[0] != UserType.Admin)
             {
-                string autoransnode = TOPSYSTEM_BUILDONLINE;
+                string buildOnlineNodeId = TOPSYSTEM_BUILDONLINE;
                 string rootName = ResManager.LoadKDString("在线构建", "002014030027233", SubSystemType.SERVICE);
                 result.Insert(
                               0,
                               new TreeNode()
                               {
-                                  id = autoransnode,
+                                  id = buildOnlineNodeId,
                                   text = rootName,
                                   parentid = "0",
                                   children = new List<TreeNode>()
@@ -964,7 +964,7 @@ where t1.FMODELTYPEID = {0}
                                       new TreeNode(){
                                           id = FormConst.ML_BuildOnLine,
                                           text=rootName,
-                                          parentid=autoransnode,
+                                          parentid=buildOnlineNodeId,
                                           children = new List<TreeNode>()
                                       }
                                   }
@@ -1103,8 +1103,8 @@ where t1.FMODELTYPEID = {0}
             }
             long solutionId;
             long.TryParse(Convert.ToString(tempValue), out solutionId);
-            string id = string.Format("select fdatacenterid from t_bas_solutiondbid where fid = {0}", solutionId);
-            using (DataTable dt = DBServiceHelper.ExecuteDataSet(this.Context, id).Tables[0])
+            string sql = string.Format("select fdatacenterid from t_bas_solutiondbid where fid = {0}", solutionId);
+            using (DataTable dt = DBServiceHelper.ExecuteDataSet(this.Context, sql).Tables[0])
             {
                 dbs = dt.AsEnumerable().Select(p => p["fdatacenterid"].ToString()).ToList();
             }
@@ -1130,8 +1130,8 @@ where t1.FMODELTYPEID = {0}
                 loadLst.AddRange(dataCenterIds.Where(w => !_userDbPermissionDicCache.ContainsKey(string.Format("{0}_{1}", this.Context.UserId, w))));
                 if (!ListUtils.IsEmpty(loadLst))
                 {
-                    var twntToAdd = LangSysManagerServiceHelper.GetPermissionInfo(this.Context, loadLst);
-                    foreach (var perm in twntToAdd)
+                    var permissionsToAdd = LangSysManagerServiceHelper.GetPermissionInfo(this.Context, loadLst);
+                    foreach (var perm in permissionsToAdd)
                     {
                         _userDbPermissionDicCache.Add(perm.Key, perm.Value);
                     }
@@ -1188,9 +1188,9 @@ where t1.FMODELTYPEID = {0}
                 var dcs = DataCenterService.GetDataCentersFromMC(ServerUrl, c, null);
                 if (dcs != null && dcs.Count > 0)
                 {
-                    foreach (var dt in dcs)
+                    foreach (var dataCenter in dcs)
                     {
-                        dcsDic[dt.Id] = dt;
+                        dcsDic[dataCenter.Id] = dataCenter;
                     }
                 }
             }
