@@ -1024,7 +1024,7 @@ where t1.FMODELTYPEID = {0}
                                     // "subsysDC1_ABC" resolves to "ABC".
                                     string nid = string.Format("topcls{0}_{1}", dc.Id, topc.Id);
                                     // 元数据管理
-                                    TreeNode sumTn1 = new TreeNode()
+                                    TreeNode topClassNode = new TreeNode()
                                     {
                                         id = nid,
                                         text = topc.Name.ToString(),
@@ -1043,12 +1043,11 @@ where t1.FMODELTYPEID = {0}
                                         }).ToList()
                                     };
 
-                                    var childNode00 = sumTn1;
-                                    if (!ListUtils.IsEmpty(childNode00.children))
+                                    if (!ListUtils.IsEmpty(topClassNode.children))
                                     {
-                                        tn1.children.Add(childNode00);
-                                        this.TreeNodeContextDic[childNode00.id] = cDBCtx;
-                                        childNode00.children.ForEach(f => this.TreeNodeContextDic[f.id] = cDBCtx);
+                                        tn1.children.Add(topClassNode);
+                                        this.TreeNodeContextDic[topClassNode.id] = cDBCtx;
+                                        topClassNode.children.ForEach(f => this.TreeNodeContextDic[f.id] = cDBCtx);
                                     }
                                 }
                                 if (!ListUtils.IsEmpty(tn1.children))
