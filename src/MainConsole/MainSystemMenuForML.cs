@@ -66,12 +66,12 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole
                     objIds.Add(dr["FID"].ToString().Replace("'", "''"));
                 }
 
-                DynamicObjectCollection resids = null;
+                DynamicObjectCollection statusRows = null;
                 // An empty result set gives the filter IN (''), which matches no row, so every
                 // object is flagged as new.
-                string sqlsb = string.Format(@"select t1.fobjectid, t1.fstatus
+                string statusSql = string.Format(@"select t1.fobjectid, t1.fstatus
 from t_bas_resmetadataindex t1  where t1.fobjectid in ('{0}')", string.Join("','", objIds));
-                resids = DBServiceHelper.ExecuteDynamicObject(Context, sqlsb);
+                statusRows = DBServiceHelper.ExecuteDynamicObject(Context, statusSql);
 
 
                 foreach (DataRow dr in dt.Rows)
@@ -91,7 +91,7 @@ from t_bas_resmetadataindex t1  where t1.fobjectid in ('{0}')", string.Join("','
                     var obj = new JSONObject();
                     obj.Put("id", dr["fid"].ToString());
                     obj.Put("icon", "ListItem.png");
-                    var resobj = resids.FirstOrDefault(f => Convert.ToString(f["fobjectid"]) == dr["fid"].ToString());
+                    var resobj = statusRows.FirstOrDefault(f => Convert.ToString(f["fobjectid"]) == dr["fid"].ToString());
                     // Any status other than 2, or no index row at all, counts as not yet
                     // translated and gets the "new" icon.
                     if (resobj == null || !StringUtils.EqualsIgnoreCase(((object)resobj["fstatus"]).ToString(), 2.ToString()))
