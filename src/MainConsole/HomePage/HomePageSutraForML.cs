@@ -171,8 +171,8 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
                 string serverUrlKey = RequestUtils.GetUrlKey("DesignerUrl", null);
                 string param = "[{\"url\":\"{Url}?SessionId={SessionId}&UserToken={UserToken}&AcctID={AcctID}&ExeType={ExeType}&LoginUrl={LoginUrl}&LoginParam={LoginParam}\",\"title\":\"{Title}\",\"urltitle\":\"{UrlTitle}\"}]";
                 param = this.OpenUrlWindowsDealParams(ctx, serverUrlKey, param, "BOSIDE", title, urlTitle);
-                JSONArray actionActions = KDObjectConverter.DeserializeObject<JSONArray>(param);
-                view.AddAction("openUrlWindow", actionActions);
+                JSONArray actions = KDObjectConverter.DeserializeObject<JSONArray>(param);
+                view.AddAction("openUrlWindow", actions);
             }
             else
             {
@@ -243,18 +243,18 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
 from T_LANG_FUNCPERMISSION 
 where FUSERID = {this.Context.UserId} and FDATACENTERID = @FDATACENTERID";
                     SqlParam dataCenterParam = new SqlParam("@FDATACENTERID", KDDbType.String, dataCenter.Id);
-                    DynamicObjectCollection dycs1 = DBServiceHelper.ExecuteDynamicObject(this.Context, sql, null, null, CommandType.Text, dataCenterParam);
+                    DynamicObjectCollection permissionRows = DBServiceHelper.ExecuteDynamicObject(this.Context, sql, null, null, CommandType.Text, dataCenterParam);
                     // A user with no permission rows for a data center gets none of its plain-form
                     // items. Its XML model items are skipped too, because the continue also
                     // bypasses that loop.
-                    if (ListUtils.IsEmpty(dycs1))
+                    if (ListUtils.IsEmpty(permissionRows))
                     {
                         continue;
                     }
 
                     // Distinct object ids are passed as a single parameter and split by
                     // fn_StrSplit on ','. For example, ids "A","B" match FIDs A and B.
-                    string[] ids = dycs1.Select(s => s["FOBJECTID"] as string).Distinct().ToArray();
+                    string[] ids = permissionRows.Select(s => s["FOBJECTID"] as string).Distinct().ToArray();
                     SqlParam param = new SqlParam("@FID", KDDbType.String, ids);
 
                     sql = $@"select tm.FID, tmlsrc.FNAME FSRCNAME, tmldest.FNAME FDESTNAME
@@ -264,11 +264,11 @@ on tmlsrc.FID = tm.FID and tmlsrc.FLOCALEID={srcLocalId}
 left join T_META_OBJECTTYPE_L tmldest 
 on tmldest.FID = tm.FID and tmldest.FLOCALEID={destLocalId} 
 where exists (select 1 from table(fn_StrSplit(@FID, ',',2)) B where B.FID = tm.FID)";
-                    var dycs2 = DBServiceHelper.ExecuteDynamicObject(tarctx, sql, null, null, CommandType.Text, param);
+                    var nameRows = DBServiceHelper.ExecuteDynamicObject(tarctx, sql, null, null, CommandType.Text, param);
 
                     // Rows with a blank FID are dropped. FSRCNAME or FDESTNAME may be null when
                     // the left join finds no row for that locale.
-                    foreach (DynamicObject dyc in dycs2)
+                    foreach (DynamicObject dyc in nameRows)
                     {
                         string fid = dyc["FID"] as string;
                         if (!string.IsNullOrWhiteSpace(fid))
@@ -305,9 +305,9 @@ where exists (select 1 from table(fn_StrSplit(@FID, ',',2)) B where B.FID = tm.F
                             on tm.FID=tmldest.FID and tmldest.FLOCALEID={destLocalId}
                             left join {"T_MDL_DOMAINMODETYPE_L"} t3 
                             on tm.FModelTypeID = t3.FID and t3.FLOCALEID={Context.UserLocale.LCID}";
-                        dycs2 = DBServiceHelper.ExecuteDynamicObject(tarctx, sql);
+                        nameRows = DBServiceHelper.ExecuteDynamicObject(tarctx, sql);
 
-                        foreach (DynamicObject dyc in dycs2)
+                        foreach (DynamicObject dyc in nameRows)
                         {
                             string fid = dyc["FID"] as string;
                             if (!string.IsNullOrWhiteSpace(fid))
@@ -390,12 +390,12 @@ where exists (select 1 from table(fn_StrSplit(@FID, ',',2)) B where B.FID = tm.F
                 item.IsEnabled = false;
             }
 
-            Kingdee.BOS.Core.Metadata.FormElement.PlugIn item2 = new Kingdee.BOS.Core.Metadata.FormElement.PlugIn
+            Kingdee.BOS.Core.Metadata.FormElement.PlugIn xmlPlugIn = new Kingdee.BOS.Core.Metadata.FormElement.PlugIn
             {
                 ClassName = typeof(XmlTransContainer).FullName + "," + typeof(XmlTransContainer).Assembly.GetName().Name,
                 IsEnabled = true
             };
-            form.FormPlugins.Add(item2);
+            form.FormPlugins.Add(xmlPlugIn);
         }
         #endregion
 
