@@ -222,10 +222,9 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
             {
                 // The two fixed data center numbers and the current data center fall into the
                 // empty branch, so they add no search items.
-                bool isServerSqlDb = dataCenter.Number == "K3CloudLangStdNew" ||
+                if (dataCenter.Number == "K3CloudLangStdNew" ||
                     dataCenter.Number == "K3CloudLangMCNew" ||
-                    dataCenter.Id == this.Context.DBId;
-                if (isServerSqlDb)
+                    dataCenter.Id == this.Context.DBId)
                 {
 
                 }
