@@ -7,6 +7,7 @@ using Kingdee.BOS.Core.Metadata.FormElement;
 using Kingdee.BOS.DataCenterInfo;
 using Kingdee.BOS.JSON;
 using Kingdee.BOS.Lang;
+using Kingdee.BOS.Lang.Enum;
 using Kingdee.BOS.Lang.Util;
 using Kingdee.BOS.Orm;
 using Kingdee.BOS.Orm.DataEntity;
@@ -208,13 +209,13 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
             string destination = this.View.OpenParameter.GetCustomParameter("DestLocaleId")?.ToString();
             // Defaults are source 2052 and target 1033. A failed int.TryParse sets its out value
             // to 0, so the block below restores both defaults instead of leaving a zero locale.
-            int srcLocalId = 2052;
+            int srcLocalId = (int)LangEnums.LocalLngEnum.ZH_CN;
             int destLocalId = 1033;
             if (string.IsNullOrWhiteSpace(sourceId) || string.IsNullOrWhiteSpace(sourceId)
                 || !int.TryParse(sourceId, out srcLocalId)
                 || !int.TryParse(destination, out destLocalId))
             {
-                srcLocalId = 2052;
+                srcLocalId = (int)LangEnums.LocalLngEnum.ZH_CN;
                 destLocalId = 1033;
             }
 
