@@ -244,7 +244,7 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
 
         protected DynamicFormShowParameter GetDynamicFormShowParameter(string funcDetailId)
         {
-            string evenntpy = "";
+            string strSslId = "";
             if (string.IsNullOrEmpty(funcDetailId))
             {
                 throw new ArgumentNullException(ResManager.LoadKDString("没有传入功能标识。", "002011010000523", SubSystemType.ENT));
@@ -263,7 +263,7 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
                 // subsystem, the standard main console parameter is used; otherwise the form is
                 // wrapped in the translation container below.
                 if (dtList.Rows.Count == 0 || IsMultiLangSubSystemID(dtList.Rows[0]["fsubsystemid"].ToString()))  //非多语言子系统下面的功能点
-                    return MainConsoleHelper.GetDynamicFormShowParameter(funcDetailId, this.View.Context, this.View.Model, ref evenntpy);
+                    return MainConsoleHelper.GetDynamicFormShowParameter(funcDetailId, this.View.Context, this.View.Model, ref strSslId);
 
                 JavaScriptSerializer json = new JavaScriptSerializer();
                 var sb = new StringBuilder();
@@ -321,25 +321,25 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
             String currentSchemeName = "";
             //查询翻译方案并添加到菜单中
             //一个组织可以设置多个翻译方案，其中B层中的FID都是翻译方案的ID，关联T_BAS_RESTEXTTRANFILTER 的FID 把相关的记录找出来
-            string qfsql = string.Format(@"SELECT T1.FID,T1.FSOURCELOCALEID,T1.FDESTLOCALEID,T2.FNAME FROM T_BAS_RESTEXTTRANFILTER T1 
+            string schemeSql = string.Format(@"SELECT T1.FID,T1.FSOURCELOCALEID,T1.FDESTLOCALEID,T2.FNAME FROM T_BAS_RESTEXTTRANFILTER T1 
  LEFT JOIN T_BAS_RESTEXTTRANFILTER_L T2 ON T1.FID=T2.FID AND T2.FLOCALEID={0} WHERE T1.FDOCUMENTSTATUS='{1}' AND T1.FFORBIDSTATUS<>'{2}' 
  and T1.FID in (select fid from t_bas_solutionorg where forgid = {3})", Context.UserLocale.LCID, 'C', 'B', View.Context.CurrentOrganizationInfo.ID);
-            DataTable dataTableFqs = DBServiceHelper.ExecuteDataSet(Context, qfsql).Tables[0];
+            DataTable schemeTable = DBServiceHelper.ExecuteDataSet(Context, schemeSql).Tables[0];
 
             // The first row returned becomes the default scheme; row order is not fixed by the
             // query, so the default can differ between loads.
-            if (dataTableFqs.Rows.Count > 0)
+            if (schemeTable.Rows.Count > 0)
             {
-                currentSchemeName = dataTableFqs.Rows[0]["FNAME"].ToString();
+                currentSchemeName = schemeTable.Rows[0]["FNAME"].ToString();
                 //设置默认的翻译方案
                 ChangeCurrentSolution(new TranSolutionItem()
                 {
-                    ID = dataTableFqs.Rows[0]["FID"].ToString(),
-                    SourceLocaleID = int.Parse(dataTableFqs.Rows[0]["FSOURCELOCALEID"].ToString()),
-                    DestLocaleID = int.Parse(dataTableFqs.Rows[0]["FDESTLOCALEID"].ToString()),
+                    ID = schemeTable.Rows[0]["FID"].ToString(),
+                    SourceLocaleID = int.Parse(schemeTable.Rows[0]["FSOURCELOCALEID"].ToString()),
+                    DestLocaleID = int.Parse(schemeTable.Rows[0]["FDESTLOCALEID"].ToString()),
                     Name = currentSchemeName
                 });
-                foreach (DataRow dataRow in dataTableFqs.Rows)
+                foreach (DataRow dataRow in schemeTable.Rows)
                 {
                     JSONObject menu = new JSONObject();
                     var fid = dataRow["FID"].ToString();
