@@ -88,10 +88,10 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
                         // from the matching centre in the list.
                         if (ctx.DataCenterName.IsNullOrEmpty())
                         {
-                            var pro = CurrentDataCenters.FirstOrDefault(w => w.Id == ctx.DBId);
-                            if (pro != null)
+                            var dataCenter = CurrentDataCenters.FirstOrDefault(w => w.Id == ctx.DBId);
+                            if (dataCenter != null)
                             {
-                                ctx.DataCenterName = pro.Name;                             }
+                                ctx.DataCenterName = dataCenter.Name;                             }
                         }
 
                         // The session must go back to the parent before Close is called.
@@ -230,14 +230,14 @@ namespace Kingdee.BOS.Lang.PlugIn.MainConsole.HomePage
             List<string> iDbs = new List<string>();
 
             //绑定解决方案与数据库关系表
-            var IParametaer = this.View.ParentFormView.OpenParameter.GetCustomParameter("DestLocaleId")?.ToString();
-            int iTmp;
+            var destLocaleText = this.View.ParentFormView.OpenParameter.GetCustomParameter("DestLocaleId")?.ToString();
+            int destLocaleId;
             // Only a non-blank, integer, non-zero DestLocaleId from the parent's open parameters
             // limits the centres; anything else falls through to all of them.
-            if (!IParametaer.IsNullOrEmptyOrWhiteSpace() && int.TryParse(IParametaer, out iTmp) && iTmp != 0)
+            if (!destLocaleText.IsNullOrEmptyOrWhiteSpace() && int.TryParse(destLocaleText, out destLocaleId) && destLocaleId != 0)
             {
-                // iTmp is a parsed int, so only digits and a sign can reach the formatted SQL.
-                string querySql = string.Format("select FDATACENTERID from t_bas_solutiondbid where FID in \r\n(select fid from T_BAS_RESTEXTTRANFILTER where FDESTLOCALEID = {0})", iTmp);
+                // destLocaleId is a parsed int, so only digits and a sign can reach the formatted SQL.
+                string querySql = string.Format("select FDATACENTERID from t_bas_solutiondbid where FID in \r\n(select fid from T_BAS_RESTEXTTRANFILTER where FDESTLOCALEID = {0})", destLocaleId);
                 using (DataTable dt = DBServiceHelper.ExecuteDataSet(this.Context, querySql).Tables[0])
                 {
                     iDbs = dt.AsEnumerable().Select(p => p["fdatacenterid"].ToString()).ToList();
