@@ -68,23 +68,23 @@ namespace Kingdee.BOS.Lang.PlugIn.Organization
                     if (msValue != null && !string.IsNullOrWhiteSpace(msValue.ToString()))
                     {
                         List<string> msValues = msValue.ToString().Split(';').ToList();//多选方案-保存数据库中的值
-                        List<KeyValuePair<long, string>> keyValuePair = companyManage[i];
+                        List<KeyValuePair<long, string>> cachedPairs = companyManage[i];
                         bool hasRemove = false;
                         // Walks backwards so RemoveAt(j) does not shift entries not yet visited.
-                        for (int j = keyValuePair.Count - 1; j >= 0; j--)
+                        for (int j = cachedPairs.Count - 1; j >= 0; j--)
                         {
-                            var s = keyValuePair[j];
+                            var s = cachedPairs[j];
                             // Matching is by display name, so two selected rows with the same name
                             // both survive a removal of one of them.
                             if (msValues.Contains(s.Value)) continue;
-                            keyValuePair.RemoveAt(j);
+                            cachedPairs.RemoveAt(j);
                             hasRemove = true;
                         }
                         // The field is rewritten only when something was dropped; otherwise the
                         // saved text stays as the user left it.
                         if (hasRemove)
                         {
-                            dataEntity[companyManageFields[i]] = string.Join(";", keyValuePair.Select(s => s.Value));
+                            dataEntity[companyManageFields[i]] = string.Join(";", cachedPairs.Select(s => s.Value));
                         }
                     }
                 }
