@@ -66,11 +66,11 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
             base.ButtonClick(e);
             // Keys are upper-cased before matching, so each case label must be written in upper
             // case.
-            string lowKey = e.Key.ToUpper();
+            string upperKey = e.Key.ToUpper();
 
             Context curCtx;
             string errMsg;
-            switch (lowKey)
+            switch (upperKey)
             {
                 case "FBTNQUERY":
                     // 是否过滤已插入记录
