@@ -22,8 +22,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
         public override void ButtonClick(ButtonClickEventArgs e)
         {
             base.ButtonClick(e);
-            string temp = e.Key.ToUpper();
-            switch (temp)
+            switch (e.Key.ToUpper())
             {
                 case "FSTART":
                     // CancelTask doubles as an idle flag: while it is false a run is in progress,
