@@ -79,7 +79,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                     Dictionary<string, DynamicObjectCollection> reslut = LangSysManagerServiceHelper.GetDbObjTrees(this.Context, this.CurrentUserId, iKeys, (int)LangEnums.ResExpandToType.Items, entity.DynamicObjectType);
                     foreach(KeyValuePair<string, DynamicObjectCollection> item in reslut)
                     {
-                        var info = AllDataCenters.FirstOrDefault(f => f.Id == item.Key.ToString());
+                        var info = AllDataCenters.FirstOrDefault(f => f.Id == item.Key);
                         //数据中心缺少域对象模型
                         if (info != null)
                         {
