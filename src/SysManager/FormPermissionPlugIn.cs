@@ -499,8 +499,8 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
             // must confirm first. Granting with an empty list is never attempted.
             if (ListUtils.IsEmpty(targetTree))
             {
-                string iCfg = ResManager.LoadKDString("未选择任意行， 继续执行将清空当前选择数据库列表的权限， 是否继续？", "002073030013219");
-                this.View.ShowWarnningMessage(iCfg, iCfg, MessageBoxOptions.YesNo, (result) =>
+                string confirmText = ResManager.LoadKDString("未选择任意行， 继续执行将清空当前选择数据库列表的权限， 是否继续？", "002073030013219");
+                this.View.ShowWarnningMessage(confirmText, confirmText, MessageBoxOptions.YesNo, (result) =>
                 {
                     if (result == MessageBoxResult.Yes)
                     {
