@@ -440,7 +440,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
             //选中的权限对象树型列表
             List<DynamicObject> targetTree = new List<DynamicObject>();
             // Rows of the chosen data centres share ids, so parent and child are joined within one data centre.
-            Func<DynamicObject, string, string> k = (row, prop) => row["fdatacenterid"] + "/" + row[prop];
+            Func<DynamicObject, string, string> joinKey = (row, prop) => row["fdatacenterid"] + "/" + row[prop];
             //根据选择授权的类型来处理已经选中的权限对象列表
             switch ((LangEnums.ResExpandToType)curtype)
             {
@@ -448,21 +448,21 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                     // The joins walk up the parent chain: item to data entity, to subsystem
                     // domain, to selected top class. Only leaf item rows under a selected top
                     // class remain. A row whose parent is missing at any level is dropped.
-                    targetTree = items.Join(dataEntites, meta => k(meta, "fparentid"), mdl => k(mdl, "fkeyid"), (meta, mdl) => new { meta, mdl })
-                                      .Join(subDomains, c => k(c.mdl, "fparentid"), sub => k(sub, "fkeyid"), (c, sub) => new { c, sub })
-                                      .Join(selList, c => k(c.sub, "fparentid"), top => k(top, "fkeyid"), (c, top) => c.c.meta)
+                    targetTree = items.Join(dataEntites, meta => joinKey(meta, "fparentid"), mdl => joinKey(mdl, "fkeyid"), (meta, mdl) => new { meta, mdl })
+                                      .Join(subDomains, c => joinKey(c.mdl, "fparentid"), sub => joinKey(sub, "fkeyid"), (c, sub) => new { c, sub })
+                                      .Join(selList, c => joinKey(c.sub, "fparentid"), top => joinKey(top, "fkeyid"), (c, top) => c.c.meta)
                                       .ToList();
                     break;
                 case LangEnums.ResExpandToType.SubSysDomain:
                     // This is the same walk, stopping at the selected subsystem domain, so the
                     // grant list always holds leaf item rows.
-                    targetTree = items.Join(dataEntites, meta => k(meta, "fparentid"), mdl => k(mdl, "fkeyid"), (meta, mdl) => new { meta, mdl })
-                                      .Join(selList, c => k(c.mdl, "fparentid"), sub => k(sub, "fkeyid"), (c, sub) => c.meta)
+                    targetTree = items.Join(dataEntites, meta => joinKey(meta, "fparentid"), mdl => joinKey(mdl, "fkeyid"), (meta, mdl) => new { meta, mdl })
+                                      .Join(selList, c => joinKey(c.mdl, "fparentid"), sub => joinKey(sub, "fkeyid"), (c, sub) => c.meta)
                                       .ToList();
                     break;
                 case LangEnums.ResExpandToType.DataEntity:
                     // Items whose direct parent data entity is selected.
-                    targetTree = items.Join(selList, meta => k(meta, "fparentid"), mdl => k(mdl, "fkeyid"), (meta, mdl) => meta)
+                    targetTree = items.Join(selList, meta => joinKey(meta, "fparentid"), mdl => joinKey(mdl, "fkeyid"), (meta, mdl) => meta)
                                       .ToList();
                     break;
                 case LangEnums.ResExpandToType.Items:
