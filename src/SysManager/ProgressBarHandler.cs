@@ -98,8 +98,8 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
             base.OnLoad(e);
             // The word library is built for the locale pair 2052 and 3076, and the transform tool
             // is initialised for 3076, whatever scheme is chosen later.
-            Dictionary<string, string> dbWordCharLib = LangToolServiceHelper.InitDbWordCharLibInstance(this.Context, 2052, 3076);
-            KDTransTool.InitInstance(dbWordCharLib, 3076);
+            Dictionary<string, string> dbWordCharLib = LangToolServiceHelper.InitDbWordCharLibInstance(this.Context, (int)Enum.LangEnums.LocalLngEnum.ZH_CN, (int)Enum.LangEnums.LocalLngEnum.ZH_TW);
+            KDTransTool.InitInstance(dbWordCharLib, (int)Enum.LangEnums.LocalLngEnum.ZH_TW);
         }
 
         public override void BeforeBindData(EventArgs e)

@@ -80,7 +80,7 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                     foreach (var item in items)
                     {
                         MetaDataMultiLangTransItem v = item.Value;
-                        v.DestValue = Kingdee.BOS.Lang.Trans.KDTransTool.S2T(v.SourceValue, 3076);
+                        v.DestValue = Kingdee.BOS.Lang.Trans.KDTransTool.S2T(v.SourceValue, (int)Enum.LangEnums.LocalLngEnum.ZH_TW);
                     }
                 }
 
