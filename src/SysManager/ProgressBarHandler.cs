@@ -800,10 +800,10 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
         private bool IsUserCancel()
         {
             bool ischecked;
-            var cancelComplieValue = this.View.Model.GetValue(this.CurBatchProcessingTask.CheckBoxKey);
+            var checkBoxValue = this.View.Model.GetValue(this.CurBatchProcessingTask.CheckBoxKey);
             // A task counts as not selected when its checkbox value is missing, is not a bool
             // string, or is false. A global cancel also returns true here.
-            if (this.CancelTask || cancelComplieValue == null || !bool.TryParse(cancelComplieValue.ToString(), out ischecked) || !ischecked)
+            if (this.CancelTask || checkBoxValue == null || !bool.TryParse(checkBoxValue.ToString(), out ischecked) || !ischecked)
             {
                 return true;
             }
