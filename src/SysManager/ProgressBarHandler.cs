@@ -88,8 +88,8 @@ namespace Kingdee.BOS.Lang.PlugIn.SysManager
                         return enumItem;
                     }));
                 }
-                var pccf = this.View.GetFieldEditor<ComboFieldEditor>(FDataCenterIdKey, -1);
-                pccf.SetComboItems(enumItemList);
+                var comboEditor = this.View.GetFieldEditor<ComboFieldEditor>(FDataCenterIdKey, -1);
+                comboEditor.SetComboItems(enumItemList);
             }), FSolutionKey);
         }
 
