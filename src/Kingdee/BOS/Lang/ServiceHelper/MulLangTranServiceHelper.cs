@@ -1,4 +1,5 @@
 using Kingdee.BOS.Lang.Const;
+using Kingdee.BOS.Lang.Enum;
 using Kingdee.BOS.Lang.Trans;
 using Kingdee.BOS.Lang.Util;
 using Kingdee.BOS.ServiceHelper;
@@ -24,7 +25,7 @@ namespace Kingdee.BOS.Lang.ServiceHelper
         /// </summary>
         public static int AutoTransToCHT(Context ctx, bool overwrite, int destLocaleId)
         {
-            KDTransTool.InitInstance(LangToolServiceHelper.InitDbWordCharLibInstance(ctx, 2052, destLocaleId), destLocaleId);
+            KDTransTool.InitInstance(LangToolServiceHelper.InitDbWordCharLibInstance(ctx, (int)LangEnums.LocalLngEnum.ZH_CN, destLocaleId), destLocaleId);
             int count = 0;
             foreach (string table in WordTables)
             {
