@@ -104,7 +104,7 @@ namespace Kingdee.BOS.Lang.Util
         public static DynamicObject GetUserData(Context ctx, long userId)
         {
             FormMetadata metaData = CacheManagerHelper.GetFormMetaData(ctx, "SEC_User");
-            return BusinessDataServiceHelper.LoadSingle(ctx, (object)userId, metaData.BusinessInfo.GetDynamicObjectType(), null);
+            return BusinessDataServiceHelper.LoadSingle(ctx, userId, metaData.BusinessInfo.GetDynamicObjectType(), null);
         }
 
         public static DynamicObject GetUserData(Context ctx, string userId)
