@@ -65,10 +65,10 @@ and isnull(FDESTVALUE, '') <> '' and FSOURCEVALUE in ({1}) order by FDOCUMENTSTA
             return GetSameData(ctx, FormIdConst.BOS_LangXmlTransBill, DbConst.ResXmlDataWordsTran, " and FMODELTYPEID = @MT", xmlDataId, modelTypeId, sourceLocaleId, destLocaleId, filter);
         }
 
-        private static DynamicObject[] GetSameData(Context ctx, string listFormId, string table, string modelType, string objectId, int modelTypeId, int sourceLocaleId, int destLocaleId, FilterParameter filter)
+        private static DynamicObject[] GetSameData(Context ctx, string listFormId, string table, string modelTypeCondition, string objectId, int modelTypeId, int sourceLocaleId, int destLocaleId, FilterParameter filter)
         {
             string sql = string.Format(@"select FID from {0} where FSOURCELOCALEID = @SRC and FDESTLOCALEID = @DEST and FDOCUMENTSTATUS in ('B', 'C') and FINVALIDESTATUS = 'A'
-and isnull(FDESTVALUE, '') <> ''{1} and FSOURCEVALUE in (select FSOURCEVALUE from {0} where FOBJECTID = @OBJ{1}{2}) order by FID", table, modelType,
+and isnull(FDESTVALUE, '') <> ''{1} and FSOURCEVALUE in (select FSOURCEVALUE from {0} where FOBJECTID = @OBJ{1}{2}) order by FID", table, modelTypeCondition,
                 filter == null || string.IsNullOrWhiteSpace(filter.FilterString) ? "" : " and (" + filter.FilterString + ")");
             return MultiLangWordProxyBase.LoadRows(ctx, listFormId, DBServiceHelper.ExecuteDataSet(ctx, sql, new SqlParam("@SRC", KDDbType.Int32, sourceLocaleId),
                 new SqlParam("@DEST", KDDbType.Int32, destLocaleId), new SqlParam("@OBJ", KDDbType.String, objectId), new SqlParam("@MT", KDDbType.Int32, modelTypeId)).Tables[0]
