@@ -54,7 +54,7 @@ namespace Kingdee.BOS.Lang
         public static Dictionary<string, DynamicObjectCollection> GetDbObjTrees(Context ctx, int userId, List<string> dataCenterIds, int expandTo, DynamicObjectType entryType)
         {
             var result = new Dictionary<string, DynamicObjectCollection>();
-            var lcid = new SqlParam("@L", KDDbType.Int32, ctx.UserLocale.LCID);
+            var localeParam = new SqlParam("@L", KDDbType.Int32, ctx.UserLocale.LCID);
             foreach (string dcId in dataCenterIds.Distinct())
             {
                 var rows = new DynamicObjectCollection(entryType);
@@ -67,11 +67,11 @@ namespace Kingdee.BOS.Lang
                 HashSet<string> granted = new HashSet<string>(GetGrantedObjects(ctx, userId, dcId));
                 var objects = DBServiceHelper.ExecuteDynamicObject(dcCtx, @"select o.FID, o.FSUBSYSID, o.FMODELTYPEID, l.FNAME, m.FNAME FMODELNAME from T_META_OBJECTTYPE o
                     left join T_META_OBJECTTYPE_L l on l.FID = o.FID and l.FLOCALEID = @L left join T_MDL_DOMAINMODETYPE_L m on m.FID = o.FMODELTYPEID and m.FLOCALEID = @L
-                    order by o.FMODELTYPEID, o.FID", null, null, CommandType.Text, lcid);
+                    order by o.FMODELTYPEID, o.FID", null, null, CommandType.Text, localeParam);
                 var subSystems = DBServiceHelper.ExecuteDynamicObject(dcCtx, @"select s.FID, s.FTOPCLASSID, l.FNAME from T_META_SUBSYSTEM s
-                    left join T_META_SUBSYSTEM_L l on l.FID = s.FID and l.FLOCALEID = @L order by s.FSEQ", null, null, CommandType.Text, lcid);
+                    left join T_META_SUBSYSTEM_L l on l.FID = s.FID and l.FLOCALEID = @L order by s.FSEQ", null, null, CommandType.Text, localeParam);
                 foreach (var top in DBServiceHelper.ExecuteDynamicObject(dcCtx, @"select t.FID, l.FNAME from T_META_TOPCLASS t
-                    left join T_META_TOPCLASS_L l on l.FID = t.FID and l.FLOCALEID = @L order by t.FSEQ", null, null, CommandType.Text, lcid))
+                    left join T_META_TOPCLASS_L l on l.FID = t.FID and l.FLOCALEID = @L order by t.FSEQ", null, null, CommandType.Text, localeParam))
                 {
                     string topId = Convert.ToString(top["FID"]);
                     var topSubs = subSystems.Where(s => Convert.ToString(s["FTOPCLASSID"]) == topId).ToList();
