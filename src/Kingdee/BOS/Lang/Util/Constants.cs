@@ -1,7 +1,7 @@
 namespace Kingdee.BOS.Lang.Util
 {
     /// <summary>
-    /// Constants of the translation tool (imported statically; none is read yet).
+    /// Constants of the translation tool (imported statically; it declares none).
     /// </summary>
     public static class Constants
     {
