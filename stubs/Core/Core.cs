@@ -79,12 +79,3 @@ namespace Kingdee.BOS.Core.SystemParameter
 {
     public class SystemParameterShowParameter : Kingdee.BOS.Core.DynamicForm.DynamicFormShowParameter { }
 }
-
-namespace Kingdee.BOS.Computing
-{
-    public class SimpleComputeTask
-    {
-        public int Progress { get; set; }
-        public string Title { get; set; }
-    }
-}
