@@ -1,10 +1,9 @@
-// Stand-in for the host platform's SDK: service helpers over the SQLite data layer (queries, data centres, permissions, metadata, log) and the login proxy.
+// Stand-in for the host platform's SDK: service helpers over the SQLite data layer (queries, data centres, permissions, metadata, log).
 using System;
 using System.Collections.Generic;
 using System.Data;
 using System.Linq;
 using Kingdee.BOS.App.Data;
-using Kingdee.BOS.Authentication;
 using Kingdee.BOS.Core.Log;
 using Kingdee.BOS.Core.Metadata;
 using Kingdee.BOS.Core.Metadata.FieldElement;
@@ -230,32 +229,6 @@ inner join T_SEC_USERROLE r on r.FROLEID = t1.FROLEID where r.FUSERID = @U", nul
             {
                 Logs.Add(log);
             }
-        }
-    }
-}
-
-namespace Kingdee.BOS.ServiceFacade.KDServiceClient.User
-{
-    using Kingdee.BOS.ServiceHelper;
-
-    public class UserServiceProxy
-    {
-        public LoginResult ValidateUser(string serverUrl, LoginInfo info)
-        {
-            Context ctx = DataCenterService.GetDataCenterContextByID(info.AcctID);
-            if (ctx == null)
-            {
-                return new LoginResult { LoginResultType = LoginResultType.Failure, Message = "Unknown data centre: " + info.AcctID };
-            }
-            var user = DBUtils.ExecuteDynamicObject(ctx, "select FUSERID, FNAME, FPASSWORD from T_SEC_USER where FNAME = @N and ifnull(FFORBIDSTATUS, 'A') <> 'B'", null,
-                new[] { new SqlParam("@N", KDDbType.String, info.Username) }).FirstOrDefault();
-            if (user == null || (Convert.ToString(user["FPASSWORD"]) ?? "") != (info.Password ?? ""))
-            {
-                return new LoginResult { LoginResultType = LoginResultType.Failure, Message = "Wrong user name or password." };
-            }
-            ctx.UserId = Convert.ToInt64(user["FUSERID"]);
-            ctx.UserName = Convert.ToString(user["FNAME"]);
-            return new LoginResult { Context = ctx, LoginResultType = LoginResultType.Success };
         }
     }
 }
