@@ -94,7 +94,7 @@ from t_bas_resmetadataindex t1  where t1.fobjectid in ('{0}')", string.Join("','
                     var resobj = statusRows.FirstOrDefault(f => Convert.ToString(f["fobjectid"]) == dr["fid"].ToString());
                     // Any status other than 2, or no index row at all, counts as not yet
                     // translated and gets the "new" icon.
-                    if (resobj == null || !StringUtils.EqualsIgnoreCase(resobj["fstatus"].ToString(), 2.ToString()))
+                    if (resobj == null || !StringUtils.EqualsIgnoreCase(resobj["fstatus"].ToString(), "2"))
                     {
                         obj.Put("tipicon", "new.png");
                     }
